@@ -1,0 +1,26 @@
+namespace Core.IO;
+
+using System.IO;
+
+public class NewPathEx
+{
+	// Creates new path is path is missing
+	public static string Verify( string path )
+	{
+		// Returns the path only when it had to be created; a path that already exists throws in
+		// both branches.
+		if( !Directory.Exists( path ) )
+		{
+			Directory.CreateDirectory( path ); // by default it returns a DirectoryInfo
+			return ( path );
+		}
+		else
+		{
+			FileAttributes attr = File.GetAttributes( path );
+			if( !attr.HasFlag( FileAttributes.Directory ) )
+				throw new IOException( "Path exists but is not a directory: " + path );
+			else
+				throw new IOException( "Unknown problem with path : " + path );
+		}
+	}
+}
