@@ -26,7 +26,7 @@ public class TableHandAndFoot : TableBase
 
     /// <summary>True while the seat on turn has undo steps staged for the current round and hand.</summary>
     public bool CardUndoAvailable =>
-        state == GameStateHandAndFoot.Playing && CardPlay != null &&
+        state == GameStateHandAndFoot.Running && CardPlay != null &&
         CardPlay.RoundNumber == RoundNumber && CardPlay.HandNumber == HandNumber &&
         CardPlay.PlayerNum == Turn && CardPlay.Undo.Count > 0;
 

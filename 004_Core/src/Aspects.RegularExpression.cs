@@ -53,26 +53,20 @@ internal static partial class RegexPatterns {
     /// <summary>
     /// No anchors, so IsMatch succeeds on any text that contains two dots anywhere.
     /// </summary>
-    [GeneratedRegex("[0-9]*[.][0-9]*[.][0-9]*")]
-    public static partial Regex Version4NotSupportV();
+    public static Regex Version4NotSupportV() => new Regex("[0-9]*[.][0-9]*[.][0-9]*");
 
 
-    [GeneratedRegex(@"[^0-9.-]")]
-    public static partial Regex NotContainsNumeric();
+    public static Regex NotContainsNumeric() => new Regex(@"[^0-9.-]");
 
-    [GeneratedRegex("[0-9]*[-][0-9]*[-][0-9]*")]
-    public static partial Regex DashedNumber();
+    public static Regex DashedNumber() => new Regex("[0-9]*[-][0-9]*[-][0-9]*");
 
     /// <summary>
     /// The first branch needs a final digit after an optional run of dots; the second covers
     /// integers with an optional leading minus.
     /// </summary>
-    [GeneratedRegex(@"(^([-]|[.]|[-.]|[0-9])[0-9]*[.]*[0-9]+$)|(^([-]|[0-9])[0-9]*$)", RegexOptions.None)]
-    public static partial Regex Telephone();
+    public static Regex Telephone() => new Regex(@"(^([-]|[.]|[-.]|[0-9])[0-9]*[.]*[0-9]+$)|(^([-]|[0-9])[0-9]*$)", RegexOptions.None);
 
-    [GeneratedRegex(@"[^a-zA-Z]")]
-    public static partial Regex AlphabetOnly();
+    public static Regex AlphabetOnly() => new Regex(@"[^a-zA-Z]");
 
-    [GeneratedRegex(@"[^a-zA-Z0-9]")]
-    public static partial Regex AlphabetAndNumbersOnly();
+    public static Regex AlphabetAndNumbersOnly() => new Regex(@"[^a-zA-Z0-9]");
 }

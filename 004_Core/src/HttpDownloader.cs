@@ -67,10 +67,10 @@ public static class HttpDownloader
 
         try
         {
-            await using (var contentStream = await response.Content
+            using (var contentStream = await response.Content
                 .ReadAsStreamAsync(cancellationToken)
                 .ConfigureAwait(false))
-            await using (var fileStream = new FileStream(
+            using (var fileStream = new FileStream(
                 tempPath,
                 FileMode.CreateNew,
                 FileAccess.Write,

@@ -5,9 +5,6 @@ namespace Models.Contracts
     /// </summary>
     public interface IDiscriminated<TSelf> where TSelf : ContractBase
     {
-        /// <summary>
-        /// Each type states its tag statically, so the check can read it without an instance.
-        /// </summary>
-        static abstract string Discriminator { get; }
+        // The type states its tag with its [Discriminator] attribute, read by TypeGuard.
     }
 }

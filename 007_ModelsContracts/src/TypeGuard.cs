@@ -8,7 +8,7 @@ namespace Models.Contracts
     {
         /// <summary>
         /// True only when the instance is a T and its runtime type tag equals T's declared
-        /// Discriminator, which excludes subclasses that carry a different tag.
+        /// tag, which excludes subclasses that carry a different tag.
         /// </summary>
         public static bool DiscriminatorEquals<T>(this ContractBase restCombiInternalContract)
         where T : ContractBase, IDiscriminated<T>
@@ -20,7 +20,7 @@ namespace Models.Contracts
              // Uses the shared cache, so the tag matches the one the constructors wrote.
              return  ContractBase._cache.GetOrAdd(restCombiInternalContract.GetType(), t  =>  
              System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DiscriminatorAttribute>(t)?.Value
-             ?? t.Name) == T.Discriminator;    
+             ?? t.Name) == ContractBase.RegisterTypeForDatabase<T>();    
 
         }
     }

@@ -87,7 +87,7 @@ public sealed class EltavanStore : IEltavanStore {
                     bufferSize: 64 * 1024,
                     options: FileOptions.SequentialScan | FileOptions.Asynchronous);
 
-                await using (fs.ConfigureAwait(false)) {
+                using (fs) {
                     return await JsonSerializer
                         .DeserializeAsync<ContractBase>(fs, JsonOpts, ct)
                         .ConfigureAwait(false);
@@ -235,7 +235,7 @@ public sealed class EltavanStore : IEltavanStore {
         var tmpPath = Path.Combine(dir, $"{baseName}.{Guid.NewGuid():N}.tmp");
 
         try {
-            await using (var fs = new FileStream(tmpPath, FileMode.CreateNew, FileAccess.Write, FileShare.None, 128 * 1024, FileOptions.WriteThrough | FileOptions.Asynchronous)) {
+            using (var fs = new FileStream(tmpPath, FileMode.CreateNew, FileAccess.Write, FileShare.None, 128 * 1024, FileOptions.WriteThrough | FileOptions.Asynchronous)) {
                 await fs.WriteAsync(bytes, ct).ConfigureAwait(false);
                 await fs.FlushAsync(ct).ConfigureAwait(false);
                 // Flush(true) asks the OS to push the bytes to disk before the rename, so a crash

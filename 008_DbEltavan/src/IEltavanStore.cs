@@ -64,7 +64,7 @@ public interface IEltavanStore
     string ResolveExplicitPath(string? explicitId, string? tenantId);
 
     /// <summary>
-    /// Default body returns null, so stores without write-time tracking need not implement it.
+    /// Null when the store does not track the record's write time.
     /// </summary>
-    DateTime? LastWriteUtcFor(Guid id, string? tenantId = null) => null;
+    DateTime? LastWriteUtcFor(Guid id, string? tenantId = null);
 }

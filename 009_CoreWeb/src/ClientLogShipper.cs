@@ -144,9 +144,9 @@ public sealed class ClientLogShipper : IDisposable
                 if (!fileDone)
                     return new ShipReport(ShipStatus.Unreachable, posted);
             }
-            // NothingRecent means batches were only rejected this pass; NothingToShip means
+            // Refused means batches were only rejected this pass; NothingToSend means
             // nothing was read at all.
-            return posted > 0 ? new ShipReport(ShipStatus.Sent, posted) : new ShipReport(refused > 0 ? ShipStatus.NothingRecent : ShipStatus.NothingToShip, 0);
+            return posted > 0 ? new ShipReport(ShipStatus.Sent, posted) : new ShipReport(refused > 0 ? ShipStatus.Refused : ShipStatus.NothingToSend, 0);
         }
         catch
         {
@@ -379,7 +379,7 @@ public sealed class ClientLogShipper : IDisposable
             {
                 System.Net.HttpStatusCode.BadRequest or
                 System.Net.HttpStatusCode.RequestEntityTooLarge or
-                System.Net.HttpStatusCode.UnprocessableEntity => PostOutcome.Rejected,
+                (System.Net.HttpStatusCode)422 => PostOutcome.Rejected,
                 _ => PostOutcome.Retry,
             };
         }

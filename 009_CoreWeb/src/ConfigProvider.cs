@@ -44,11 +44,8 @@ namespace Core.Web
          // Ensure a trailing slash so HttpClient.BaseAddress + relative path concatenates cleanly.
          baseUrl = baseUrl.EnsureEnding('/');
          _logger.Info($"ConfigProvider using config base: {baseUrl}");
-         // Connect attempts give up after 15 s; each whole request, body included, after 25 s.
-         SocketsHttpHandler handler = new()
-         {
-            ConnectTimeout = TimeSpan.FromSeconds(15),
-         };
+         // Each whole request, connect and body included, gives up after 25 s.
+         HttpClientHandler handler = new();
          _http = new(handler)
          {
             BaseAddress = new Uri(baseUrl),

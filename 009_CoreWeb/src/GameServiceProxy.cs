@@ -37,7 +37,7 @@ namespace Core.Web
         private volatile bool _ShuttingDown;
         private volatile bool _IsDisposed;
         private bool _hubEventsWired;
-        // Static retry policy shared by all calls; eligible callers opt in with `retryCondition: true`.
+        // Static retry policy shared by all calls; eligible callers opt in with `retryTransient: true`.
         public static PolicyRetry Retry = new(null);
 
         /// <summary>
@@ -382,35 +382,12 @@ namespace Core.Web
         // HTTP Client Helpers
         // =========================================================
 
-        // ---- HttpClient factory with TUNED SocketsHttpHandler ----
+        // ---- HttpClient factory ----
         private HttpClient ClientCreate(string baseUrl)
         {
-            // The keep-alive values are passed to the socket as whole seconds. A configured 1.5 s
-            // becomes 1, and anything under 1 s becomes 0.
-            var keepAliveTime = _configuration.GetValue<TimeSpan>(
-                "GameServiceProxy:Http:TcpKeepAliveTime", TimeSpan.FromSeconds(15));
-            var keepAliveInterval = _configuration.GetValue<TimeSpan>(
-                "GameServiceProxy:Http:TcpKeepAliveInterval", TimeSpan.FromSeconds(5));
-            var keepAliveRetries = _configuration.GetValue<int>(
-                "GameServiceProxy:Http:TcpKeepAliveRetryCount", 3);
-
             // Each HttpClient gets its own handler and connection pool. Disposing one client does
             // not affect the other.
-            var handler = new SocketsHttpHandler
-            {
-                // Cap how long a CONNECT can take (no more 50s hangs)
-                ConnectTimeout = _configuration.GetValue<TimeSpan>(
-                    "GameServiceProxy:Http:ConnectTimeout", TimeSpan.FromSeconds(15)),
-
-                // Keep idle conns warm but bounded
-                PooledConnectionIdleTimeout = _configuration.GetValue<TimeSpan>(
-                    "GameServiceProxy:Http:PooledConnectionIdleTimeout", TimeSpan.FromSeconds(20)),
-                PooledConnectionLifetime = _configuration.GetValue<TimeSpan>(
-                    "GameServiceProxy:Http:PooledConnectionLifetime", TimeSpan.FromMinutes(2)),
-
-                // TCP keepalive
-                ConnectCallback = (ctx, ct) => SocketConnect(ctx, ct, keepAliveTime, keepAliveInterval, keepAliveRetries)
-            };
+            var handler = new HttpClientHandler();
 
             var http = new HttpClient(handler)
             {
@@ -419,45 +396,6 @@ namespace Core.Web
                     "GameServiceProxy:Http:RequestTimeout", TimeSpan.FromSeconds(60))
             };
             return http;
-        }
-
-        private static async ValueTask<Stream> SocketConnect(
-            SocketsHttpConnectionContext context, CancellationToken ct,
-            TimeSpan keepAliveTime, TimeSpan keepAliveInterval, int keepAliveRetries)
-        {
-            // NoDelay disables Nagle batching so small JSON requests are sent without waiting to
-            // be coalesced.
-            var socket = new Socket(SocketType.Stream, ProtocolType.Tcp)
-            {
-                NoDelay = true
-            };
-
-            // The keep-alive options are applied before connecting. Any platform that rejects an
-            // option simply leaves keep-alive at its defaults.
-            try
-            {
-                socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
-                // Keep-alive Time/Interval/Retries
-                socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, (int)keepAliveTime.TotalSeconds);
-                socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, (int)keepAliveInterval.TotalSeconds);
-                socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveRetryCount, keepAliveRetries);
-            }
-            catch { /* keep-alive best-effort */ }
-
-            try
-            {
-                await socket.ConnectAsync(context.DnsEndPoint, ct).ConfigureAwait(false);
-                // The stream owns the socket, so when the handler disposes the stream the socket
-                // closes with it.
-                return new NetworkStream(socket, ownsSocket: true);
-            }
-            catch
-            {
-                // A failed or cancelled connect disposes the socket here, because no stream exists
-                // yet to own it.
-                socket.Dispose();
-                throw;
-            }
         }
         
         private async Task EnsureConnectedAsync()
@@ -915,7 +853,7 @@ namespace Core.Web
                 resp.EnsureSuccessStatusCode();
                 var result = await resp.Content.ReadFromJsonAsync<PingResult>(ct).ConfigureAwait(false);
                 return result?.message;
-            }, retryCondition: true).ConfigureAwait(false);
+            }, retryTransient: true).ConfigureAwait(false);
         }
         public async Task<bool> UserIsAdminAsync(CancellationToken ct = default)
         {
@@ -1156,7 +1094,7 @@ namespace Core.Web
                 // A null body throws, so callers can rely on a non-null table.
                 return result ?? throw new InvalidOperationException(
                     $"Game/tableget returned no content or could not be deserialized.");
-            }, retryCondition: true).ConfigureAwait(false);
+            }, retryTransient: true).ConfigureAwait(false);
         }
         // Notify server that a player's turn is complete (cards have been played and discarded)
         // We no longer ever pass a completed, fully dealt hand.
@@ -1175,7 +1113,7 @@ namespace Core.Web
                 }
 
                 resp.EnsureSuccessStatusCode();
-            }, ct: ct, retryCondition: true).ConfigureAwait(false);
+            }, cancellationToken: ct, retryTransient: true).ConfigureAwait(false);
         }
         /// <summary>
         /// Notify server that a round has ended: foot has been viewed and a new round should start.
@@ -1316,7 +1254,7 @@ namespace Core.Web
                 var result = await resp.Content.ReadFromJsonAsync<TableStateResponse>(ct);
                 return result ?? throw new InvalidOperationException(
                     $"Game/TableState returned no content or could not be deserialized.");
-            }, retryCondition: true).ConfigureAwait(false);
+            }, retryTransient: true).ConfigureAwait(false);
         }
 
 
@@ -1407,7 +1345,7 @@ namespace Core.Web
                 var result = await resp.Content.ReadFromJsonAsync<PileTakeResult>(ct).ConfigureAwait(false);
                 return result ?? throw new InvalidOperationException(
                     "The server sent back no cards for the discard pile.");
-            }, ct: ct, retryCondition: true).ConfigureAwait(false);
+            }, cancellationToken: ct, retryTransient: true).ConfigureAwait(false);
         }
 
         
@@ -1436,7 +1374,7 @@ namespace Core.Web
                 // A null body yields an empty list and a total of 0. That result cannot be told
                 // apart from an empty deck.
                 return (result?.CardIndecies ?? new List<int>(), result?.CardTotals ?? 0);
-            }, ct: ct, retryCondition: true).ConfigureAwait(false);
+            }, cancellationToken: ct, retryTransient: true).ConfigureAwait(false);
         }
 
         // Send heartbeat
@@ -1486,15 +1424,15 @@ namespace Core.Web
 
         // Convenience: record a win (games won += 1, games played += 1, optional game score)
         public Task<GameStatsHandAndFoot> StatsRecordWinAsync(Guid userId, int? gameScore = null, CancellationToken ct = default)
-            => StatsUpdateAsync(new StatsUpdateRequest(userId, gamesWonDelta: 1, gamesLostDelta: 0, roundsDelta: 0, roundsWonDelta: 0, roundsWithFootViewedDelta: 0, gameScoreToAdd: gameScore ?? 0, gamesPlayedDelta: 1, incrementTotalHoursPlayed: true), ct);
+            => StatsUpdateAsync(new StatsUpdateRequest(userId, Wins: 1, Losses: 0, RoundsPlayed: 0, RoundsWon: 0, FootViewed: 0, TotalGameScore: gameScore ?? 0, GamesStarted: 1, UpdateLastPlayed: true), ct);
 
         // Convenience: record a loss (games lost += 1, games played += 1, optional game score)
         public Task<GameStatsHandAndFoot> StatsRecordLossAsync(Guid userId, int? gameScore = null, CancellationToken ct = default)
-            => StatsUpdateAsync(new StatsUpdateRequest(userId, gamesWonDelta: 0, gamesLostDelta: 1, roundsDelta: 0, roundsWonDelta: 0, roundsWithFootViewedDelta: 0, gameScoreToAdd: gameScore ?? 0, gamesPlayedDelta: 1, incrementTotalHoursPlayed: true), ct);
+            => StatsUpdateAsync(new StatsUpdateRequest(userId, Wins: 0, Losses: 1, RoundsPlayed: 0, RoundsWon: 0, FootViewed: 0, TotalGameScore: gameScore ?? 0, GamesStarted: 1, UpdateLastPlayed: true), ct);
 
         // Convenience: record a round result; optionally also counts foot-viewed
         public Task<GameStatsHandAndFoot> StatsRecordRoundAsync(Guid userId, bool won, bool viewedFoot = false, CancellationToken ct = default)
-            => StatsUpdateAsync(new StatsUpdateRequest(userId, gamesWonDelta: 0, gamesLostDelta: 0, roundsDelta: 1, roundsWonDelta: won ? 1 : 0, roundsWithFootViewedDelta: viewedFoot ? 1 : 0, gameScoreToAdd: 0, gamesPlayedDelta: 0, incrementTotalHoursPlayed: true), ct);
+            => StatsUpdateAsync(new StatsUpdateRequest(userId, Wins: 0, Losses: 0, RoundsPlayed: 1, RoundsWon: won ? 1 : 0, FootViewed: viewedFoot ? 1 : 0, TotalGameScore: 0, GamesStarted: 0, UpdateLastPlayed: true), ct);
 
     }
     

@@ -1,4 +1,3 @@
-using Models.DTO.Shared;
 
 namespace Models.DTO;
 

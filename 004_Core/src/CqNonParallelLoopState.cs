@@ -1,0 +1,21 @@
+namespace Core;
+
+/// <summary>
+/// Loop state handed to the body of NonParallel.ForEach: the body asks the loop to stop or break
+/// after the current item.
+/// </summary>
+public class CqNonParallelLoopState
+{
+    /// <summary>How many items the loop has finished and gone past.</summary>
+    public long Iteration { get; private set; }
+
+    public bool IsStopped { get; private set; }
+
+    public bool ShouldExitCurrentIteration { get; private set; }
+
+    public void Stop() => IsStopped = true;
+
+    public void Break() => ShouldExitCurrentIteration = true;
+
+    internal void Inc() => Iteration++;
+}
