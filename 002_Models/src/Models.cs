@@ -17,4 +17,5 @@ public enum HandAndFootGameOptions {
     Black_3s_500_points = 4,
     Enhanced = 8,
     GrokAI = 16,
-    Discard_pile_pickup = 32}
+    Discard_pile_pickup = 32,
+    True_hearts = 64}

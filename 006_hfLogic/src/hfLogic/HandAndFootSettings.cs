@@ -6,7 +6,7 @@ namespace hfLogic
 {
     /// <summary>
     /// Accessor for the Hand and Foot settings file.
-    /// Delegates to Core.Settings.init.
+    /// Delegates to Core.Settings.Load.
     /// </summary>
     public static class HandAndFootSettings
     {
@@ -21,7 +21,7 @@ namespace hfLogic
             {
                 name = prename + " " + name;
             }
-            return Core.Settings.init(dir + name);
+            return Core.Settings.Load(dir + name);
         }
 
         private static string get_full_path()

@@ -6,39 +6,6 @@ using Core.Web;
 
 		namespace hfLogic;
 
-		/// <summary>
-		/// The enum value is the card's number on the wire divided by four, minus one; the two back
-		/// values are listed here but never dealt by Deck.
-		/// </summary>
-		public enum Rank
-		{
-			Joker = 0,
-			Red_back = 1,
-			Blue_back = 2,
-			Ace = 3,
-			Two = 4,
-			Three = 5,
-			Four = 6, Five = 7, Six = 8, Seven = 9, Eight = 10, Nine = 11, Ten = 12, Jack = 13, Queen = 14, King= 15
-
-		}
-
-
-		/// <summary>
-		/// The four suits, and None for the joker.
-		/// </summary>
-		public enum Suit
-		{
-			/// <summary>
-			/// The declaration order fixes each suit's number, which From and add_a_deck use as the
-			/// wire value modulo 4.
-			/// </summary>
-			Hearts,
-			Spades,
-			Diamonds,
-			Clubs,
-			None
-		}
-
 		public class Touchpoint
 		{
 			public int X_pos { get; set; }
@@ -107,7 +74,7 @@ using Core.Web;
 				}
 
 				// Relies on Enum.GetValues returning the ranks in ascending order. Example: c = 13
-				// gives ranks[2] and suit[1], Blue_back of Spades.
+				// gives ranks[2] and suit[1], Three of Diamonds.
 				Rank _rank = ranks[(c/4) - 1];
 				Suit _suit =  suit[c%4];
 

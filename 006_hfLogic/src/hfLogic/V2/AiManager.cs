@@ -47,7 +47,7 @@ public class AiManager
 
         // Only act when it is this seat's turn in AI mode.
         if (_state.mytable is null
-            || _state.mytable.state != Models.GameStateHandAndFoot.discard
+            || _state.mytable.state != Models.GameStateHandAndFoot.Running
             || _state.player_num != _state.mytable.HandNumber % 4
             || !_state.ai_mode)
         {
@@ -200,7 +200,7 @@ public class AiManager
         // remains to be discarded.
         if (_state.my_foot_go.Count == 0 && _state.my_hand_go.Count <= 1
             && _state.mytable is not null
-            && _state.mytable.state == Models.GameStateHandAndFoot.discard
+            && _state.mytable.state == Models.GameStateHandAndFoot.Running
             && _state.undo_items.Count > 0)
         {
             // A second undo runs if the first still leaves the hand empty.

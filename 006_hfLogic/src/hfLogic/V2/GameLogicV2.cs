@@ -496,7 +496,7 @@ namespace hfLogic.V2
             return _state.sort_cards(cards); 
         }
 
-        public async Task<(List<int> Cards, int GameCount)> GetCards(int need)
+        public async Task<(List<int> cards, int index)> GetCards(int need)
         {
             return await _server.GetCardsAsync(need);
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using Core.Web;
 using Core;
 using Models;
-using DbEltavan.Models;
 
 namespace hfLogic.V2
 {
@@ -228,7 +227,7 @@ namespace hfLogic.V2
                     else
                     {
                         // Any three that is not red (hearts or diamonds) counts as black here.
-                        if (mytable!.Options.HasFlag(HandAndFootGameOptions.BlackThreesShowOut))
+                        if (mytable!.Options.HasFlag(HandAndFootGameOptions.Black_3s_500_points))
                         {
                             mycardvalue = 500; // special option where a black three is a show-out bonus card 500
                         }
@@ -336,7 +335,7 @@ namespace hfLogic.V2
                 meldCardPoints += CardValuesSum(melds_go[index]);
             }
 
-            if (mytable!.Options.HasFlag(HandAndFootGameOptions.PlayWithExtraRedThrees))
+            if (mytable!.Options.HasFlag(HandAndFootGameOptions.Seven_red_3s))
             {
                 // With extra red threes, more than six of them turn the red-three value into a
                 // flat 5000. The meld count is raised by 5000 less the red-three value, and the
@@ -359,7 +358,7 @@ namespace hfLogic.V2
             {
                 them_meld_value += CardValuesSum(them_melds_go[index]);
             }
-            if (mytable.Options.HasFlag(HandAndFootGameOptions.PlayWithExtraRedThrees))
+            if (mytable.Options.HasFlag(HandAndFootGameOptions.Seven_red_3s))
             {
                 if (th.red_3_value > 600)
                 {
@@ -530,7 +529,7 @@ namespace hfLogic.V2
         {
             // normal mode: 50, 100, 150, 200...
             // alternate mode: 30, 60, 90, 120...
-            minimumMeldPoints = mytable!.Options.HasFlag(HandAndFootGameOptions.UseConstantMeldDecrement)
+            minimumMeldPoints = mytable!.Options.HasFlag(HandAndFootGameOptions.melds_30_60_90_120)
                 ? 30 + round_num * 30
                 : 50 + round_num * 50;
         }

@@ -111,7 +111,7 @@ namespace hfLogic.V2
             pileChoiceOpen = false;
             _dealtCardCount = 0;
             _nextHeckleSlot = 0;
-            Array.Clear(_heckleHeights);
+            Array.Clear(_heckleHeights, 0, _heckleHeights.Length);
             _idleTickCounter = 0;
             _idleNextTrigger = 900;
             _moonerHoldTicks = 0;
@@ -124,7 +124,7 @@ namespace hfLogic.V2
         /// <summary>Whether local input may play cards: your turn and the table in play.</summary>
         private bool CanPlayCards =>
             _state.player_num == _state.currentTurnPlayer &&
-            _state.mytable?.state == GameStateHandAndFoot.initial;
+            _state.mytable?.state == GameStateHandAndFoot.Running;
         public async Task mouse_was_clicked(Point mouse_pt)
         {
             bool canPlay = CanPlayCards;
@@ -178,7 +178,7 @@ namespace hfLogic.V2
                             break;
                         }
                         await add_to_a_meld(i);
-                        if (_state.mytable.state == GameStateHandAndFoot.round_end)
+                        if (_state.mytable.state == GameStateHandAndFoot.RoundOver)
                             break;
                         _state.total_all_points();
                         break;
@@ -302,12 +302,12 @@ namespace hfLogic.V2
                     _render.update_player_card_counts();
                     Player me = _state.player_num_to_player_table(_state.player_num);
                     if (me.foot_count == 0 && me.hand_count == 0)
-                        _state.mytable.state = GameStateHandAndFoot.round_end;
+                        _state.mytable.state = GameStateHandAndFoot.RoundOver;
                     // HandNumber counts turns, so this moves the table on to the next turn before
                     // upsyncing.
                     _state.mytable.HandNumber++;
                     _state.total_all_points();
-                    if (_state.mytable.state == GameStateHandAndFoot.round_end)
+                    if (_state.mytable.state == GameStateHandAndFoot.RoundOver)
                     {
                         // The scores are finalized before the round-over upsync so the server
                         // receives the finished tallies.
@@ -420,7 +420,7 @@ namespace hfLogic.V2
             {
                 if (_state.legal_to_go_out())
                 {
-                    _state.mytable.state = GameStateHandAndFoot.round_end;
+                    _state.mytable.state = GameStateHandAndFoot.RoundOver;
                     _state.mytable.HandNumber++;
                     FinalizeRoundOverScores();
                     await _server.UpsyncRoundOverAsync();
@@ -565,7 +565,7 @@ namespace hfLogic.V2
                 if (ddd.Item1.Count < needed)
                 {
                     // The shoe cannot cover this draw: the round is over for scoring.
-                    _state.mytable.state = GameStateHandAndFoot.round_end;
+                    _state.mytable.state = GameStateHandAndFoot.RoundOver;
                     _state.mytable.HandNumber++;
                     FinalizeRoundOverScores();
                     await _server.UpsyncRoundOverAsync();
@@ -619,7 +619,7 @@ namespace hfLogic.V2
         {
             TableHandAndFoot table = _state.mytable;
             // A table without the AllowTakeDiscardPile option never offers the pile.
-            if (table == null || !table.Options.HasFlag(HandAndFootGameOptions.AllowTakeDiscardPile))
+            if (table == null || !table.Options.HasFlag(HandAndFootGameOptions.Discard_pile_pickup))
                 return false;
             if (!CanPlayCards || _state.ai_mode)
                 return false;
@@ -1039,11 +1039,11 @@ namespace hfLogic.V2
             // Clear all melds.
             for (int r = 0; r < 12; r++) t.Team1.Team_melds[r].Clear();
             for (int r = 0; r < 12; r++) t.Team2.Team_melds[r].Clear();
-            t.state = GameStateHandAndFoot.initial;
+            t.state = GameStateHandAndFoot.Running;
             // Push the round setup, reset the cards and tell every client to move to the next round.
             await _server.UpsyncDealSetupAsync(_state.round_num == 0, _state.round_num);
             await _server.CardsResetAsync();
-            await _server.NotifyClientsAsync(EnumCallbackMessage.GAME_CHANGENEXTROUND);
+            await _server.NotifyClientsAsync(EnumCallbackMessage.DEALROUND);
         }
         public async Task DownsyncDataApply()
         {
@@ -1056,7 +1056,7 @@ namespace hfLogic.V2
             // Draw only for table.HandNumber > _lastPlayedHandNumber. A downsync carrying the turn
             // back just after an END_TURN must NOT re-trigger the draw on the previous player.
             if (_state.currentTurnPlayer == _state.player_num
-                && table.state != GameStateHandAndFoot.round_end
+                && table.state != GameStateHandAndFoot.RoundOver
                 && _state.my_hand_go.Count != 0
                 && table.HandNumber > _state._lastPlayedHandNumber)
                 await TurnDrawStart();
@@ -1099,7 +1099,7 @@ namespace hfLogic.V2
                         _state.sort_cards(_state.melds_go[i]);
                         // Rebuilt meld cards have no set position, and MeldCardsPosition places
                         // them.
-                        _render.MeldCardsPosition(i, true, _state.melds_go);
+                        _render.MeldCardsPosition(i, true, _state.melds_go, false);
                     }
                     // Fire the dancer on the transition INTO a non-wild 7+ clean meld for this player's team.
                     for (int idx = 1; idx < 12; idx++)
@@ -1151,11 +1151,11 @@ namespace hfLogic.V2
             catch (Exception ex) { _logger.Error(ex, "downsync processing failure"); }
 
             // Round-over panel.
-            if (table.state == GameStateHandAndFoot.round_end)
+            if (table.state == GameStateHandAndFoot.RoundOver)
             {
                 // Round 3 is the last of four rounds, so it gets the game-end sound instead of the
                 // hand-end one.
-                _render.QueueSound((_state.round_num == 3) ? snd.round_end : snd.hand_end);
+                _render.QueueSound((_state.round_num == 3) ? snd.gameover : snd.roundover);
                 _state.end_of_round_go.Clear();
                 _state.votes_for_next_round = 0;
                 _render.build_round_over_bitmap();
@@ -1212,7 +1212,7 @@ namespace hfLogic.V2
                 // on the network.
                 _ = proxy.StatsUpdateAsync(r);
             }
-            if (table.state != GameStateHandAndFoot.round_end && _state.player_num == _state.currentTurnPlayer)
+            if (table.state != GameStateHandAndFoot.RoundOver && _state.player_num == _state.currentTurnPlayer)
             {
                 // A turn that opens on a pile choice keeps the pulse going instead of beeping.
                 if (pileChoiceOpen)
@@ -1220,7 +1220,7 @@ namespace hfLogic.V2
                 else
                     _render.QueueSound(snd.beep);
             }
-            if (table.state != GameStateHandAndFoot.round_end)
+            if (table.state != GameStateHandAndFoot.RoundOver)
                 _state.total_all_points();
             // Show winners.
             show_winners();
@@ -1245,7 +1245,7 @@ namespace hfLogic.V2
             _state.votes_for_next_round |= (1 << pnum);
             _logger.Info($"Player {pnum} voted (votes=0b{Convert.ToString(_state.votes_for_next_round, 2).PadLeft(4, '0')})");
             // Redraw the round-over panel so the vote count is visible.
-            if (_state.mytable?.state == GameStateHandAndFoot.round_end)
+            if (_state.mytable?.state == GameStateHandAndFoot.RoundOver)
                 _render.build_round_over_bitmap();
             return Task.CompletedTask;
         }
@@ -1532,7 +1532,7 @@ namespace hfLogic.V2
         void show_winners()
         {
             // Winners are shown only once the last round, round 3, has ended.
-            if (_state.round_num != 3 || _state.mytable.state != GameStateHandAndFoot.round_end) return;
+            if (_state.round_num != 3 || _state.mytable.state != GameStateHandAndFoot.RoundOver) return;
 
             // A tie in grand totals is shown as a Team1 win.
             bool team1_won = _state.mytable.Team1.Grand_total >= _state.mytable.Team2.Grand_total;
@@ -1701,7 +1701,7 @@ namespace hfLogic.V2
             // The speech bubble is cut from a fixed region of the sheet, doubled in size, and
             // given the name plus a fixed line of text. The result goes into bitmap slot 107.
             Bitmap bmp = _render.clip_bitmap(707, 497, 212, 56);
-            bmp = _render.ScaleBitmap(bmp, 2);
+            bmp = _render.ScaleBitmap(bmp, 2, false);
             Bitmap white = _render.create_string_bmp(str, font, Color.FloralWhite, Color.Transparent, false, Color.Black);
             int x_center = (bmp.Width - white.Width) / 2;
             bmp = _render.MergeBitmaps(bmp, white, x_center, 20);
@@ -1792,7 +1792,7 @@ namespace hfLogic.V2
                 // deal the missed round from here.
                 bool handEmpty = (me.hand_cards == null || me.hand_cards.Count == 0)
                                  && (me.foot_cards == null || me.foot_cards.Count == 0);
-                if (handEmpty && table.state == GameStateHandAndFoot.initial)
+                if (handEmpty && table.state == GameStateHandAndFoot.Running)
                 {
                     _logger.Warn($"RECOVERY: RejoinGameAsync P{_state.player_num} missed deal — drawing {26} cards");
                     var ddd = await _server.DealCardsAsync(26);
@@ -1865,7 +1865,7 @@ namespace hfLogic.V2
                         };
                         _state.melds_go[i].Add(go);
                     }
-                    _render.MeldCardsPosition(i, true, _state.melds_go);
+                    _render.MeldCardsPosition(i, true, _state.melds_go, false);
                 }
                 Team opp_team = (_state.player_num == 0 || _state.player_num == 2)
                     ? table.Team2 : table.Team1;
@@ -1907,7 +1907,7 @@ namespace hfLogic.V2
                 _render.update_player_card_counts();
                 _render.set_player_names();
                 // A table rejoined at round_end still needs its scores shown.
-                if (table.state == GameStateHandAndFoot.round_end)
+                if (table.state == GameStateHandAndFoot.RoundOver)
                 {
                     _state.FireScoreChanged();
                 }
@@ -1916,7 +1916,7 @@ namespace hfLogic.V2
                 // If this client's seat holds the turn for an unfinished round, run the normal
                 // opening draw so the game resumes.
                 if (_state.currentTurnPlayer == _state.player_num
-                    && table.state == GameStateHandAndFoot.initial
+                    && table.state == GameStateHandAndFoot.Running
                     && _state.my_hand_go.Count > 0)
                 {
                     _logger.Info("RejoinGameAsync: checking the persisted turn draw before resuming");

@@ -2071,7 +2071,7 @@ namespace hfLogic.V2
         public (int startIndex, SpriteSheetLoader.SpriteSheet sheet) LoadSpriteSheet(string pngPath)
         {
             var bppath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            var fullPath = Path.Combine(bppath, pngPath);
+            var fullPath = Path.Combine(bppath, pngPath.Replace('\\', Path.DirectorySeparatorChar));
             var sheet = SpriteSheetLoader.Load(fullPath);
             int startIndex;
             lock (_lock_bitmaps)

@@ -131,9 +131,9 @@ public class ServerSyncManager
             _state.red_3_value,
             _state.meldCardPoints,
             Team1RoundScores: table.Team1.round_score,
-            Team1GrandTotals: table.Team1.Grand_total,
+            Team1GrandTotal: table.Team1.Grand_total,
             Team2RoundScores: table.Team2.round_score,
-            Team2GrandTotals: table.Team2.Grand_total
+            Team2GrandTotal: table.Team2.Grand_total
         );
 
         // Guards the per-round score index so a round number outside 0..RoundsPerGame-1 logs "n/a"
@@ -168,13 +168,13 @@ public class ServerSyncManager
     /// <summary>Upsync deal setup (new hand or new game).</summary>
     public async Task UpsyncDealSetupAsync(bool isNewGame, int newHandNumber)
     {
-        // isNextRound is always true from this method, whether or not isNewGame is set.
+        // GameStarted is always true from this method, whether or not isNewGame is set.
         var request = new Models.DTO.DealSetupRequest(
             _state.mytable.Id,
-            GameStateHandAndFoot.PlayerTurn,
+            GameStateHandAndFoot.Running,
             isNewGame,
             newHandNumber,
-            isNextRound: true
+            GameStarted: true
         );
         await _gsp.DealSetupAsync(request).ConfigureAwait(false);
     }
@@ -280,7 +280,7 @@ public class ServerSyncManager
     {
         // The sound is sent as its integer value. Several snd names share a value, for example
         // draw and discard are both 2.
-        await _gsp.NotifyClients(EnumCallbackMessage.sendsnd, _state.mytable.Id,
+        await _gsp.NotifyClients(EnumCallbackMessage.SENDINT, _state.mytable.Id,
             (int)sound, targetPlayerNum).ConfigureAwait(false);
     }
 
