@@ -212,7 +212,7 @@ public sealed class EltavanStore : IEltavanStore {
 
     async Task UpsertAsyncByExplicitPath<T>(string explicitId, string tenantId, T payload, CancellationToken ct = default) where T : ContractBase {
         tenantId ??= DefaultTenant;
-        var json = JsonSerializer.SerializeToUtf8Bytes(payload, JsonOpts);
+        var json = JsonSerializer.SerializeToUtf8Bytes<ContractBase>(payload, JsonOpts);
         await AtomicWriteAsync(ResolveExplicitPath(explicitId, tenantId!), json, ct);
     }
 
@@ -333,7 +333,7 @@ public sealed class EltavanStore : IEltavanStore {
             UserId = userId
         };
 
-        var bytes = JsonSerializer.SerializeToUtf8Bytes(doc2, JsonOpts);
+        var bytes = JsonSerializer.SerializeToUtf8Bytes<ContractBase>(doc2, JsonOpts);
 
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         var tmp = Path.Combine(Path.GetDirectoryName(path)!, $"{loginDocId}.{Guid.NewGuid():N}.tmp");
