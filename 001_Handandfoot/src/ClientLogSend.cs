@@ -103,18 +103,18 @@ namespace Hand_and_foot
                         "Thank you — that's what lets us see what happened on your screen.",
                         MessageBoxIcon.Information);
 
-                case ShipStatus.Nothing:
+                case ShipStatus.NothingToSend:
                     return (
                         "Nothing new to send — the server already has this computer's log up to now.",
                         MessageBoxIcon.Information);
 
-                case ShipStatus.NotLoggedIn:
+                case ShipStatus.NotSignedIn:
                     return (
                         "Not signed in yet, so there's nowhere to send it.\r\n\r\n" +
                         "Your log is saved on this computer. Try again once you're logged in.",
                         MessageBoxIcon.Information);
 
-                case ShipStatus.NetworkUnavailable:
+                case ShipStatus.Unreachable:
                     {
                         //---------------------------------------------------
                         // Sent half isn't a failure and shouldn't read like
@@ -130,7 +130,7 @@ namespace Hand_and_foot
                             MessageBoxIcon.Warning);
                     }
 
-                case ShipStatus.Rejected:
+                case ShipStatus.Refused:
                     return (
                         "The server wouldn't accept part of the log, so those lines were skipped.\r\n\r\n" +
                         "Everything else is still saved on this computer. Please mention this if you're reporting a problem.",

@@ -39,7 +39,7 @@ namespace Hand_and_foot
                     return PromptPlain(message);
                 }
 
-                return ui.Invoke(() =>
+                return (bool)ui.Invoke(() =>
                 {
                     var fromOwnThread = Form.ActiveForm;
                     var owner = fromOwnThread is not null && !fromOwnThread.IsDisposed ? fromOwnThread : ui;
@@ -108,7 +108,7 @@ namespace Hand_and_foot
 
             var cmdLine = new CommandLineArgs(args);
 
-            _ = Factory.Register(() =>
+            Factory.Register(() =>
             {
                 var services = new ServiceCollection();
                 // Register CommandLineArgs singleton
@@ -162,7 +162,6 @@ namespace Hand_and_foot
                 _ = services.AddTransient<fUserPasswordReset>();
                 _ = services.AddTransient<fUserPasswordChange>();
 
-                _ = services.AddTransient<game_logic>();
                 _ = services.AddSingleton<GameStateManager>();
                 _ = services.AddSingleton<RenderingManager>();
                 _ = services.AddSingleton<ServerSyncManager>();
@@ -173,8 +172,6 @@ namespace Hand_and_foot
                 return services.BuildServiceProvider();
             });
 
-            ApplicationConfiguration.Initialize();
-            Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
@@ -202,14 +199,14 @@ namespace Hand_and_foot
                     if (MessageBox.Show($"Client version {info.AssemblyVersion} does not match server version {server_version}.\r\nDownload New Game?", "Version Mismatch", MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes)
                     {
                         _ = MessageBox.Show("The game will now download the latest version.\r\nAfter downloading, the installer will automatically launch.\r\n\r\nOnce the new version is installed, Windows will ask for permission to install the update.\r\n\r\nIf you don’t see the prompt, click the flashing icon on the taskbar, or look for the secure desktop dimming.", "Download Update", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        _ = logBuffer.AddDirect($"Downloading {server_version}", LogLevel.Information, "");
+                        logBuffer.AddDirect($"Downloading {server_version}", LogLevel.Information, "");
                         var prog = new fProgress();
                         var progress = new Progress<DownloadProgress>(p =>
                         {
                             string percentText = p.Percent.HasValue ? $"{p.Percent.Value:F1}%" : "??%";
                             string speed = p.BytesPerSecond.HasValue ? p.BytesPerSecond.Value.ToTransferRate() : "";
                             prog.Update(p.BytesReceived, p.TotalBytes ?? 0, p.Percent ?? 0.0, p.BytesPerSecond ?? 0.0);
-                            _ = logBuffer.AddDirect($"{percentText}  {p.BytesReceived.ToComputerSize()}  {speed}", LogLevel.Information, "");
+                            logBuffer.AddDirect($"{percentText}  {p.BytesReceived.ToComputerSize()}  {speed}", LogLevel.Information, "");
                         });
                         var fileName = string.Empty;
                         prog.Perform = async () =>
@@ -342,7 +339,7 @@ namespace Hand_and_foot
                 fileName,
                 progress,
                 bufferSize: 128 * 1024,
-                ct: ct);
+                cancellationToken: ct);
 
             // Best-effort removal of older .msi files in the folder; locked files stay.
             try

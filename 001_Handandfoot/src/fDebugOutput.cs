@@ -721,7 +721,6 @@ public class fDebugOutput : Form
         textBox_find.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
         textBox_find.Location = new Point(651, 6);
         textBox_find.Name = "textBox_find";
-        textBox_find.PlaceholderText = "filter (Ctrl+F)";
         textBox_find.Size = new Size(229, 23);
         textBox_find.TabIndex = 7;
         textBox_find.TextChanged += textBox_find_TextChanged;

@@ -1,11 +1,10 @@
 using Core;
 using Core.Forms;
+using Core.Extensions;
 using Core.Forms.Extensions;
 using Core.Invoke;
 using Core.Web;
 using Domain;
-using Domain.Payloads;
-using LowCode.ToolBoxs;
 using Models;
 using Models.Contracts;
 using Models.DTO;
@@ -131,7 +130,7 @@ namespace Hand_and_foot
             // The subscription is made before base.OnLoad raises Load, which runs the first
             // GameListLoad. This way a lobby change that arrives during that first load still
             // triggers a reload.
-            CallbackLobbyChangedDisp = gsp.NotifyCallbackAdd(EnumCallbackMessage.CallbackLobbyChanged, LobbyChangedCallback);
+            CallbackLobbyChangedDisp = gsp.NotifyCallbackAdd(EnumCallbackMessage.LOBBYCHANGED, LobbyChangedCallback);
             base.OnLoad(e);
             // Setting TopMost on and then off brings the window to the front once without leaving
             // it pinned above other windows.
@@ -346,7 +345,7 @@ namespace Hand_and_foot
             if (DialogResult == DialogResult.OK && SeatAssignments.Seat == 1)
             {
                 await gsp.TableMetaUpdateAsync(new TableMetaUpdateRequest(mytable.Id, false, SeatAssignments.Seats.ToArray()));
-                await gsp.NotifyClients(EnumCallbackMessage.CallbackLobbyChanged);
+                await gsp.NotifyClients(EnumCallbackMessage.LOBBYCHANGED, null);
             }
         }
 
@@ -444,7 +443,7 @@ namespace Hand_and_foot
                 var meta = await gsp.TableCreateAsync(new TableCreateRequest(ftc.TableName, Factory.Resolve<DemiGod>().DisplayName, ftc.Options, GameKind.HandAndFoot, 0));
 
                 await get_table(meta.TableRef.Id);
-                await gsp.NotifyClients(EnumCallbackMessage.CallbackLobbyChanged);
+                await gsp.NotifyClients(EnumCallbackMessage.LOBBYCHANGED, null);
                 await TableOpen(); // Modal!
             }
         }
@@ -472,7 +471,7 @@ namespace Hand_and_foot
                         }
                     }
                     // Other lobbies are notified once after all deletions, not once per table.
-                    await gsp.NotifyClients(EnumCallbackMessage.CallbackLobbyChanged);
+                    await gsp.NotifyClients(EnumCallbackMessage.LOBBYCHANGED, null);
                 }
             }
             catch (Exception ex)

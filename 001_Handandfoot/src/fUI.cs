@@ -111,7 +111,7 @@ namespace Hand_and_foot
             await gsp.NotifyGroupsAdd(glogic.mytable.Id);
             try
             {
-                CallbackDispGameReady = gsp.NotifyCallbackAdd(EnumCallbackMessage.GAME_READY, () =>
+                CallbackDispGameReady = gsp.NotifyCallbackAdd(EnumCallbackMessage.GAMEREADY, () =>
                 {
                     _logger.Debug("Game Ready callback in fUI called");
                     BeginInvoke(new Action(async () =>
@@ -153,7 +153,7 @@ namespace Hand_and_foot
                     }));
                 });
 
-                CallbackDispPlayerClick = gsp.NotifyCallbackAdd<int>(EnumCallbackMessage.PLAYERCLICK, NUM =>
+                CallbackDispPlayerClick = gsp.NotifyCallbackAdd<int>(EnumCallbackMessage.PLAYER_CLICK, NUM =>
                 {
                     // PLAYERCLICK, SOUND and PLAYER_REJOIN use a blocking Invoke, which holds the
                     // SignalR callback thread until the UI has handled the event. The other
@@ -164,7 +164,7 @@ namespace Hand_and_foot
                     }));
                 });
 
-                CallbackDispChat = gsp.NotifyCallbackAdd<string, string, bool>(EnumCallbackMessage.CHAT_MESSAGE, (NAME, MSG, FROMBOT) =>
+                CallbackDispChat = gsp.NotifyCallbackAdd<string, string, bool>(EnumCallbackMessage.CHAT, (NAME, MSG, FROMBOT) =>
                 {
                     BeginInvoke(new Action(async () =>
                     {
@@ -175,7 +175,7 @@ namespace Hand_and_foot
                     }));
                 });
 
-                CallbackDispSound = gsp.NotifyCallbackAdd<int, int>(EnumCallbackMessage.SOUND, (NUM, NUM2) =>
+                CallbackDispSound = gsp.NotifyCallbackAdd<int, int>(EnumCallbackMessage.SENDINT, (NUM, NUM2) =>
                 {
                     Invoke(new Action(() =>
                     {
@@ -183,7 +183,7 @@ namespace Hand_and_foot
                     }));
                 });
 
-                CallbackDispVoteRound = gsp.NotifyCallbackAdd<int>(EnumCallbackMessage.VOTE_ROUND, (PNUM) =>
+                CallbackDispVoteRound = gsp.NotifyCallbackAdd<int>(EnumCallbackMessage.VOTEROUND, (PNUM) =>
                 {
                     BeginInvoke(new Action(async () =>
                     {
@@ -265,9 +265,9 @@ namespace Hand_and_foot
                     glogic.dianostic_mode = settings.Get<bool>("DiagnosticMode", false);
                     // The rule checkboxes have AutoCheck off; they only mirror the table options
                     // and cannot be changed by the user.
-                    if (mytable.Options.HasFlag(HandAndFootGameOptions.RedTrug)) { checkBox_red_3.Checked = true; }
-                    if (mytable.Options.HasFlag(HandAndFootGameOptions.OpenScoring)) { checkBox_open_meld.Checked = true; }
-                    if (mytable.Options.HasFlag(HandAndFootGameOptions.Black3iii)) { checkBox_black3.Checked = true; }
+                    if (mytable.Options.HasFlag(HandAndFootGameOptions.Seven_red_3s)) { checkBox_red_3.Checked = true; }
+                    if (mytable.Options.HasFlag(HandAndFootGameOptions.melds_30_60_90_120)) { checkBox_open_meld.Checked = true; }
+                    if (mytable.Options.HasFlag(HandAndFootGameOptions.Black_3s_500_points)) { checkBox_black3.Checked = true; }
 
                     checkBox1.Checked = glogic.ai_mode;
                 }
@@ -277,9 +277,9 @@ namespace Hand_and_foot
                 }
         }));
             // Rejoin fast-path: if the server already has a started game for us (state
-            // PlayerReady or Dealing and deck still populated), skip the ready/subscribe
+            // Running and deck still populated), skip the ready/subscribe
             // handshake, the 5s wait and the refetch, and rebuild through the rejoin path.
-            if ((mytable.state == GameStateHandAndFoot.PlayerReady || mytable.state == GameStateHandAndFoot.Dealing) && mytable.GameStarted && (mytable.the_deck?.Count ?? 0) > 0)
+            if ((mytable.state == GameStateHandAndFoot.Running) && mytable.GameStarted && (mytable.the_deck?.Count ?? 0) > 0)
             {
                 // The state and deck count logged here are the values that satisfied the rejoin
                 // test above.
@@ -294,7 +294,7 @@ namespace Hand_and_foot
                 mytable = await gsp.TableReadyAsync(mytable.Id);
                 _logger.Debug($"Ready to go with {mytable.PlayersReady}");
 
-                if (mytable.Options.Has(HandAndFootGameOptions.Reconnect))
+                if (mytable.Options.Has(HandAndFootGameOptions.Enhanced))
                 {
                     // Reconnect path: the server records the subscription and starts
                     // the game itself, so no NotifyClients here.
@@ -306,7 +306,7 @@ namespace Hand_and_foot
                 else if (mytable.PlayersReady >= 4)
                 {
                     _logger.Info($"Notifying players to play by #{glogic.player_num}");
-                    await gsp.NotifyClients(EnumCallbackMessage.GAME_READY, mytable.Id);
+                    await gsp.NotifyClients(EnumCallbackMessage.GAMEREADY, mytable.Id);
                 }
 
                 // Recovery backstop: 5s after join, if the table is still in PlayerReady
@@ -330,7 +330,7 @@ namespace Hand_and_foot
                         // The table is fetched again after the wait so the recovery test uses
                         // current server state.
                         mytable = await gsp.TableGetAsync(mytable.Id);
-                        if (mytable.state == GameStateHandAndFoot.PlayerReady && mytable.GameStarted)
+                        if (mytable.state == GameStateHandAndFoot.Running && mytable.GameStarted)
                         {
                             // Recovery runs only when the deck has cards, our hand is empty, and
                             // this round has not already been rebuilt. The last condition keeps
@@ -387,9 +387,9 @@ namespace Hand_and_foot
                 canvasy = monitorHeight;
             }
             Size = new Size(canvasx, canvasy);
-            // The Reconnect table option decides which logic runs: GameLogicV2 when it is set,
-            // game_logic otherwise. fUI_Load uses the same flag to choose the subscribe path.
-            glogic = (mytable.Options.Has( HandAndFootGameOptions.Reconnect))? Factory.Resolve<GameLogicV2>() : Factory.Resolve<game_logic>();
+            // GameLogicV2 runs every table. fUI_Load uses the Enhanced table option to choose the
+            // subscribe path.
+            glogic = Factory.Resolve<GameLogicV2>();
 
             glogic.Message += Glogic_MessageHandler;
             glogic.Error += Glogic_ErrorHandler;
@@ -773,7 +773,7 @@ namespace Hand_and_foot
                         {
                             try
                             {
-                       d2dbmp = this.Invoke(() => d2dbmp = Convert_bmp_to_D2DBitmap(canvas.Device, glogic.bitmap_list[index]));
+                       d2dbmp = (unvell.D2DLib.D2DBitmap)this.Invoke(() => d2dbmp = Convert_bmp_to_D2DBitmap(canvas.Device, glogic.bitmap_list[index]));
                                 break;
 
                             }
@@ -962,7 +962,7 @@ namespace Hand_and_foot
                 AsyncLock.Releaser rl = default;
                 // If the game logic holds RenderLock, this frame's bitmap swap and draw are
                 // skipped instead of blocking the UI thread.
-                if (glogic.RenderLock.TryLock(ref rl))
+                if (glogic.RenderLock.TryLock(out rl))
                 {
                     using (rl)
                     {
@@ -1479,7 +1479,7 @@ namespace Hand_and_foot
         private void button_heckle_Click(object sender, EventArgs e)
         {
             var name = glogic.player_num_to_player_table(glogic.player_num).DisplayName;
-            gsp.NotifyClients(EnumCallbackMessage.CHAT_MESSAGE, mytable.Id, name, textBox_heckle.Text, false);
+            gsp.NotifyClients(EnumCallbackMessage.CHAT, mytable.Id, name, textBox_heckle.Text, false);
         }
 
         private void textBox_heckle_KeyDown(object sender, KeyEventArgs e)
