@@ -31,7 +31,7 @@ namespace Hand_and_foot
                     continue;
 
                 float w = bmp.Width * go.scale, h = bmp.Height * go.scale;
-                var (ax, ay) = Anchor(go.justify, w, h);
+                var (ax, ay) = AnchorFor(go.justify, w, h);
                 var dest = new RectangleF((go.xpos - ax) * Draw_scale, (go.ypos - ay) * Draw_scale, w * Draw_scale, h * Draw_scale);
                 if (go.angle != 0f)
                 {
@@ -49,7 +49,7 @@ namespace Hand_and_foot
         }
 
         // The point of the scaled image that (xpos, ypos) marks, as GO.HitTest reads justify.
-        private static (float x, float y) Anchor(GoJustify justify, float w, float h) => justify switch
+        private static (float x, float y) AnchorFor(GoJustify justify, float w, float h) => justify switch
         {
             GoJustify.TopLeft => (0f, 0f),
             GoJustify.TopMiddle => (w / 2f, 0f),

@@ -74,7 +74,7 @@ namespace Core.Web
          try
          {
             ConfigLayersContract? layers = await _http.GetFromJsonAsync<ConfigLayersContract>(
-               "Config/Raw", _jsonOpts, ct);
+               "Config/Raw", _jsonOpts, ct).ConfigureAwait(false);
             if (layers is null)
             {
                return;
@@ -124,7 +124,7 @@ namespace Core.Web
                try
                {
                   HttpResponseMessage response = await _http.PostAsJsonAsync(
-                     "Config/" + Uri.EscapeDataString(kv.Key), overrides, _jsonOpts, ct);
+                     "Config/" + Uri.EscapeDataString(kv.Key), overrides, _jsonOpts, ct).ConfigureAwait(false);
 
                   // Flags are cleared only on a success status, so a rejected or failed section
                   // stays dirty and is posted again on the next flush.
@@ -152,7 +152,7 @@ namespace Core.Web
                try
                {
                   HttpResponseMessage response = await _http.PostAsJsonAsync(
-                     "Config/System/" + Uri.EscapeDataString(kv.Key), values, _jsonOpts, ct);
+                     "Config/System/" + Uri.EscapeDataString(kv.Key), values, _jsonOpts, ct).ConfigureAwait(false);
 
                   if (response.IsSuccessStatusCode)
                   {
