@@ -36,6 +36,13 @@ namespace Hand_and_foot
         public IGameLogic glogic;
         public static int canvasx = 2560;
         public static int canvasy = 1440;
+        /// <summary>
+        /// The window's DPI, read from its Graphics (Mono's Windows Forms has no Control.DeviceDpi).
+        /// </summary>
+        private new int DeviceDpi
+        {
+            get { using (var g = CreateGraphics()) return (int)g.DpiX; }
+        }
         public float gscale = 1;
 
         private static readonly AssemblyInfoReader AssemblyInfo = AssemblyInfoReader.ForExecutingAssembly();
