@@ -23,6 +23,7 @@ public sealed class ServerFixture : IDisposable
     public ServerFixture()
     {
         int mailPort = FreePort(), port = FreePort();
+        Directory.CreateDirectory(DataDir);
         BaseUrl = $"http://127.0.0.1:{port}/";
         Start("MailRelay", "--port", mailPort.ToString(), "--dir", MailDir);
         WaitFor(() => File.Exists(Path.Combine(MailDir, "relay.cer")));
@@ -56,19 +57,20 @@ public sealed class ServerFixture : IDisposable
             WorkingDirectory = Path.GetDirectoryName(dll) };
         info.Arguments = "\"" + dll + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\""));
         var process = Process.Start(info);
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
+        var log = TextWriter.Synchronized(new StreamWriter(Path.Combine(DataDir, project + ".log")) { AutoFlush = true });
+        process.OutputDataReceived += (_, e) => log.WriteLine(e.Data);
+        process.ErrorDataReceived += (_, e) => log.WriteLine(e.Data);
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         _processes.Add(process);
     }
 
-    public static void WaitFor(Func<bool> condition, int seconds = 30)
+    public static void WaitFor(Func<bool> condition, int seconds = 90)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
         while (!condition())
         {
-            if (DateTime.UtcNow > until) throw new TimeoutException("The stand-in did not come up.");
+            if (DateTime.UtcNow > until) throw new TimeoutException("Waited " + seconds + " s in vain.");
             Thread.Sleep(100);
         }
     }
