@@ -227,4 +227,31 @@ public sealed class LibraryTests : IDisposable
         ((Action<int>)(_ => throw new InvalidOperationException())).WrapError(ex => caught = ex)(1);
         Assert.IsType<InvalidOperationException>(caught);
     }
+
+    [Fact]
+    public async Task PathsFilesAndScopes()
+    {
+        string sep = Path.DirectorySeparatorChar.ToString();
+        Assert.Equal("d" + sep + "foo.png", Core.IO.PathEx.ChangeExtension("d" + sep + "foo.jpg", "png"));
+        Assert.Equal("d" + sep + "foo_THUMB.jpg", Core.IO.PathEx.AppendFileName("d" + sep + "foo.jpg", "_THUMB"));
+        Assert.Equal("a" + sep + "b", Core.IO.PathEx.ParentFolder("a" + sep + "b" + sep + "c" + sep));
+        Assert.Equal("atxt", Core.IO.PathEx.FileNameFix(" a.txt* "));
+
+        string file = Path.Combine(_dir, "x", "f.txt");
+        Core.IO.PathEx.ValidateAndCreate(file);
+        File.WriteAllText(file, "hello");
+        Assert.Equal((5L, "hello"), (Core.IO.FileEx.Size(file), Core.IO.FileEx.ReadTextFile(file)));
+        Assert.Null(Core.IO.FileEx.ReadTextFile(file + ".missing"));
+        string fresh = Path.Combine(_dir, "new");
+        Assert.Equal(fresh, Core.IO.NewPathEx.Verify(fresh));
+        Assert.Throws<IOException>(() => Core.IO.NewPathEx.Verify(fresh));
+
+        Assert.Equal(typeof(Factory).Assembly.GetName().Version, AssemblyInfoReader.For(typeof(Factory).Assembly).AssemblyVersion);
+
+        int ends = 0;
+        var scope = await UsingAsync.Create(() => { ends++; return default; });
+        await scope.DisposeAsync();
+        await scope.DisposeAsync();
+        Assert.Equal(1, ends);
+    }
 }
