@@ -30,6 +30,19 @@ public sealed class LibraryTests : IDisposable
     public sealed class Untagged : ContractBase, IDiscriminated<Untagged> { }
 
     [Fact]
+    public async Task Eltavan_UpsertGetRoundTrip()
+    {
+        var store = new EltavanStore(_dir);
+        var user = new UserContract(Guid.NewGuid()) { DisplayName = "Ann", Email = "ann@x", TenantId = "t1" };
+        await store.UpsertAsync(user);
+
+        var back = await store.GetAsync<UserContract>(user.Id, "t1");
+        Assert.Equal(("Ann", "ann@x", "User"), (back.DisplayName, back.Email, back.Type));
+        Assert.IsType<UserContract>(await store.GetAsync(user.Id, "t1"));
+        Assert.Null(await store.GetAsync<UserContract>(user.Id, "t2"));
+    }
+
+    [Fact]
     public async Task Eltavan_LoginIndex_RegisterRenameAndDelete()
     {
         var store = new EltavanStore(_dir, "t1");
