@@ -18,6 +18,11 @@ public class ModelsTests
             (hf.PlayerForSeat(0), hf.PlayerForSeat(1), hf.PlayerForSeat(2), hf.PlayerForSeat(3)));
         Assert.Equal(2, hf.Turn);
         Assert.Null(hf.PlayerForSeat(4));
+        hf.state = GameStateHandAndFoot.Running;
+        hf.CardPlay = new TableCardPlay { HandNumber = 6, PlayerNum = 2, Undo = { new TableCardPlaySnapshot() } };
+        Assert.True(hf.CardUndoAvailable);
+        hf.CardPlay.PlayerNum = 1;
+        Assert.False(hf.CardUndoAvailable);
         string json = JsonSerializer.Serialize<TableBase>(hf);
         Assert.StartsWith("{\"$type\":\"TableHandAndFoot\"", json);
         Assert.IsType<TableHandAndFoot>(JsonSerializer.Deserialize<TableBase>(json));
