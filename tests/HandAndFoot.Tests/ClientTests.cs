@@ -1,10 +1,6 @@
 using Core;
 using Core.Web;
-using Domain;
 using Hand_and_foot;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Models;
 using Models.DTO;
 using System.Windows.Forms;
@@ -19,32 +15,6 @@ public class ClientTests
     private readonly ServerFixture _server;
 
     public ClientTests(ServerFixture server) => _server = server;
-
-    /// <summary>Registers the client's services as Program.Main does, pointed at the stand-in.</summary>
-    private static void Register(string baseUrl)
-    {
-        Factory.Register(() =>
-        {
-            var services = new ServiceCollection();
-            services.AddSingleton(new CommandLineArgs(new[] { "-noWarmup" }));
-            services.AddSingleton<GameServiceProxy>();
-            services.AddSingleton<ConfigProvider>();
-            services.AddSingleton<IConfigProvider>(sp => sp.GetRequiredService<ConfigProvider>());
-            services.AddSingleton(_ => (IConfigurationRoot)new ConfigurationBuilder()
-                .AddJsonFile(Path.Combine(ServerFixture.Root, "001_Handandfoot", "appsettings.json"))
-                .AddInMemoryCollection(new Dictionary<string, string> { ["GameServiceProxy:BaseUrl"] = baseUrl })
-                .Build());
-            services.AddSingleton<DemiGod>();
-            services.AddSingleton<Settings>(_ => hfLogic.HandAndFootSettings.Load("test " + Guid.NewGuid().ToString("N")));
-            services.AddSingleton(new GameLoggerProvider());
-            services.AddLogging(builder => builder.ClearProviders());
-            services.AddTransient<fLobby>();
-            services.AddTransient<fUserLogin>();
-            services.AddTransient<fUserRegister>();
-            services.AddTransient<fUserPasswordReset>();
-            return services.BuildServiceProvider();
-        });
-    }
 
     private static T Control<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
@@ -68,7 +38,7 @@ public class ClientTests
 
     private static void LoginForm() => EntryDomain.Result(() =>
     {
-        Register(EntryDomain.Args[0]);
+        TestServices.Ensure(EntryDomain.Args[0]);
         var login = Factory.Resolve<fUserLogin>();
         string shown = null;
         var result = ShowDialog(login, () =>
@@ -102,7 +72,7 @@ public class ClientTests
 
     private static void LobbyList() => EntryDomain.Result(() =>
     {
-        Register(EntryDomain.Args[0]);
+        TestServices.Ensure(EntryDomain.Args[0]);
         var gsp = Factory.Resolve<GameServiceProxy>();
         Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
         var lobby = Factory.Resolve<fLobby>();

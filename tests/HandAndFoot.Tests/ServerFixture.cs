@@ -33,9 +33,11 @@ public sealed class ServerFixture : IDisposable
     }
 
     /// <summary>The configuration Program.cs reads, with the server address of this run.</summary>
-    public IConfigurationRoot Configuration() => new ConfigurationBuilder()
+    public IConfigurationRoot Configuration() => ConfigurationFor(BaseUrl);
+
+    public static IConfigurationRoot ConfigurationFor(string baseUrl) => new ConfigurationBuilder()
         .AddJsonFile(Path.Combine(Root, "001_Handandfoot", "appsettings.json"), optional: false)
-        .AddInMemoryCollection(new Dictionary<string, string> { ["GameServiceProxy:BaseUrl"] = BaseUrl })
+        .AddInMemoryCollection(new Dictionary<string, string> { ["GameServiceProxy:BaseUrl"] = baseUrl })
         .Build();
 
     public GameServiceProxy Proxy() => new(Configuration(), NullLogger<GameServiceProxy>.Instance);

@@ -1,5 +1,7 @@
 using Core;
 using Core.Web;
+using Domain;
+using Hand_and_foot;
 using hfLogic.V2;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -8,8 +10,8 @@ using Microsoft.Extensions.Logging;
 namespace HandAndFoot.Tests;
 
 /// <summary>
-/// Registers the program's services in Core.Factory once per test run, as 001 Program.cs does
-/// (the forms aside).
+/// Registers the program's services in Core.Factory once per app domain, as 001 Program.cs does
+/// (the forms the tests open, the game logic), pointed at baseUrl.
 /// </summary>
 public static class TestServices
 {
@@ -23,12 +25,13 @@ public static class TestServices
             Factory.Register(() =>
             {
                 var services = new ServiceCollection();
-                services.AddSingleton(new CommandLineArgs(new string[0]));
+                services.AddSingleton(new CommandLineArgs(new[] { "-noWarmup" }));
                 services.AddSingleton<GameServiceProxy>();
                 services.AddSingleton<ConfigProvider>();
-                services.AddSingleton(_ => (IConfigurationRoot)new ConfigurationBuilder()
-                    .AddInMemoryCollection(new Dictionary<string, string> { ["GameServiceProxy:BaseUrl"] = baseUrl })
-                    .Build());
+                services.AddSingleton<IConfigProvider>(sp => sp.GetRequiredService<ConfigProvider>());
+                services.AddSingleton(_ => ServerFixture.ConfigurationFor(baseUrl));
+                services.AddSingleton<DemiGod>();
+                services.AddSingleton<Settings>(_ => hfLogic.HandAndFootSettings.Load("test " + Guid.NewGuid().ToString("N")));
                 var gameLoggerProvider = new GameLoggerProvider();
                 services.AddSingleton(gameLoggerProvider);
                 services.AddLogging(builder =>
@@ -37,6 +40,10 @@ public static class TestServices
                     builder.AddProvider(gameLoggerProvider);
                     builder.SetMinimumLevel(LogLevel.Debug);
                 });
+                services.AddTransient<fLobby>();
+                services.AddTransient<fUserLogin>();
+                services.AddTransient<fUserRegister>();
+                services.AddTransient<fUserPasswordReset>();
                 services.AddSingleton<GameStateManager>();
                 services.AddSingleton<RenderingManager>();
                 services.AddSingleton<ServerSyncManager>();
