@@ -68,6 +68,14 @@ public sealed class Tables
             return _tables.TryGetValue(tableId, out var t) ? f(t) : Results.NotFound();
     }
 
+    /// <summary>Call, then tell every lobby that the table list changed.</summary>
+    private IResult LobbyCall(Guid tableId, Func<TableHandAndFoot, IResult> f)
+    {
+        var result = Call(tableId, f);
+        LobbyChanged();
+        return result;
+    }
+
     public TableMeta Create(TableCreateRequest req)
     {
         var table = new TableHandAndFoot { Name = req.tableName, Options = req.options };
@@ -105,7 +113,7 @@ public sealed class Tables
 
     public IResult Sit(TableSitRequest req)
     {
-        var result = Call(req.Id, t =>
+        return LobbyCall(req.Id, t =>
         {
             var player = t.PlayerForSeat(req.SeatNumber);
             if (player == null) return Results.BadRequest("No such seat.");
@@ -115,8 +123,6 @@ public sealed class Tables
             _leftMask.Remove(t.Id);
             return Results.Ok(t);
         });
-        LobbyChanged();
-        return result;
     }
 
     public IResult Ready(Guid tableId, Guid userId) => Call(tableId, t =>
@@ -129,39 +135,33 @@ public sealed class Tables
 
     public IResult MetaUpdate(TableMetaUpdateRequest req)
     {
-        var result = Call(req.Id, t =>
+        return LobbyCall(req.Id, t =>
         {
             var meta = _metas[t.Id];
             if (req.IsJoinable.HasValue) meta.IsJoinable = t.IsJoinable = req.IsJoinable.Value;
             if (req.PlayerNames != null) meta.PlayerNames = req.PlayerNames;
             return Results.Ok();
         });
-        LobbyChanged();
-        return result;
     }
 
     public IResult Upsert(TableBase table)
     {
         if (table is not TableHandAndFoot hf) return Results.BadRequest("Only Hand and Foot tables are kept here.");
-        var result = Call(hf.Id, _ =>
+        return LobbyCall(hf.Id, _ =>
         {
             _tables[hf.Id] = hf;
             return Results.Ok();
         });
-        LobbyChanged();
-        return result;
     }
 
     public IResult Delete(Guid tableId)
     {
-        var result = Call(tableId, t =>
+        return LobbyCall(tableId, t =>
         {
             _tables.Remove(t.Id);
             _metas.Remove(t.Id);
             return Results.Ok();
         });
-        LobbyChanged();
-        return result;
     }
 
     public IResult Leave(Guid tableId, int seat) => Call(tableId, t =>
