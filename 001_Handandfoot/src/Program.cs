@@ -23,6 +23,9 @@ namespace Hand_and_foot
         /// </summary>
         private static bool RetryPromptShow(string message)
         {
+            // Under Mono a message box is a Form and leaves a WinForms context on the calling
+            // (pool) thread; later awaits there would post to a queue nobody pumps.
+            var context = SynchronizationContext.Current;
             try
             {
                 var active = Form.ActiveForm;
@@ -49,6 +52,10 @@ namespace Hand_and_foot
             catch
             {
                 return PromptPlain(message);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
             }
         }
 
@@ -188,6 +195,10 @@ namespace Hand_and_foot
                 var spool = Factory.Resolve<ClientLogSpool>();
                 spool.Connect(loggerProvider);
 
+                // Mono's WinForms posts every UI continuation through one control, made on the
+                // thread that first creates a WinForms context: make that the UI thread, before a
+                // retry prompt can come up on a pool thread.
+                _ = new WindowsFormsSynchronizationContext();
                 GameServiceProxy.Retry.ShouldRetry = ex =>
                     RetryPromptShow($"Error connecting to game server!\r\n\r\n{ex.Message}\r\n\r\nDo you want to retry?");
 
