@@ -1,5 +1,8 @@
 using Core;
 using Core.Web;
+using Domain;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging.Abstractions;
 using Hand_and_foot;
 using Models;
 using Models.DTO;
@@ -61,32 +64,212 @@ public class ClientTests
         return result + " " + login.DisplayName;
     });
 
-    [Fact]
-    public async Task Lobby_RefreshListsACreatedTable()
+    /// <summary>Runs act on the UI thread every 200 ms until it returns true (then closes the form) or 30 s pass.</summary>
+    private static void Poll(Form form, Func<bool> act)
     {
-        var (gsp, email) = await _server.SignedInAsync("Max");
-        string name = "Lobby table " + Guid.NewGuid().ToString("N").Substring(0, 6);
-        await gsp.TableCreateAsync(new TableCreateRequest(name, "Max", HandAndFootGameOptions.None));
-        Assert.Equal("listed", EntryDomain.Run(LobbyList, _server.BaseUrl, email, name));
+        var poll = new System.Windows.Forms.Timer { Interval = 200 };
+        poll.Tick += (_, _) => { if (act()) { poll.Stop(); form.Close(); } };
+        poll.Start();
     }
 
-    private static void LobbyList() => EntryDomain.Result(() =>
+    [Fact]
+    public async Task Lobby_LiveRefreshSortAndDelete()
+    {
+        var (_, email) = await _server.SignedInAsync("Max");
+        var (other, _) = await _server.SignedInAsync("Ola");
+        string tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+        var domain = Task.Run(() => EntryDomain.Run(LobbyLive, _server.BaseUrl, email, tag));
+        // Another client creates two tables and tells every lobby.
+        await Task.Delay(8000);
+        await other.TableCreateAsync(new TableCreateRequest("A " + tag, "Ola", HandAndFootGameOptions.None));
+        await other.TableCreateAsync(new TableCreateRequest("B " + tag, "Ola", HandAndFootGameOptions.None));
+        await other.NotifyClients(EnumCallbackMessage.LOBBYCHANGED, null);
+        Assert.Equal("B " + tag + ",A " + tag, await domain);
+        var left = (await other.TablesGetAsync()).Metas.Where(m => m.Name.EndsWith(tag)).Select(m => m.Name);
+        Assert.Equal(new[] { "A " + tag }, left);
+    }
+
+    private static void LobbyLive() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        string tag = EntryDomain.Args[2];
+        Assert.True(Factory.Resolve<GameServiceProxy>().TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var lobby = Factory.Resolve<fLobby>();
+        var list = Control<ListView>(lobby, "listView1");
+        string order = null;
+        ShowDialog(lobby, () => Poll(lobby, () =>
+        {
+            var mine = list.Items.Cast<ListViewItem>().Where(i => i.Text.EndsWith(tag)).ToList();
+            if (order != null) return mine.Count == 1;
+            if (mine.Count < 2) return false;
+            // Name column twice: descending. Then delete B; the lobby's own notice reloads the list.
+            var sort = typeof(fLobby).GetMethod("listView1_ColumnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            sort.Invoke(lobby, new object[] { list, new ColumnClickEventArgs(0) });
+            sort.Invoke(lobby, new object[] { list, new ColumnClickEventArgs(0) });
+            order = string.Join(",", list.Items.Cast<ListViewItem>().Where(i => i.Text.EndsWith(tag)).Select(i => i.Text));
+            list.SelectedItems.Clear();
+            mine.First(i => i.Text == "B " + tag).Selected = true;
+            Control<ToolStrip>(lobby, "toolStrip1").Items["tsbDelete"].PerformClick();
+            return false;
+        }));
+        return order;
+    });
+
+    [Fact]
+    public void TableCreate_NeedsANameAndKeepsTheOptions()
+    {
+        Assert.Equal("Give the table a name. OK Discard_pile_pickup", EntryDomain.Run(TableCreate));
+    }
+
+    private static void TableCreate() => EntryDomain.Result(() =>
+    {
+        var create = new fTableCreate();
+        string status = null;
+        var result = ShowDialog(create, () =>
+        {
+            Control<Button>(create, "button_create").PerformClick();
+            status = Control<Label>(create, "label_status").Text;
+            Control<TextBox>(create, "textBox_name").Text = "Friday";
+            Control<CheckBox>(create, "checkBox_pile").Checked = true;
+            Control<Button>(create, "button_create").PerformClick();
+        });
+        return $"{status} {result} {create.Options}";
+    });
+
+    [Fact]
+    public async Task Register_RefusesATakenEmail()
+    {
+        var (_, email) = await _server.SignedInAsync("Pia");
+        Assert.Equal("That e-mail is already registered.", EntryDomain.Run(RegisterTaken, _server.BaseUrl, email));
+    }
+
+    private static void RegisterTaken() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var register = Factory.Resolve<fUserRegister>();
+        string status = null;
+        ShowDialog(register, () =>
+        {
+            Control<TextBox>(register, "textBox_email").Text = EntryDomain.Args[1];
+            Control<TextBox>(register, "textBox_displayName").Text = "Pia 2";
+            Control<TextBox>(register, "textBox_password").Text = Control<TextBox>(register, "textBox_confirm").Text = "pw";
+            Control<Button>(register, "button_register").PerformClick();
+            Poll(register, () => (status = Control<Label>(register, "label_status").Text).Length > 0);
+        });
+        return status;
+    });
+
+    [Fact]
+    public async Task PasswordChange_RefusesAWrongCurrentPassword_ThenChanges()
+    {
+        var (_, email) = await _server.SignedInAsync("Rex");
+        Assert.Equal("The current password is wrong.", EntryDomain.Run(PasswordChange, _server.BaseUrl, email));
+        Assert.True(await _server.Proxy().TokenCreateAsync(email, "secret2"));
+    }
+
+    private static void PasswordChange() => EntryDomain.Result(() =>
     {
         TestServices.Ensure(EntryDomain.Args[0]);
         var gsp = Factory.Resolve<GameServiceProxy>();
         Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var change = new fUserPasswordChange(gsp) { UserName = EntryDomain.Args[1] };
+        string status = null;
+        // The confirmation box the change shows is closed by the same poll.
+        ShowDialog(change, () =>
+        {
+            Control<TextBox>(change, "textBox_current").Text = "wrong";
+            Control<TextBox>(change, "textBox_password").Text = Control<TextBox>(change, "textBox_confirm").Text = "secret2";
+            Control<Button>(change, "button_change").PerformClick();
+            Poll(change, () =>
+            {
+                if (status == null && Control<Label>(change, "label_status").Text.Length > 0)
+                {
+                    status = Control<Label>(change, "label_status").Text;
+                    Control<TextBox>(change, "textBox_current").Text = "secret1";
+                    Control<Button>(change, "button_change").PerformClick();
+                }
+                Application.OpenForms.Cast<Form>().Where(f => f is not fUserPasswordChange).ToList().ForEach(f => f.Close());
+                return change.DialogResult == DialogResult.OK;
+            });
+        });
+        return status;
+    });
+
+    [Fact]
+    public async Task ProfileEdit_RenamesThePlayerInTheLobbyTitle()
+    {
+        var (_, email) = await _server.SignedInAsync("Sam");
+        Assert.EndsWith("- Samuel @ " + new Uri(_server.BaseUrl).Authority, EntryDomain.Run(ProfileEdit, _server.BaseUrl, email));
+        var gsp = _server.Proxy();
+        Assert.True(await gsp.TokenCreateAsync(email, "secret1"));
+        Assert.Equal("Samuel", (await gsp.UserGetCurrentAsync()).DisplayName);
+    }
+
+    private static void ProfileEdit() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var gsp = Factory.Resolve<GameServiceProxy>();
+        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var me = gsp.UserGetCurrentAsync().GetAwaiter().GetResult();
+        var god = Factory.Resolve<DemiGod>();
+        (god.UserId, god.EMail, god.DisplayName) = (me.Id, EntryDomain.Args[1], "Sam");
         var lobby = Factory.Resolve<fLobby>();
-        bool listed = false;
         ShowDialog(lobby, () =>
         {
-            var poll = new System.Windows.Forms.Timer { Interval = 200 };
-            poll.Tick += (_, _) =>
+            // The lobby's Profile button opens fUserEdit modally; the poll fills and saves it.
+            Poll(lobby, () =>
             {
-                listed = Control<ListView>(lobby, "listView1").Items.Cast<ListViewItem>().Any(i => i.Text == EntryDomain.Args[2]);
-                if (listed) { poll.Stop(); lobby.Close(); }
-            };
-            poll.Start();
+                var edit = Application.OpenForms.OfType<fUserEdit>().SingleOrDefault();
+                if (edit != null && edit.DisplayName != "Samuel")
+                {
+                    Control<TextBox>(edit, "textBox_displayName").Text = "Samuel";
+                    Control<Button>(edit, "button_save").PerformClick();
+                }
+                return lobby.Text.Contains("Samuel");
+            });
+            Control<ToolStrip>(lobby, "toolStrip1").Items["tsbUserEdit"].PerformClick();
         });
-        return listed ? "listed" : "not listed";
+        return lobby.Text;
+    });
+
+    [Fact]
+    public async Task DebugWindow_FindClear_AndTheAutoSendBoxReachesTheConfigStore()
+    {
+        var (_, email) = await _server.SignedInAsync("Una");
+        Assert.Equal("1 / 3 0 True", EntryDomain.Run(DebugWindow, _server.BaseUrl, email));
+    }
+
+    private static void DebugWindow() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var gsp = Factory.Resolve<GameServiceProxy>();
+        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var config = Factory.Resolve<ConfigProvider>();
+        config.JwtSet(gsp.JWT);
+        config.HydrateAsync().GetAwaiter().GetResult();
+        var buffer = new LogBuffer();
+        foreach (var line in new[] { "dealt 26", "the needle", "turn over" }) buffer.AddDirect(line);
+        var debug = new fDebugOutput();
+        debug.Subscribe(buffer);
+        string matches = null;
+        ShowDialog(debug, () => Poll(debug, () =>
+        {
+            Control<TextBox>(debug, "textBox_find").Text = "NEEDLE";
+            matches = Control<Label>(debug, "label_matches").Text;
+            Control<TextBox>(debug, "textBox_find").Text = "";
+            Control<Button>(debug, "button_clear").PerformClick();
+            Control<CheckBox>(debug, "checkBox_ship_log").Checked = true;
+            return true;
+        }));
+        // The box's flush runs on unawaited; another provider reads the store until it lands.
+        var again = new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance);
+        again.JwtSet(gsp.JWT);
+        bool stored = false;
+        ServerFixture.WaitFor(() =>
+        {
+            again.HydrateAsync().GetAwaiter().GetResult();
+            return stored = again.ForSection("HandAndFootUserSettings").Get("LogShippingEnabled", false);
+        }, 20);
+        return $"{matches} {Control<ListView>(debug, "listView_output").VirtualListSize} {stored}";
     });
 }

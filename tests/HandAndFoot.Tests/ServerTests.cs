@@ -198,22 +198,6 @@ public class ServerTests
     }
 
     [Fact]
-    public async Task Config_FlushThenHydrate()
-    {
-        var (gsp, _) = await _server.SignedInAsync("Ivy");
-        var provider = new ConfigProvider(_server.Configuration(), NullLogger<ConfigProvider>.Instance);
-        provider.JwtSet(gsp.JWT);
-        await provider.HydrateAsync();
-        provider.ForSection(SettingsKeys.SectionUserSettings).Set(SettingsKeys.SoundVolume, 7);
-        await provider.FlushAsync();
-
-        var again = new ConfigProvider(_server.Configuration(), NullLogger<ConfigProvider>.Instance);
-        again.JwtSet(gsp.JWT);
-        await again.HydrateAsync();
-        Assert.Equal(7, again.ForSection(SettingsKeys.SectionUserSettings).Get(SettingsKeys.SoundVolume, 0));
-    }
-
-    [Fact]
     public async Task ClientLog_BatchIsShippedAndKept()
     {
         var (gsp, _) = await _server.SignedInAsync("Jo");

@@ -44,6 +44,7 @@ public static class TestServices
                 services.AddTransient<fUserLogin>();
                 services.AddTransient<fUserRegister>();
                 services.AddTransient<fUserPasswordReset>();
+                services.AddTransient<fUserEdit>();
                 services.AddSingleton<GameStateManager>();
                 services.AddSingleton<RenderingManager>();
                 services.AddSingleton<ServerSyncManager>();
