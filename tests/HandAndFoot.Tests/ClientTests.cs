@@ -272,4 +272,34 @@ public class ClientTests
         }, 20);
         return $"{matches} {Control<ListView>(debug, "listView_output").VirtualListSize} {stored}";
     });
+
+    [Fact]
+    public async Task StatsWindow_LoadsAndResets()
+    {
+        var (gsp, email) = await _server.SignedInAsync("Vic");
+        var me = await gsp.UserGetCurrentAsync();
+        await gsp.StatsUpdateAsync(new StatsUpdateRequest(me.Id, Wins: 1, GamesStarted: 2));
+        Assert.Equal("Games Started  : 2|Games Started  : 0", EntryDomain.Run(StatsWindow, _server.BaseUrl, email, me.Id.ToString()));
+        Assert.Equal(0, (await gsp.StatsGetAsync(me.Id)).Wins);
+    }
+
+    private static void StatsWindow() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var gsp = Factory.Resolve<GameServiceProxy>();
+        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var stats = new Stats { gsp = gsp, pid = Guid.Parse(EntryDomain.Args[2]), disp_name = "Vic" };
+        var started = Control<Label>(stats, "label_stat_started");
+        string loaded = null;
+        ShowDialog(stats, () => Poll(stats, () =>
+        {
+            if (loaded == null && started.Text.EndsWith("2"))
+            {
+                loaded = started.Text;
+                Control<Button>(stats, "button_reset").PerformClick();
+            }
+            return loaded != null && started.Text.EndsWith(" 0");
+        }));
+        return loaded + "|" + started.Text;
+    });
 }

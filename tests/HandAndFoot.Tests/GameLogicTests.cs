@@ -58,7 +58,7 @@ public class GameLogicTests
     [Fact]
     public void GlogicLoad_WithPlaceholderArt()
     {
-        Assert.Equal("loaded Bea", EntryDomain.Run(GlogicLoad));
+        Assert.Equal("loaded Bea votes 1001 marked", EntryDomain.Run(GlogicLoad));
     }
 
     private static void GlogicLoad()
@@ -76,6 +76,14 @@ public class GameLogicTests
             logic.Error += (_, e) => errors = e.Msg;
             logic.glogic_load().GetAwaiter().GetResult();
             result = errors ?? (logic.bitmap_list.Count > 100 ? "loaded " + state.mydisplay_name : "too few bitmaps");
+            // Votes from the other seats are tallied as seat bits; a seat outside 0-3 is ignored.
+            foreach (int seat in new[] { 3, 0, 7 }) logic.VoteRoundHandlerAsync(seat).GetAwaiter().GetResult();
+            result += " votes " + Convert.ToString(state.votes_for_next_round, 2);
+            // A seat that leaves gets the AI marker in its name slot: 71 + seat 3 relative to seat 1.
+            state.mytable.Team2.Player2.DisplayName = "Cal";
+            var before = logic.bitmap_list[73];
+            logic.elvis_left("Cal");
+            result += ReferenceEquals(before, logic.bitmap_list[73]) ? " stays" : " marked";
         }
         catch (Exception ex)
         {
