@@ -4,6 +4,7 @@ using Domain;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using Hand_and_foot;
+using hfLogic.V2;
 using Models;
 using Models.DTO;
 using System.Windows.Forms;
@@ -11,7 +12,7 @@ using Xunit;
 
 namespace HandAndFoot.Tests;
 
-/// <summary>The client's forms against the stand-in, each run in an entry domain under Xvfb.</summary>
+/// <summary>The client's forms against the stand-in, each run in a child process (EntryDomain) under Xvfb.</summary>
 [Collection("server")]
 public class ClientTests
 {
@@ -301,5 +302,41 @@ public class ClientTests
             return loaded != null && started.Text.EndsWith(" 0");
         }));
         return loaded + "|" + started.Text;
+    });
+
+    [Fact]
+    public async Task AiDealer_SetsUpTheRound_DealsAndPlaysItsTurn()
+    {
+        var (gsp, email) = await _server.SignedInAsync("Ada");
+        var meta = await gsp.TableCreateAsync(new TableCreateRequest("AI " + Guid.NewGuid().ToString("N").Substring(0, 4), "Ada", HandAndFootGameOptions.None));
+        Guid id = meta.TableRef.Id;
+        await gsp.TableSitAsync(id, 0, (await gsp.UserGetCurrentAsync()).Id, "Ada");
+        for (int seat = 1; seat < 4; seat++)
+        {
+            var (other, _) = await _server.SignedInAsync("Bot" + seat);
+            await other.TableSitAsync(id, seat, (await other.UserGetCurrentAsync()).Id, "Bot" + seat);
+        }
+        // Seat 0 was dealt 13 + 13, drew, melded what it could and discarded: seat 1's turn.
+        Assert.Equal("foot 13 turn 1", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString()));
+        var table = await gsp.TableGetAsync(id);
+        Assert.Equal((true, 1, 1), (table.GameStarted, table.HandNumber, table.discard_pile.Count));
+    }
+
+    private static void AiDealer() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var gsp = Factory.Resolve<GameServiceProxy>();
+        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
+        var state = Factory.Resolve<GameStateManager>();
+        state.mytable = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
+        var logic = Factory.Resolve<GameLogicV2>();
+        logic.player_num = 0;
+        logic.glogic_load().GetAwaiter().GetResult();
+        logic.ai_mode = true;
+        // What fUI does on GAMEREADY and then on the DEALROUND the dealer sends.
+        logic.GameReady().GetAwaiter().GetResult();
+        logic.deal_a_round().GetAwaiter().GetResult();
+        return $"foot {state.my_foot_go.Count} turn {state.mytable.HandNumber}";
     });
 }

@@ -1,17 +1,35 @@
+using System.Diagnostics;
+using System.Reflection;
+
 namespace HandAndFoot.Tests;
 
 /// <summary>
-/// Runs code in a new app domain whose entry assembly is this test exe, as the program's code
-/// expects (it finds its art beside Assembly.GetEntryAssembly()).
+/// Runs code in a child Mono process whose entry assembly is this test exe, as the program's code
+/// expects (it finds its art beside Assembly.GetEntryAssembly()). A process rather than an app
+/// domain: the test host's own netstandard/ValueTuple facades would otherwise be bound.
 /// </summary>
 public static class EntryDomain
 {
-    public static int Main(string[] args) => 0;
+    private const char Marker = '\u0001';
 
-    /// <summary>The args handed to Run, read inside the domain.</summary>
+    /// <summary>With "Type:Method" and its args, runs that static method and prints its result.</summary>
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0) return 0;
+        int colon = args[0].LastIndexOf(':');
+        AppDomain.CurrentDomain.SetData("args", args.Skip(1).ToArray());
+        Type.GetType(args[0].Substring(0, colon), true)
+            .GetMethod(args[0].Substring(colon + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .Invoke(null, null);
+        Console.Out.Write(Marker + (string)AppDomain.CurrentDomain.GetData("result"));
+        Console.Out.Flush();
+        return 0;
+    }
+
+    /// <summary>The args handed to Run, read inside the child.</summary>
     public static string[] Args => (string[])AppDomain.CurrentDomain.GetData("args");
 
-    /// <summary>Runs f, storing what it returns, or the exception, as the domain's result.</summary>
+    /// <summary>Runs f, storing what it returns, or the exception, as the child's result.</summary>
     public static void Result(Func<string> f)
     {
         string result;
@@ -20,21 +38,17 @@ public static class EntryDomain
         AppDomain.CurrentDomain.SetData("result", result);
     }
 
-    public static string Run(CrossAppDomainDelegate action, params string[] args)
+    public static string Run(Action action, params string[] args)
     {
-        var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory };
-        var domain = AppDomain.CreateDomain("entry", null, setup);
-        try
-        {
-            // CodeBase, not Location: xunit runs a shadow copy kept away from the art.
-            domain.ExecuteAssembly(new Uri(typeof(EntryDomain).Assembly.CodeBase).LocalPath);
-            domain.SetData("args", args);
-            domain.DoCallBack(action);
-            return (string)domain.GetData("result");
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        // CodeBase, not Location: xunit runs a shadow copy kept away from the art.
+        string exe = new Uri(typeof(EntryDomain).Assembly.CodeBase).LocalPath;
+        var method = action.Method;
+        var info = new ProcessStartInfo("mono") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(exe) };
+        info.Arguments = string.Join(" ", new[] { exe, method.DeclaringType.FullName + ":" + method.Name }.Concat(args).Select(a => "\"" + a + "\""));
+        using var process = Process.Start(info);
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        int at = output.LastIndexOf(Marker);
+        return at < 0 ? "no result, exit " + process.ExitCode + ": " + output : output.Substring(at + 1);
     }
 }

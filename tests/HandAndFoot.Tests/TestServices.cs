@@ -31,6 +31,7 @@ public static class TestServices
                 services.AddSingleton<IConfigProvider>(sp => sp.GetRequiredService<ConfigProvider>());
                 services.AddSingleton(_ => ServerFixture.ConfigurationFor(baseUrl));
                 services.AddSingleton<DemiGod>();
+                services.AddSingleton<IDemiGod>(sp => sp.GetRequiredService<DemiGod>());
                 services.AddSingleton<Settings>(_ => hfLogic.HandAndFootSettings.Load("test " + Guid.NewGuid().ToString("N")));
                 var gameLoggerProvider = new GameLoggerProvider();
                 services.AddSingleton(gameLoggerProvider);
