@@ -304,11 +304,11 @@ public class ClientTests
         return loaded + "|" + started.Text;
     });
 
-    [Fact]
-    public async Task AiDealer_SetsUpTheRound_DealsAndPlaysItsTurn()
+    /// <summary>A started-to-be table: the caller at seat 0, three more users at seats 1-3.</summary>
+    private async Task<(GameServiceProxy gsp, string email, Guid id)> FourSeatsAsync()
     {
         var (gsp, email) = await _server.SignedInAsync("Ada");
-        var meta = await gsp.TableCreateAsync(new TableCreateRequest("AI " + Guid.NewGuid().ToString("N").Substring(0, 4), "Ada", HandAndFootGameOptions.None));
+        var meta = await gsp.TableCreateAsync(new TableCreateRequest("Four " + Guid.NewGuid().ToString("N").Substring(0, 4), "Ada", HandAndFootGameOptions.None));
         Guid id = meta.TableRef.Id;
         await gsp.TableSitAsync(id, 0, (await gsp.UserGetCurrentAsync()).Id, "Ada");
         for (int seat = 1; seat < 4; seat++)
@@ -316,10 +316,24 @@ public class ClientTests
             var (other, _) = await _server.SignedInAsync("Bot" + seat);
             await other.TableSitAsync(id, seat, (await other.UserGetCurrentAsync()).Id, "Bot" + seat);
         }
+        return (gsp, email, id);
+    }
+
+    [Fact]
+    public async Task AiDealer_SetsUpTheRound_DealsAndPlaysItsTurn()
+    {
+        var (gsp, email, id) = await FourSeatsAsync();
         // Seat 0 was dealt 13 + 13, drew, melded what it could and discarded: seat 1's turn.
-        Assert.Equal("foot 13 turn 1", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString()));
+        Assert.Equal("foot 13 turn 1", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString(), "ai"));
         var table = await gsp.TableGetAsync(id);
         Assert.Equal((true, 1, 1), (table.GameStarted, table.HandNumber, table.discard_pile.Count));
+    }
+
+    [Fact]
+    public async Task PlayerTurn_MeldACardThenUndo()
+    {
+        var (_, email, id) = await FourSeatsAsync();
+        Assert.Equal("melded 1, undone 0, hand back", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString(), "undo"));
     }
 
     private static void AiDealer() => EntryDomain.Result(() =>
@@ -333,10 +347,19 @@ public class ClientTests
         var logic = Factory.Resolve<GameLogicV2>();
         logic.player_num = 0;
         logic.glogic_load().GetAwaiter().GetResult();
-        logic.ai_mode = true;
+        logic.ai_mode = EntryDomain.Args[3] == "ai";
         // What fUI does on GAMEREADY and then on the DEALROUND the dealer sends.
         logic.GameReady().GetAwaiter().GetResult();
         logic.deal_a_round().GetAwaiter().GetResult();
-        return $"foot {state.my_foot_go.Count} turn {state.mytable.HandNumber}";
+        if (logic.ai_mode) return $"foot {state.my_foot_go.Count} turn {state.mytable.HandNumber}";
+        // The player's own turn: one natural card onto its rank's meld, then Undo.
+        var input = Factory.Resolve<InputManager>();
+        var card = state.my_hand_go.First(g => state.meld_ranks.IndexOf((int)g.card.Rank) > 0);
+        int slot = state.meld_ranks.IndexOf((int)card.card.Rank), hand = state.my_hand_go.Count;
+        card.selected = true;
+        input.add_to_a_meld(slot).GetAwaiter().GetResult();
+        int melded = state.melds_go[slot].Count;
+        input.undo_clicked();
+        return $"melded {melded}, undone {state.melds_go[slot].Count}, hand {(state.my_hand_go.Count == hand ? "back" : "short")}";
     });
 }
