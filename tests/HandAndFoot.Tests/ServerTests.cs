@@ -164,6 +164,26 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task Leave_TellsTheTable_RejoinBringsTheSeatBack()
+    {
+        var (a, id) = await TableAsync();
+        var (b, _) = await _server.SignedInAsync("Hal");
+        await a.TableSitAsync(id, 0, (await a.UserGetCurrentAsync()).Id, "Dealer");
+        await a.TableSitAsync(id, 1, (await b.UserGetCurrentAsync()).Id, "Hal");
+        await a.NotifyGroupsAdd(id);
+        var left = new TaskCompletionSource<string>();
+        var back = new TaskCompletionSource<int>();
+        a.NotifyCallbackAdd<string>(EnumCallbackMessage.PLAYER_LEFT, name => { left.TrySetResult(name); return Task.CompletedTask; });
+        a.NotifyCallbackAdd<int>(EnumCallbackMessage.PLAYER_REJOIN, seat => { back.TrySetResult(seat); return Task.CompletedTask; });
+
+        Assert.Equal(1, await b.PlayerLeaveAsync(id, 1));   // one seated player remains
+        Assert.Equal("Hal", await Within(left.Task));
+        await b.PlayerRejoinAsync(id, 1);
+        Assert.Equal(1, await Within(back.Task));
+        Assert.Equal(1, await a.PlayerLeaveAsync(id, 0));   // Hal counts as seated again
+    }
+
+    [Fact]
     public async Task Vote_FourthVoteDealsTheNextRound()
     {
         var (gsp, id) = await TableAsync();
