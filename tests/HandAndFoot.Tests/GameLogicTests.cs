@@ -56,9 +56,9 @@ public class GameLogicTests
     private static int MeldIndex(int rank) => rank - 3;
 
     [Fact]
-    public void GlogicLoad_WithPlaceholderArt()
+    public void GlogicLoad_ThenVotes_LeaverMarker_HeckleAndPeck()
     {
-        Assert.Equal("loaded Bea votes 1001 marked", EntryDomain.Run(GlogicLoad));
+        Assert.Equal("loaded Bea votes 1001 marked heckles 1 pecks 1", EntryDomain.Run(GlogicLoad));
     }
 
     private static void GlogicLoad()
@@ -84,6 +84,14 @@ public class GameLogicTests
             var before = logic.bitmap_list[73];
             logic.elvis_left("Cal");
             result += ReferenceEquals(before, logic.bitmap_list[73]) ? " stays" : " marked";
+            // A heckle from the table shows in a heckle lane; a peck from the seat whose turn it is
+            // starts the explosion at that seat's name.
+            var render = Factory.Resolve<RenderingManager>();
+            logic.show_chat("Cal", "nice meld").GetAwaiter().GetResult();
+            logic.pecking = true;
+            state.currentTurnPlayer = 3;
+            logic.player_clicking(3);
+            result += $" heckles {render.heckle_GOs.Count(g => g.alpha == 1f)} pecks {render.explosion_GOs.Count(g => g.alpha == 1f)}";
         }
         catch (Exception ex)
         {
