@@ -362,4 +362,56 @@ public class ClientTests
         input.undo_clicked();
         return $"melded {melded}, undone {state.melds_go[slot].Count}, hand {(state.my_hand_go.Count == hand ? "back" : "short")}";
     });
+
+    [Fact]
+    public async Task GameWindow_ReadsBackSettings_SavesThem_AndShowsTheDiagnosticReadout()
+    {
+        var (gsp, email, id) = await FourSeatsAsync();
+        var config = new ConfigProvider(_server.Configuration(), NullLogger<ConfigProvider>.Instance);
+        config.JwtSet(gsp.JWT);
+        await config.HydrateAsync();
+        config.ForSection("HandAndFootUserSettings").Set("FPSVisible", true);
+        config.ForSection("HandAndFootUserSettings").Set("BackgroundStyle", "Cloth Blue");
+        await config.FlushAsync();
+        Assert.Equal("fps True Cloth Blue, readout, MathHelper False", EntryDomain.Run(GameWindow, _server.BaseUrl, email, id.ToString()));
+    }
+
+    private static void GameWindow() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var gsp = Factory.Resolve<GameServiceProxy>();
+        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var god = Factory.Resolve<DemiGod>();
+        (god.UserId, god.DisplayName, god.DiagnosticMode) = (gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id, "Ada", true);
+        var config = Factory.Resolve<ConfigProvider>();
+        config.JwtSet(gsp.JWT);
+        config.HydrateAsync().GetAwaiter().GetResult();
+        // Read before any form exists: a form installs the UI context these awaits would wait on.
+        var table = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
+        var game = Factory.Resolve<fui>();
+        game.mytable = table;
+        game.SeatAssignments = new SeatAssignments { Seat = 0, SeatDisplayName1 = "Ada" };
+        string read = null, title = null;
+        ShowDialog(game, () => Poll(game, () =>
+        {
+            var canvas = game.Controls.OfType<MyCanvas>().FirstOrDefault();
+            if (canvas == null || !Control<CheckBox>(game, "checkBox_fps").Checked) return false;
+            read = $"fps True {Control<ComboBox>(game, "comboBox_background").Text}";
+            // -diagnostic: the mouse position over the table shows in the title.
+            typeof(fui).GetMethod("canvas_MouseMove", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(game, new object[] { canvas, new MouseEventArgs(MouseButtons.None, 0, 100, 50, 0) });
+            title = System.Text.RegularExpressions.Regex.IsMatch(game.Text, @"X:\d+\s+Y:\d+$") ? "readout" : game.Text;
+            // The gear's Save Settings: a setting changed in the panel is stored when it closes.
+            Control<CheckBox>(game, "checkBox_math_helper").Checked = false;
+            var save = typeof(fui).GetMethod("button_close_settings_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            save.Invoke(game, new object[] { null, EventArgs.Empty });
+            save.Invoke(game, new object[] { null, EventArgs.Empty });
+            return true;
+        }));
+        config.FlushAsync().GetAwaiter().GetResult();
+        var again = new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance);
+        again.JwtSet(gsp.JWT);
+        again.HydrateAsync().GetAwaiter().GetResult();
+        return $"{read}, {title}, MathHelper {again.ForSection("HandAndFootUserSettings").Get("MathHelper", true)}";
+    });
 }

@@ -44,10 +44,13 @@ public static class EntryDomain
         string exe = new Uri(typeof(EntryDomain).Assembly.CodeBase).LocalPath;
         var method = action.Method;
         var info = new ProcessStartInfo("mono") { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Path.GetDirectoryName(exe) };
+        info.EnvironmentVariables["MONO_IOMAP"] = "all";   // as ./start runs the client: its paths use backslashes
         info.Arguments = string.Join(" ", new[] { exe, method.DeclaringType.FullName + ":" + method.Name }.Concat(args).Select(a => "\"" + a + "\""));
         using var process = Process.Start(info);
-        string output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
+        var read = process.StandardOutput.ReadToEndAsync();
+        // A child that hangs is ended, so one stuck window cannot stall the whole run.
+        if (!process.WaitForExit(120000)) { process.Kill(); return "timed out: " + read.Result; }
+        string output = read.Result;
         int at = output.LastIndexOf(Marker);
         return at < 0 ? "no result, exit " + process.ExitCode + ": " + output : output.Substring(at + 1);
     }

@@ -46,6 +46,8 @@ public static class TestServices
                 services.AddTransient<fUserRegister>();
                 services.AddTransient<fUserPasswordReset>();
                 services.AddTransient<fUserEdit>();
+                services.AddTransient<fui>();
+                services.AddSingleton<LogBuffer>();
                 services.AddSingleton<GameStateManager>();
                 services.AddSingleton<RenderingManager>();
                 services.AddSingleton<ServerSyncManager>();
