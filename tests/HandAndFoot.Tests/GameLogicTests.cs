@@ -56,9 +56,9 @@ public class GameLogicTests
     private static int MeldIndex(int rank) => rank - 3;
 
     [Fact]
-    public void GlogicLoad_ThenVotes_LeaverMarker_HeckleAndPeck()
+    public void GlogicLoad_ThenVotes_LeaverMarker_HecklePeckAndSound()
     {
-        Assert.Equal("loaded Bea votes 1001 marked heckles 1 pecks 1", EntryDomain.Run(GlogicLoad));
+        Assert.Equal("loaded Bea votes 1001 marked heckles 1 pecks 1 sounds clap", EntryDomain.Run(GlogicLoad));
     }
 
     private static void GlogicLoad()
@@ -92,6 +92,11 @@ public class GameLogicTests
             state.currentTurnPlayer = 3;
             logic.player_clicking(3);
             result += $" heckles {render.heckle_GOs.Count(g => g.alpha == 1f)} pecks {render.explosion_GOs.Count(g => g.alpha == 1f)}";
+            // A sound another seat sends (SENDINT) is queued for the window to play; this seat's own echo is not.
+            logic.sound_que.Clear();
+            logic.SoundHandler((int)snd.clap, 3);
+            logic.SoundHandler((int)snd.ring, 1);
+            result += " sounds " + string.Join(",", logic.sound_que);
         }
         catch (Exception ex)
         {
