@@ -32,6 +32,23 @@ public class ClientTests
         finally { limit.Dispose(); }
     }
 
+    /// <summary>In the child: the services for Args[0], signed in as Args[1] (password "secret1").</summary>
+    private static GameServiceProxy SignIn()
+    {
+        TestServices.Ensure(EntryDomain.Args[0]);
+        var gsp = Factory.Resolve<GameServiceProxy>();
+        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        return gsp;
+    }
+
+    /// <summary>The config provider with the signed-in player's token, read from the stand-in.</summary>
+    private static ConfigProvider Hydrated(ConfigProvider config, GameServiceProxy gsp)
+    {
+        config.JwtSet(gsp.JWT);
+        config.HydrateAsync().GetAwaiter().GetResult();
+        return config;
+    }
+
     [Fact]
     public async Task LoginForm_SignsInAgainstTheStandIn()
     {
@@ -92,9 +109,8 @@ public class ClientTests
 
     private static void LobbyLive() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
+        SignIn();
         string tag = EntryDomain.Args[2];
-        Assert.True(Factory.Resolve<GameServiceProxy>().TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
         var lobby = Factory.Resolve<fLobby>();
         var list = Control<ListView>(lobby, "listView1");
         string order = null;
@@ -170,9 +186,7 @@ public class ClientTests
 
     private static void PasswordChange() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
-        var gsp = Factory.Resolve<GameServiceProxy>();
-        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var gsp = SignIn();
         var change = new fUserPasswordChange(gsp) { UserName = EntryDomain.Args[1] };
         string status = null;
         // The confirmation box the change shows is closed by the same poll.
@@ -208,9 +222,7 @@ public class ClientTests
 
     private static void ProfileEdit() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
-        var gsp = Factory.Resolve<GameServiceProxy>();
-        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var gsp = SignIn();
         var me = gsp.UserGetCurrentAsync().GetAwaiter().GetResult();
         var god = Factory.Resolve<DemiGod>();
         (god.UserId, god.EMail, god.DisplayName) = (me.Id, EntryDomain.Args[1], "Sam");
@@ -242,12 +254,8 @@ public class ClientTests
 
     private static void DebugWindow() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
-        var gsp = Factory.Resolve<GameServiceProxy>();
-        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
-        var config = Factory.Resolve<ConfigProvider>();
-        config.JwtSet(gsp.JWT);
-        config.HydrateAsync().GetAwaiter().GetResult();
+        var gsp = SignIn();
+        var config = Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
         var buffer = new LogBuffer();
         foreach (var line in new[] { "dealt 26", "the needle", "turn over" }) buffer.AddDirect(line);
         var debug = new fDebugOutput();
@@ -286,9 +294,7 @@ public class ClientTests
 
     private static void StatsWindow() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
-        var gsp = Factory.Resolve<GameServiceProxy>();
-        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var gsp = SignIn();
         var stats = new Stats { gsp = gsp, pid = Guid.Parse(EntryDomain.Args[2]), disp_name = "Vic" };
         var started = Control<Label>(stats, "label_stat_started");
         string loaded = null;
@@ -338,9 +344,7 @@ public class ClientTests
 
     private static void AiDealer() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
-        var gsp = Factory.Resolve<GameServiceProxy>();
-        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var gsp = SignIn();
         Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
         var state = Factory.Resolve<GameStateManager>();
         state.mytable = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
@@ -378,14 +382,10 @@ public class ClientTests
 
     private static void GameWindow() => EntryDomain.Result(() =>
     {
-        TestServices.Ensure(EntryDomain.Args[0]);
-        var gsp = Factory.Resolve<GameServiceProxy>();
-        Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        var gsp = SignIn();
         var god = Factory.Resolve<DemiGod>();
         (god.UserId, god.DisplayName, god.DiagnosticMode) = (gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id, "Ada", true);
-        var config = Factory.Resolve<ConfigProvider>();
-        config.JwtSet(gsp.JWT);
-        config.HydrateAsync().GetAwaiter().GetResult();
+        var config = Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
         // Read before any form exists: a form installs the UI context these awaits would wait on.
         var table = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
         var game = Factory.Resolve<fui>();
@@ -409,9 +409,7 @@ public class ClientTests
             return true;
         }));
         config.FlushAsync().GetAwaiter().GetResult();
-        var again = new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance);
-        again.JwtSet(gsp.JWT);
-        again.HydrateAsync().GetAwaiter().GetResult();
+        var again = Hydrated(new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance), gsp);
         return $"{read}, {title}, MathHelper {again.ForSection("HandAndFootUserSettings").Get("MathHelper", true)}";
     });
 }

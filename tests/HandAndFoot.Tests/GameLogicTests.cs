@@ -61,47 +61,39 @@ public class GameLogicTests
         Assert.Equal("loaded Bea votes 1001 marked heckles 1 pecks 1 sounds clap", EntryDomain.Run(GlogicLoad));
     }
 
-    private static void GlogicLoad()
+    private static void GlogicLoad() => EntryDomain.Result(() =>
     {
-        string result;
-        try
-        {
-            TestServices.Ensure();
-            var logic = Factory.Resolve<GameLogicV2>();
-            var state = Factory.Resolve<GameStateManager>();
-            state.mytable = new TableHandAndFoot();
-            state.mytable.Team2.Player1.DisplayName = "Bea";
-            logic.player_num = 1;
-            string errors = null;
-            logic.Error += (_, e) => errors = e.Msg;
-            logic.glogic_load().GetAwaiter().GetResult();
-            result = errors ?? (logic.bitmap_list.Count > 100 ? "loaded " + state.mydisplay_name : "too few bitmaps");
-            // Votes from the other seats are tallied as seat bits; a seat outside 0-3 is ignored.
-            foreach (int seat in new[] { 3, 0, 7 }) logic.VoteRoundHandlerAsync(seat).GetAwaiter().GetResult();
-            result += " votes " + Convert.ToString(state.votes_for_next_round, 2);
-            // A seat that leaves gets the AI marker in its name slot: 71 + seat 3 relative to seat 1.
-            state.mytable.Team2.Player2.DisplayName = "Cal";
-            var before = logic.bitmap_list[73];
-            logic.elvis_left("Cal");
-            result += ReferenceEquals(before, logic.bitmap_list[73]) ? " stays" : " marked";
-            // A heckle from the table shows in a heckle lane; a peck from the seat whose turn it is
-            // starts the explosion at that seat's name.
-            var render = Factory.Resolve<RenderingManager>();
-            logic.show_chat("Cal", "nice meld").GetAwaiter().GetResult();
-            logic.pecking = true;
-            state.currentTurnPlayer = 3;
-            logic.player_clicking(3);
-            result += $" heckles {render.heckle_GOs.Count(g => g.alpha == 1f)} pecks {render.explosion_GOs.Count(g => g.alpha == 1f)}";
-            // A sound another seat sends (SENDINT) is queued for the window to play; this seat's own echo is not.
-            logic.sound_que.Clear();
-            logic.SoundHandler((int)snd.clap, 3);
-            logic.SoundHandler((int)snd.ring, 1);
-            result += " sounds " + string.Join(",", logic.sound_que);
-        }
-        catch (Exception ex)
-        {
-            result = ex.ToString();
-        }
-        AppDomain.CurrentDomain.SetData("result", result);
-    }
+        TestServices.Ensure();
+        var logic = Factory.Resolve<GameLogicV2>();
+        var state = Factory.Resolve<GameStateManager>();
+        state.mytable = new TableHandAndFoot();
+        state.mytable.Team2.Player1.DisplayName = "Bea";
+        logic.player_num = 1;
+        string errors = null;
+        logic.Error += (_, e) => errors = e.Msg;
+        logic.glogic_load().GetAwaiter().GetResult();
+        string result = errors ?? (logic.bitmap_list.Count > 100 ? "loaded " + state.mydisplay_name : "too few bitmaps");
+        // Votes from the other seats are tallied as seat bits; a seat outside 0-3 is ignored.
+        foreach (int seat in new[] { 3, 0, 7 }) logic.VoteRoundHandlerAsync(seat).GetAwaiter().GetResult();
+        result += " votes " + Convert.ToString(state.votes_for_next_round, 2);
+        // A seat that leaves gets the AI marker in its name slot: 71 + seat 3 relative to seat 1.
+        state.mytable.Team2.Player2.DisplayName = "Cal";
+        var before = logic.bitmap_list[73];
+        logic.elvis_left("Cal");
+        result += ReferenceEquals(before, logic.bitmap_list[73]) ? " stays" : " marked";
+        // A heckle from the table shows in a heckle lane; a peck from the seat whose turn it is
+        // starts the explosion at that seat's name.
+        var render = Factory.Resolve<RenderingManager>();
+        logic.show_chat("Cal", "nice meld").GetAwaiter().GetResult();
+        logic.pecking = true;
+        state.currentTurnPlayer = 3;
+        logic.player_clicking(3);
+        result += $" heckles {render.heckle_GOs.Count(g => g.alpha == 1f)} pecks {render.explosion_GOs.Count(g => g.alpha == 1f)}";
+        // A sound another seat sends (SENDINT) is queued for the window to play; this seat's own echo is not.
+        logic.sound_que.Clear();
+        logic.SoundHandler((int)snd.clap, 3);
+        logic.SoundHandler((int)snd.ring, 1);
+        result += " sounds " + string.Join(",", logic.sound_que);
+        return result;
+    });
 }
