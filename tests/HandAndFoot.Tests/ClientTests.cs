@@ -311,10 +311,10 @@ public class ClientTests
     });
 
     /// <summary>A started-to-be table: the caller at seat 0, three more users at seats 1-3.</summary>
-    private async Task<(GameServiceProxy gsp, string email, Guid id)> FourSeatsAsync()
+    private async Task<(GameServiceProxy gsp, string email, Guid id)> FourSeatsAsync(HandAndFootGameOptions options = HandAndFootGameOptions.None)
     {
         var (gsp, email) = await _server.SignedInAsync("Ada");
-        var meta = await gsp.TableCreateAsync(new TableCreateRequest("Four " + Guid.NewGuid().ToString("N").Substring(0, 4), "Ada", HandAndFootGameOptions.None));
+        var meta = await gsp.TableCreateAsync(new TableCreateRequest("Four " + Guid.NewGuid().ToString("N").Substring(0, 4), "Ada", options));
         Guid id = meta.TableRef.Id;
         await gsp.TableSitAsync(id, 0, (await gsp.UserGetCurrentAsync()).Id, "Ada");
         for (int seat = 1; seat < 4; seat++)
@@ -342,7 +342,8 @@ public class ClientTests
         Assert.Equal("melded 1, undone 0, hand back", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString(), "undo"));
     }
 
-    private static void AiDealer() => EntryDomain.Result(() =>
+    /// <summary>In the child: Ada's game logic at seat 0 of the table Args[2], loaded as fUI loads it.</summary>
+    private static (GameLogicV2 logic, GameStateManager state) SeatZeroLoaded()
     {
         var gsp = SignIn();
         Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
@@ -351,6 +352,12 @@ public class ClientTests
         var logic = Factory.Resolve<GameLogicV2>();
         logic.player_num = 0;
         logic.glogic_load().GetAwaiter().GetResult();
+        return (logic, state);
+    }
+
+    private static void AiDealer() => EntryDomain.Result(() =>
+    {
+        var (logic, state) = SeatZeroLoaded();
         logic.ai_mode = EntryDomain.Args[3] == "ai";
         // What fUI does on GAMEREADY and then on the DEALROUND the dealer sends.
         logic.GameReady().GetAwaiter().GetResult();
@@ -365,6 +372,48 @@ public class ClientTests
         int melded = state.melds_go[slot].Count;
         input.undo_clicked();
         return $"melded {melded}, undone {state.melds_go[slot].Count}, hand {(state.my_hand_go.Count == hand ? "back" : "short")}";
+    });
+
+    /// <summary>Seat 0's turn in a running round: two nines and a queen in hand, the team opened with fours, a nine on the pile.</summary>
+    private async Task<(GameServiceProxy gsp, string email, Guid id)> SeatZeroTurnAsync(HandAndFootGameOptions options, List<int> shoe)
+    {
+        var (gsp, email, id) = await FourSeatsAsync(options);
+        var table = await gsp.TableGetAsync(id);
+        (table.GameStarted, table.state, table.HandNumber, table.the_deck) = (true, GameStateHandAndFoot.Running, 4, shoe);
+        (table.Team1.Player1.hand_cards, table.Team1.Player1.hand_count) = (new List<int> { 36, 37, 50 }, 3);
+        (table.Team1.Player1.foot_cards, table.Team1.Player1.foot_count) = (Enumerable.Range(8, 13).ToList(), 13);
+        table.Team1.Team_melds[1].AddRange(new[] { 16, 17, 18 });
+        table.discard_pile = new List<int> { 20, 21, 38 };
+        await gsp.TableUpsertAsync(table);
+        return (gsp, email, id);
+    }
+
+    [Fact]
+    public async Task TurnStart_OffersThePile_AClickOnItTakesIt()
+    {
+        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.Discard_pile_pickup, Enumerable.Range(8, 40).ToList());
+        // The nine and the pair go to the nines' meld, the two fives under it into the hand.
+        Assert.Equal("meld 3, hand 3, pile 0", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString()));
+        Assert.Equal(new[] { 38, 36, 37 }, (await gsp.TableGetAsync(id)).Team1.Team_melds[6]);
+    }
+
+    [Fact]
+    public async Task TurnStart_AShoeTooShortForTheDrawEndsTheRound()
+    {
+        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 40 });
+        Assert.Equal("RoundOver", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString()));
+        Assert.Equal(GameStateHandAndFoot.RoundOver, (await gsp.TableGetAsync(id)).state);
+    }
+
+    /// <summary>Seat 0 comes back to its turn (RejoinGameAsync); where the pile is on offer, the pile is clicked.</summary>
+    private static void Resume() => EntryDomain.Result(() =>
+    {
+        var (_, state) = SeatZeroLoaded();
+        var input = Factory.Resolve<InputManager>();
+        input.RejoinGameAsync().GetAwaiter().GetResult();
+        if (state.mytable.state != GameStateHandAndFoot.Running) return state.mytable.state.ToString();
+        input.mouse_was_clicked(new System.Drawing.Point(208, 579)).GetAwaiter().GetResult();
+        return $"meld {state.melds_go[6].Count}, hand {state.my_hand_go.Count}, pile {state.mytable.discard_pile.Count}";
     });
 
     [Fact]
