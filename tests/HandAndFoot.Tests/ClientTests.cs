@@ -461,4 +461,63 @@ public class ClientTests
         var again = Hydrated(new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance), gsp);
         return $"{read}, {title}, MathHelper {again.ForSection("HandAndFootUserSettings").Get("MathHelper", true)}";
     });
+
+    [Fact]
+    public async Task GameWindow_PlaysAQueuedSound_ShowsTheConnectionState_StopsTheHeartbeatForAGoneTable()
+    {
+        var (_, email, id) = await FourSeatsAsync();
+        Assert.Equal("played 1 at 0.5, Disconnected 1 Connected 0, heartbeat stopped",
+            EntryDomain.Run(GameWindowLive, _server.BaseUrl, email, id.ToString()));
+    }
+
+    private static void GameWindowLive() => EntryDomain.Result(() =>
+    {
+        var gsp = SignIn();
+        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
+        Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
+        var table = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
+        var game = Factory.Resolve<fui>();
+        game.mytable = table;
+        game.SeatAssignments = new SeatAssignments { Seat = 0, SeatDisplayName1 = "Ada" };
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var audio = typeof(fui).GetField("audio", flags).GetValue(game);
+        var mixer = (NAudio.Wave.SampleProviders.MixingSampleProvider)audio.GetType().GetField("mixer", flags).GetValue(audio);
+        var render = Factory.Resolve<RenderingManager>();
+        int played = 0, stage = 0;
+        var states = new List<string>();
+        Task deleted = null;
+        var timer = (System.Windows.Forms.Timer)typeof(fui).GetField("timer_heart_beat", flags).GetValue(game);
+        string heartbeat = null;
+        ShowDialog(game, () => Poll(game, () =>
+        {
+            switch (stage)
+            {
+                case 0:
+                    // Loaded, and the opening sound has finished.
+                    if (!game.Controls.OfType<MyCanvas>().Any() || mixer.MixerInputs.Any()) return false;
+                    mixer.MixerInputEnded += (_, _) => played++;
+                    Control<TrackBar>(game, "trackBar_volume").Value = 50;
+                    render.QueueSound(hfLogic.snd.clap);
+                    gsp.ConnectionStateChanged += (_, e) => { lock (states) states.Add($"{e.State} {render.connection_GO.alpha}"); };
+                    _ = gsp.ForceReconnectAsync();
+                    break;
+                case 1:
+                    lock (states) if (played == 0 || states.Count < 2) return false;
+                    deleted = gsp.TableDeleteAsync(table.Id);
+                    break;
+                case 2:
+                    if (!deleted.IsCompleted) return false;
+                    typeof(fui).GetMethod("timer_heart_beat_Tick", flags).Invoke(game, new object[] { null, EventArgs.Empty });
+                    break;
+                default:
+                    if (!Control<RichTextBox>(game, "richTextBox_debug").Text.Contains("no longer exists")) return false;
+                    heartbeat = timer.Enabled ? "running" : "stopped";
+                    return true;
+            }
+            stage++;
+            return false;
+        }));
+        lock (states)
+            return $"played {played} at {((Sound_manager)audio).MasterVolume}, {string.Join(" ", states.Take(2))}, heartbeat {heartbeat}";
+    });
 }
