@@ -463,10 +463,10 @@ public class ClientTests
     });
 
     [Fact]
-    public async Task GameWindow_PlaysAQueuedSound_ShowsTheConnectionState_StopsTheHeartbeatForAGoneTable()
+    public async Task GameWindow_PlaysAQueuedSound_ShowsTheConnectionState_StopsTheHeartbeatForAGoneTable_AltDigitAnimations()
     {
         var (_, email, id) = await FourSeatsAsync();
-        Assert.Equal("played 1 at 0.5, Disconnected 1 Connected 0, heartbeat stopped",
+        Assert.Equal("played 1 at 0.5, Disconnected 1 Connected 0, heartbeat stopped, dancer 1, sleeper 1 dancer 0",
             EntryDomain.Run(GameWindowLive, _server.BaseUrl, email, id.ToString()));
     }
 
@@ -487,7 +487,7 @@ public class ClientTests
         var states = new List<string>();
         Task deleted = null;
         var timer = (System.Windows.Forms.Timer)typeof(fui).GetField("timer_heart_beat", flags).GetValue(game);
-        string heartbeat = null;
+        string heartbeat = null, animations = null;
         ShowDialog(game, () => Poll(game, () =>
         {
             switch (stage)
@@ -500,6 +500,13 @@ public class ClientTests
                     render.QueueSound(hfLogic.snd.clap);
                     gsp.ConnectionStateChanged += (_, e) => { lock (states) states.Add($"{e.State} {render.connection_GO.alpha}"); };
                     _ = gsp.ForceReconnectAsync();
+                    // Alt+1 starts the dancer; Alt+0 the sleeper, which puts the dancer away.
+                    var key = typeof(fui).GetMethod("ProcessCmdKey", flags);
+                    var message = new Message();
+                    key.Invoke(game, new object[] { message, Keys.Alt | Keys.D1 });
+                    animations = $"dancer {render.dancer_GO.alpha}";
+                    key.Invoke(game, new object[] { message, Keys.Alt | Keys.D0 });
+                    animations += $", sleeper {render.idle_Sleep.alpha} dancer {render.dancer_GO.alpha}";
                     break;
                 case 1:
                     lock (states) if (played == 0 || states.Count < 2) return false;
@@ -518,6 +525,6 @@ public class ClientTests
             return false;
         }));
         lock (states)
-            return $"played {played} at {((Sound_manager)audio).MasterVolume}, {string.Join(" ", states.Take(2))}, heartbeat {heartbeat}";
+            return $"played {played} at {((Sound_manager)audio).MasterVolume}, {string.Join(" ", states.Take(2))}, heartbeat {heartbeat}, {animations}";
     });
 }
