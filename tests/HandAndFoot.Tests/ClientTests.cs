@@ -375,7 +375,7 @@ public class ClientTests
     });
 
     /// <summary>Seat 0's turn in a running round: two nines and a queen in hand, the team opened with fours, a nine on the pile.</summary>
-    private async Task<(GameServiceProxy gsp, string email, Guid id)> SeatZeroTurnAsync(HandAndFootGameOptions options, List<int> shoe)
+    private async Task<(GameServiceProxy gsp, string email, Guid id)> SeatZeroTurnAsync(HandAndFootGameOptions options, List<int> shoe, Action<TableHandAndFoot> change = null)
     {
         var (gsp, email, id) = await FourSeatsAsync(options);
         var table = await gsp.TableGetAsync(id);
@@ -384,6 +384,7 @@ public class ClientTests
         (table.Team1.Player1.foot_cards, table.Team1.Player1.foot_count) = (Enumerable.Range(8, 13).ToList(), 13);
         table.Team1.Team_melds[1].AddRange(new[] { 16, 17, 18 });
         table.discard_pile = new List<int> { 20, 21, 38 };
+        change?.Invoke(table);
         await gsp.TableUpsertAsync(table);
         return (gsp, email, id);
     }
@@ -405,12 +406,39 @@ public class ClientTests
         Assert.Equal(GameStateHandAndFoot.RoundOver, (await gsp.TableGetAsync(id)).state);
     }
 
-    /// <summary>Seat 0 comes back to its turn (RejoinGameAsync); where the pile is on offer, the pile is clicked.</summary>
+    [Fact]
+    public async Task LastRound_MeldingTheLastCardsWithTwoCleanAndTwoDirtyBooksGoesOut_WinnersShown()
+    {
+        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 8, 36, 37, 38 }, t =>
+        {
+            t.RoundNumber = 3;
+            // In the foot with one nine; the three-card draw brings three more.
+            (t.Team1.Player1.hand_cards, t.Team1.Player1.hand_count) = (new List<int> { 39 }, 1);
+            (t.Team1.Player1.foot_cards, t.Team1.Player1.foot_count) = (new List<int>(), 0);
+            // Books: fours and fives clean, sixes with a two and sevens with a joker dirty.
+            t.Team1.Team_melds[1].AddRange(new[] { 19, 16, 17, 18 });
+            t.Team1.Team_melds[2].AddRange(new[] { 20, 21, 22, 23, 20, 21, 22 });
+            t.Team1.Team_melds[3].AddRange(new[] { 24, 25, 26, 27, 24, 25, 8 });
+            t.Team1.Team_melds[4].AddRange(new[] { 28, 29, 30, 31, 28, 29, 1 });
+        });
+        Assert.Equal("RoundOver, winners 2", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString(), "out"));
+        var table = await gsp.TableGetAsync(id);
+        Assert.Equal(GameStateHandAndFoot.RoundOver, table.state);
+        Assert.True(table.Team1.round_score[3] > table.Team2.round_score[3]);
+    }
+
+    /// <summary>Seat 0 comes back to its turn (RejoinGameAsync); where the pile is on offer, the pile is clicked; "out" melds the hand.</summary>
     private static void Resume() => EntryDomain.Result(() =>
     {
         var (_, state) = SeatZeroLoaded();
         var input = Factory.Resolve<InputManager>();
         input.RejoinGameAsync().GetAwaiter().GetResult();
+        if (EntryDomain.Args.Length > 3)
+        {
+            state.my_hand_go.ForEach(g => g.selected = true);
+            input.add_to_a_meld(6).GetAwaiter().GetResult();
+            return $"{state.mytable.state}, winners {Factory.Resolve<RenderingManager>().winner_GOs.Count(g => g.alpha == 1f)}";
+        }
         if (state.mytable.state != GameStateHandAndFoot.Running) return state.mytable.state.ToString();
         input.mouse_was_clicked(new System.Drawing.Point(208, 579)).GetAwaiter().GetResult();
         return $"meld {state.melds_go[6].Count}, hand {state.my_hand_go.Count}, pile {state.mytable.discard_pile.Count}";
