@@ -427,12 +427,31 @@ public class ClientTests
         Assert.True(table.Team1.round_score[3] > table.Team2.round_score[3]);
     }
 
-    /// <summary>Seat 0 comes back to its turn (RejoinGameAsync); where the pile is on offer, the pile is clicked; "out" melds the hand.</summary>
+    [Fact]
+    public async Task RedThreeMeldsWithAReplacement_EmptyingTheHandPicksUpTheFoot()
+    {
+        // The draw takes the last two cards of the shoe, the red three's replacement the next.
+        var (_, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 39, 37, 38 },
+            t => (t.Team1.Player1.hand_cards, t.Team1.Player1.hand_count) = (new List<int> { 13, 36 }, 2));
+        Assert.Equal("red threes 1, nines 4, then hand 13 foot 0", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString(), "foot"));
+    }
+
+    /// <summary>Seat 0 comes back to its turn (RejoinGameAsync); where the pile is on offer, the pile is clicked; "out" melds the hand,
+    /// "foot" melds the red three and then the rest.</summary>
     private static void Resume() => EntryDomain.Result(() =>
     {
         var (_, state) = SeatZeroLoaded();
         var input = Factory.Resolve<InputManager>();
         input.RejoinGameAsync().GetAwaiter().GetResult();
+        if (EntryDomain.Args.Length > 3 && EntryDomain.Args[3] == "foot")
+        {
+            state.my_hand_go.Single(g => g.card.Sort_order == 13).selected = true;
+            input.add_to_a_meld(0).GetAwaiter().GetResult();
+            string drawn = $"red threes {state.melds_go[0].Count}, nines {state.my_hand_go.Count(g => g.card.Sort_order / 4 == 9)}";
+            state.my_hand_go.ForEach(g => g.selected = true);
+            input.add_to_a_meld(6).GetAwaiter().GetResult();
+            return $"{drawn}, then hand {state.my_hand_go.Count} foot {state.my_foot_go.Count}";
+        }
         if (EntryDomain.Args.Length > 3)
         {
             state.my_hand_go.ForEach(g => g.selected = true);
