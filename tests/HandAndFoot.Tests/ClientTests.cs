@@ -443,7 +443,8 @@ public class ClientTests
         var (_, state) = SeatZeroLoaded();
         var input = Factory.Resolve<InputManager>();
         input.RejoinGameAsync().GetAwaiter().GetResult();
-        if (EntryDomain.Args.Length > 3 && EntryDomain.Args[3] == "foot")
+        string mode = EntryDomain.Args.Length > 3 ? EntryDomain.Args[3] : "pile";
+        if (mode == "foot")
         {
             state.my_hand_go.Single(g => g.card.Sort_order == 13).selected = true;
             input.add_to_a_meld(0).GetAwaiter().GetResult();
@@ -452,7 +453,7 @@ public class ClientTests
             input.add_to_a_meld(6).GetAwaiter().GetResult();
             return $"{drawn}, then hand {state.my_hand_go.Count} foot {state.my_foot_go.Count}";
         }
-        if (EntryDomain.Args.Length > 3)
+        if (mode == "out")
         {
             state.my_hand_go.ForEach(g => g.selected = true);
             input.add_to_a_meld(6).GetAwaiter().GetResult();
