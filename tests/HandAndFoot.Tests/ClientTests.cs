@@ -464,6 +464,17 @@ public class ClientTests
         return $"meld {state.melds_go[6].Count}, hand {state.my_hand_go.Count}, pile {state.mytable.discard_pile.Count}";
     });
 
+    /// <summary>In the child: the game window for the table Args[2], Ada at seat 0.</summary>
+    private static fui GameWindowAtSeatZero(GameServiceProxy gsp)
+    {
+        // Read before any form exists: a form installs the UI context these awaits would wait on.
+        var table = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
+        var game = Factory.Resolve<fui>();
+        game.mytable = table;
+        game.SeatAssignments = new SeatAssignments { Seat = 0, SeatDisplayName1 = "Ada" };
+        return game;
+    }
+
     [Fact]
     public async Task GameWindow_ReadsBackSettings_SavesThem_AndShowsTheDiagnosticReadout()
     {
@@ -483,11 +494,7 @@ public class ClientTests
         var god = Factory.Resolve<DemiGod>();
         (god.UserId, god.DisplayName, god.DiagnosticMode) = (gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id, "Ada", true);
         var config = Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
-        // Read before any form exists: a form installs the UI context these awaits would wait on.
-        var table = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
-        var game = Factory.Resolve<fui>();
-        game.mytable = table;
-        game.SeatAssignments = new SeatAssignments { Seat = 0, SeatDisplayName1 = "Ada" };
+        var game = GameWindowAtSeatZero(gsp);
         string read = null, title = null;
         ShowDialog(game, () => Poll(game, () =>
         {
@@ -523,10 +530,7 @@ public class ClientTests
         var gsp = SignIn();
         Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
         Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
-        var table = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
-        var game = Factory.Resolve<fui>();
-        game.mytable = table;
-        game.SeatAssignments = new SeatAssignments { Seat = 0, SeatDisplayName1 = "Ada" };
+        var game = GameWindowAtSeatZero(gsp);
         var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
         var audio = typeof(fui).GetField("audio", flags).GetValue(game);
         var mixer = (NAudio.Wave.SampleProviders.MixingSampleProvider)audio.GetType().GetField("mixer", flags).GetValue(audio);
@@ -558,7 +562,7 @@ public class ClientTests
                     break;
                 case 1:
                     lock (states) if (played == 0 || states.Count < 2) return false;
-                    deleted = gsp.TableDeleteAsync(table.Id);
+                    deleted = gsp.TableDeleteAsync(game.mytable.Id);
                     break;
                 case 2:
                     if (!deleted.IsCompleted) return false;
