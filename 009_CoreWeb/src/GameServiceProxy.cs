@@ -1349,8 +1349,7 @@ namespace Core.Web
         }
 
         
-        // Returns the first N cards in the deck WITHOUT removing them
-        // For inspection or preview only -- Can return 0 cards
+        // Takes the last N cards off the shoe (a three's replacement) -- Can return 0 cards
         public async Task<(List<int> indecies, int total)> CardsGetAsync(Guid tableId, int num_cards, CancellationToken ct = default)
         {
             using var resp = await _httpGame.GetAsync($"Game/CardsGet/?tableId={Uri.EscapeDataString(tableId.ToString())}&numcards={Uri.EscapeDataString(num_cards.ToString())}", ct);

@@ -342,6 +342,13 @@ public class ClientTests
         Assert.Equal("melded 1, undone 0, hand back", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString(), "undo"));
     }
 
+    [Fact]
+    public async Task NextRound_TheDealCountsNoSecondGameStart()
+    {
+        var (_, email, id) = await FourSeatsAsync();
+        Assert.Equal("round 1, games started 1", EntryDomain.Run(AiDealer, _server.BaseUrl, email, id.ToString(), "next"));
+    }
+
     /// <summary>In the child: Ada's game logic at seat 0 of the table Args[2], loaded as fUI loads it.</summary>
     private static (GameLogicV2 logic, GameStateManager state) SeatZeroLoaded()
     {
@@ -363,6 +370,14 @@ public class ClientTests
         logic.GameReady().GetAwaiter().GetResult();
         logic.deal_a_round().GetAwaiter().GetResult();
         if (logic.ai_mode) return $"foot {state.my_foot_go.Count} turn {state.mytable.HandNumber}";
+        if (EntryDomain.Args[3] == "next")
+        {
+            // The four votes, then the next round's DEALROUND.
+            var gsp = Factory.Resolve<GameServiceProxy>();
+            for (int seat = 0; seat < 4; seat++) gsp.VoteNextRoundAsync(state.mytable.Id, seat).GetAwaiter().GetResult();
+            logic.deal_a_round().GetAwaiter().GetResult();
+            return $"round {state.round_num}, games started {gsp.StatsGetAsync(logic.pid).GetAwaiter().GetResult().GamesStarted}";
+        }
         // The player's own turn: one natural card onto its rank's meld, then Undo.
         var input = Factory.Resolve<InputManager>();
         var card = state.my_hand_go.First(g => state.meld_ranks.IndexOf((int)g.card.Rank) > 0);
@@ -406,21 +421,23 @@ public class ClientTests
         Assert.Equal(GameStateHandAndFoot.RoundOver, (await gsp.TableGetAsync(id)).state);
     }
 
+    /// <summary>Round 4, in the foot with one nine; the three-card draw brings three more.</summary>
+    private static void LastRoundInTheFoot(TableHandAndFoot t)
+    {
+        t.RoundNumber = 3;
+        (t.Team1.Player1.hand_cards, t.Team1.Player1.hand_count) = (new List<int> { 39 }, 1);
+        (t.Team1.Player1.foot_cards, t.Team1.Player1.foot_count) = (new List<int>(), 0);
+        // Books: fours and fives clean, sixes with a two and sevens with a joker dirty.
+        t.Team1.Team_melds[1].AddRange(new[] { 19, 16, 17, 18 });
+        t.Team1.Team_melds[2].AddRange(new[] { 20, 21, 22, 23, 20, 21, 22 });
+        t.Team1.Team_melds[3].AddRange(new[] { 24, 25, 26, 27, 24, 25, 8 });
+        t.Team1.Team_melds[4].AddRange(new[] { 28, 29, 30, 31, 28, 29, 1 });
+    }
+
     [Fact]
     public async Task LastRound_MeldingTheLastCardsWithTwoCleanAndTwoDirtyBooksGoesOut_WinnersShown()
     {
-        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 8, 36, 37, 38 }, t =>
-        {
-            t.RoundNumber = 3;
-            // In the foot with one nine; the three-card draw brings three more.
-            (t.Team1.Player1.hand_cards, t.Team1.Player1.hand_count) = (new List<int> { 39 }, 1);
-            (t.Team1.Player1.foot_cards, t.Team1.Player1.foot_count) = (new List<int>(), 0);
-            // Books: fours and fives clean, sixes with a two and sevens with a joker dirty.
-            t.Team1.Team_melds[1].AddRange(new[] { 19, 16, 17, 18 });
-            t.Team1.Team_melds[2].AddRange(new[] { 20, 21, 22, 23, 20, 21, 22 });
-            t.Team1.Team_melds[3].AddRange(new[] { 24, 25, 26, 27, 24, 25, 8 });
-            t.Team1.Team_melds[4].AddRange(new[] { 28, 29, 30, 31, 28, 29, 1 });
-        });
+        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 8, 36, 37, 38 }, LastRoundInTheFoot);
         Assert.Equal("RoundOver, winners 2", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString(), "out"));
         var table = await gsp.TableGetAsync(id);
         Assert.Equal(GameStateHandAndFoot.RoundOver, table.state);
@@ -428,22 +445,50 @@ public class ClientTests
     }
 
     [Fact]
+    public async Task LastRound_AnAiSeatGoesOutOnce_AndTheRoundCountsOnceInItsStats()
+    {
+        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 8, 36, 37, 38 }, LastRoundInTheFoot);
+        Assert.Equal("RoundOver 5, red threes 0", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString(), "ai"));
+        Assert.Equal(5, (await gsp.TableGetAsync(id)).HandNumber);
+        var stats = await gsp.StatsGetAsync((await gsp.UserGetCurrentAsync()).Id);
+        Assert.Equal((1, 1, 1), (stats.RoundsPlayed, stats.RoundsWon, stats.Wins));
+    }
+
+    [Fact]
     public async Task RedThreeMeldsWithAReplacement_EmptyingTheHandPicksUpTheFoot()
     {
         // The draw takes the last two cards of the shoe, the red three's replacement the next.
-        var (_, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 39, 37, 38 },
+        var (gsp, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 39, 37, 38 },
             t => (t.Team1.Player1.hand_cards, t.Team1.Player1.hand_count) = (new List<int> { 13, 36 }, 2));
         Assert.Equal("red threes 1, nines 4, then hand 13 foot 0", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString(), "foot"));
+        Assert.Empty((await gsp.TableGetAsync(id)).the_deck);
+    }
+
+    [Fact]
+    public async Task AiSeatRejoinsOnItsTurn_MeldsRedThreesWhoseReplacementsAreRedThrees_AndDiscards()
+    {
+        // The draw takes the two jacks; the red three's replacements are two more red threes, then the ten.
+        var (_, email, id) = await SeatZeroTurnAsync(HandAndFootGameOptions.None, new List<int> { 40, 41, 14, 13, 44, 45 },
+            t => (t.Team1.Player1.hand_cards, t.Team1.Player1.hand_count) = (new List<int> { 13, 36, 37, 50 }, 4));
+        Assert.Equal("Running 5, red threes 3", EntryDomain.Run(Resume, _server.BaseUrl, email, id.ToString(), "ai"));
     }
 
     /// <summary>Seat 0 comes back to its turn (RejoinGameAsync); where the pile is on offer, the pile is clicked; "out" melds the hand,
-    /// "foot" melds the red three and then the rest.</summary>
+    /// "foot" melds the red three and then the rest; "ai" comes back with -ai and lets the AI play the turn.</summary>
     private static void Resume() => EntryDomain.Result(() =>
     {
-        var (_, state) = SeatZeroLoaded();
+        var (logic, state) = SeatZeroLoaded();
         var input = Factory.Resolve<InputManager>();
-        input.RejoinGameAsync().GetAwaiter().GetResult();
         string mode = EntryDomain.Args.Length > 3 ? EntryDomain.Args[3] : "pile";
+        logic.ai_mode = mode == "ai";
+        logic.RejoinGameAsync().GetAwaiter().GetResult();
+        if (mode == "ai")
+        {
+            // The round's stats are posted without waiting; the child waits for them before it ends.
+            if (state.mytable.state == GameStateHandAndFoot.RoundOver)
+                ServerFixture.WaitFor(() => Factory.Resolve<GameServiceProxy>().StatsGetAsync(logic.pid).GetAwaiter().GetResult()?.RoundsPlayed > 0, 20);
+            return $"{state.mytable.state} {state.mytable.HandNumber}, red threes {state.melds_go[0].Count}";
+        }
         if (mode == "foot")
         {
             state.my_hand_go.Single(g => g.card.Sort_order == 13).selected = true;

@@ -178,7 +178,7 @@ game.MapPost("/CardsTurnDraw", (Guid tableId, int playerNum, int roundNumber, in
     tables.Draw(tableId, playerNum, roundNumber, handNumber, numcards));
 game.MapGet("/CardsGet", (Guid tableId, int numcards) => tables.Call(tableId, t => Results.Ok(new CardsGetResult
 {
-    CardIndecies = t.the_deck.Skip(Math.Max(0, t.the_deck.Count - numcards)).ToList(),
+    CardIndecies = Tables.TakeOffEnd(t, numcards),
     CardTotals = t.the_deck.Count
 })));
 game.MapPost("/CardsPileTake", (Guid tableId, int playerNum, int roundNumber, int handNumber) =>

@@ -241,7 +241,7 @@ public sealed class Tables
         }
     }
 
-    private static List<int> TakeOffEnd(TableHandAndFoot t, int count)
+    public static List<int> TakeOffEnd(TableHandAndFoot t, int count)
     {
         count = Math.Max(0, Math.Min(count, t.the_deck.Count));
         var cards = t.the_deck.GetRange(t.the_deck.Count - count, count);

@@ -72,6 +72,7 @@ public class AiManager
 
     async Task PlayRed3sAsync()
     {
+        var found = false;
         for (var i = 0; i < _state.my_hand_go.Count; i++)
         {
             var rank = _state.my_hand_go[i].card.Rank;
@@ -79,6 +80,7 @@ public class AiManager
             if (rank == Rank.Three && (suit == Suit.Hearts || suit == Suit.Diamonds))
             {
                 _state.my_hand_go[i].selected = true;
+                found = true;
             }
         }
 
@@ -87,6 +89,11 @@ public class AiManager
             await AddToMeldAsync(0);
         }
         _state.total_all_points();
+        // A red three's replacement from the shoe may be another red three.
+        if (found && AddToMeldAsync is not null)
+        {
+            await PlayRed3sAsync();
+        }
     }
 
     async Task PlayCleanSetsAsync()

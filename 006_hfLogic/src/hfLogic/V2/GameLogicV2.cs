@@ -345,6 +345,8 @@ namespace hfLogic.V2
         public async Task RejoinGameAsync()
         {
             await _input.RejoinGameAsync();
+            // PlayNowAsync plays only when the turn is this seat's and AI mode is on.
+            await _ai.PlayNowAsync();
         }
        
         public void refresh_player_names()

@@ -414,9 +414,10 @@ namespace hfLogic.V2
                     _render.dirtyDot_GOs[meld_index - 1].alpha = 0;
                 }
             }
-            // If hand and foot are empty, go out when it is legal; otherwise undo the
-            // last card move so my_hand_go is not empty.
-            if (_state.my_hand_go.Count == 0 && _state.my_foot_go.Count == 0)
+            // If hand and foot are empty in a round still in play, go out when it is legal;
+            // otherwise undo the last card move so my_hand_go is not empty.
+            if (_state.my_hand_go.Count == 0 && _state.my_foot_go.Count == 0
+                && _state.mytable.state == GameStateHandAndFoot.Running)
             {
                 if (_state.legal_to_go_out())
                 {
@@ -860,12 +861,6 @@ namespace hfLogic.V2
                 go.alpha = 0;
             // Stats: capture pid before any long awaits
             _state.pid = Factory.Resolve<IDemiGod>().UserId;
-            if (_state.round_num == 0)
-            {
-                StatsUpdateRequest r = new StatsUpdateRequest(_state.pid, 0, 0, 0, 0, 0, 0, 1, true);
-                var proxy = Factory.Resolve<GameServiceProxy>();
-                await proxy.StatsUpdateAsync(r);
-            }
             try
             {
                 // The deal runs under RenderLock so a round-reset downsync cannot replace
@@ -948,6 +943,12 @@ namespace hfLogic.V2
                 }
                 // Only after a full deal mark this round as dealt, so a partial deal may retry.
                 _lastDealtRoundNumber = currentRound;
+                if (currentRound == 0)
+                {
+                    StatsUpdateRequest r = new StatsUpdateRequest(_state.pid, 0, 0, 0, 0, 0, 0, 1, true);
+                    var proxy = Factory.Resolve<GameServiceProxy>();
+                    await proxy.StatsUpdateAsync(r);
+                }
                 await _render.DeckDealToHand(_state.my_foot_go, (somecards, moar), 13, false, false);
                 somecards.Sort();
                 await _render.DeckDealToHand(_state.my_hand_go, (somecards, moar), 13, true, false);
@@ -1770,6 +1771,7 @@ namespace hfLogic.V2
             try
             {
                 _logger.Info($"RejoinGameAsync: start P{_state.player_num}");
+                _state.pid = Factory.Resolve<IDemiGod>().UserId;
                 await _server.DownsyncFullAsync();
                 TableHandAndFoot table = _state.mytable;
                 _logger.Info($"RejoinGameAsync: state={table.state} round={table.RoundNumber} hand#={table.HandNumber} deck={table.the_deck?.Count}");
