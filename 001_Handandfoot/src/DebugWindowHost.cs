@@ -53,6 +53,13 @@ namespace Hand_and_foot
         //---------------------------------------------------------------
         private string _title = "Debug";
 
+        //---------------------------------------------------------------
+        // Mono's X11 driver serves the message loop of one UI thread
+        // only; a second one hangs both. There the window lives on the
+        // thread that first shows it, the game's UI thread.
+        //---------------------------------------------------------------
+        private static readonly bool OneUiThread = Type.GetType("Mono.Runtime") != null;
+
 
         public DebugWindowHost(LogBuffer buffer, IConfigProvider config)
         {
@@ -249,7 +256,7 @@ namespace Hand_and_foot
             // this moment.
             string titleNow = _title;
 
-            Thread thread = new Thread(() =>
+            ThreadStart body = () =>
             {
                 fDebugOutput session;
                 try
@@ -294,6 +301,11 @@ namespace Hand_and_foot
 
                 // Published only once fully wired, so no other thread sees a half-built window.
                 _window = session;
+                if (OneUiThread)
+                {
+                    _ready.Set();
+                    return;
+                }
 
                 try
                 {
@@ -311,7 +323,14 @@ namespace Hand_and_foot
                     _window = null;
                     _ready.Reset();
                 }
-            })
+            };
+            if (OneUiThread)
+            {
+                body();
+                return;
+            }
+
+            Thread thread = new Thread(body)
             {
                 Name = "DebugOutput UI",
                 IsBackground = true

@@ -129,10 +129,11 @@ public class fDebugOutput : Form
             // Filter active: rebuild the view
             ViewRebuild();
         }
+        listView_output.EndUpdate();
 
+        // After EndUpdate, as in the Find handler: Mono's ListView drops a scroll made inside an update.
         if (checkBox_autoScroll.Checked && listView_output.VirtualListSize > 0)
             ScrollToBottom();
-        listView_output.EndUpdate();
     }
 
     private void ScrollToBottom()

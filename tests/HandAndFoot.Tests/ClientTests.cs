@@ -246,30 +246,67 @@ public class ClientTests
     });
 
     [Fact]
-    public async Task DebugWindow_FindClear_AndTheAutoSendBoxReachesTheConfigStore()
+    public async Task DebugWindow_TheHotkeyShowsAndHidesItBesideTheGameWindow_FindClearAutoScroll_AndTheAutoSendBox()
     {
-        var (_, email) = await _server.SignedInAsync("Una");
-        Assert.Equal("1 / 3 0 True", EntryDomain.Run(DebugWindow, _server.BaseUrl, email));
+        var (_, email, id) = await FourSeatsAsync();
+        Assert.Equal("shown, 1 / 3, scrolled, 0 True, debug info shown, hidden", EntryDomain.Run(DebugWindow, _server.BaseUrl, email, id.ToString()));
     }
+
+    /// <summary>Ctrl+Shift+L as a player presses it, through X to the form, focused first.</summary>
+    private static void HotkeyPress(Form form) => System.Diagnostics.Process.Start("xdotool", $"windowfocus --sync {form.Handle} key ctrl+shift+l").WaitForExit();
 
     private static void DebugWindow() => EntryDomain.Result(() =>
     {
         var gsp = SignIn();
-        var config = Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
-        var buffer = new LogBuffer();
+        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
+        Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
+        var buffer = Factory.Resolve<LogBuffer>();
         foreach (var line in new[] { "dealt 26", "the needle", "turn over" }) buffer.AddDirect(line);
-        var debug = new fDebugOutput();
-        debug.Subscribe(buffer);
-        string matches = null;
-        ShowDialog(debug, () => Poll(debug, () =>
+        // As Program.cs starts it: the host and its hotkey filter.
+        var host = Factory.Resolve<DebugWindowHost>();
+        Application.AddMessageFilter(new DebugWindowHotkeyFilter(host));
+        var game = GameWindowAtSeatZero(gsp);
+        fDebugOutput debug = null;
+        var seen = new List<string>();
+        int stage = 0;
+        ShowDialog(game, () => Poll(game, () =>
         {
-            Control<TextBox>(debug, "textBox_find").Text = "NEEDLE";
-            matches = Control<Label>(debug, "label_matches").Text;
-            Control<TextBox>(debug, "textBox_find").Text = "";
-            Control<Button>(debug, "button_clear").PerformClick();
-            Control<CheckBox>(debug, "checkBox_ship_log").Checked = true;
-            return true;
+            switch (stage)
+            {
+                case 0:
+                    if (!game.Controls.OfType<MyCanvas>().Any()) return false;
+                    HotkeyPress(game);
+                    break;
+                case 1:
+                    if (!host.IsVisible) return false;
+                    seen.Add("shown");
+                    debug = Application.OpenForms.OfType<fDebugOutput>().Single();
+                    Control<TextBox>(debug, "textBox_find").Text = "NEEDLE";
+                    seen.Add(Control<Label>(debug, "label_matches").Text);
+                    Control<TextBox>(debug, "textBox_find").Text = "";
+                    // Auto-scroll follows lines that arrive while the window is open, through the logger as Program.cs joins it.
+                    buffer.Connect(Factory.Resolve<GameLoggerProvider>());
+                    for (int i = 0; i < 200; i++) buffer.AddDirect("line " + i);
+                    break;
+                case 2:
+                    var list = Control<ListView>(debug, "listView_output");
+                    if (list.VirtualListSize < 203) return false;
+                    seen.Add(list.TopItem?.Index > 0 ? "scrolled" : "at the top");
+                    Control<Button>(debug, "button_clear").PerformClick();
+                    Control<CheckBox>(debug, "checkBox_ship_log").Checked = true;
+                    seen.Add(list.VirtualListSize.ToString());
+                    // The game window's Debug Info panel, with the debug window open.
+                    Control<CheckBox>(game, "checkBox_debug_display").CheckState = CheckState.Checked;
+                    seen.Add("debug info " + (Control<Panel>(game, "panel_debug").Visible ? "shown" : "hidden"));
+                    HotkeyPress(debug);
+                    break;
+                default:
+                    return !host.IsVisible;
+            }
+            stage++;
+            return false;
         }));
+        if (stage < 3) return $"stage {stage}: " + string.Join(", ", seen);
         // The box's flush runs on unawaited; another provider reads the store until it lands.
         var again = new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance);
         again.JwtSet(gsp.JWT);
@@ -279,7 +316,8 @@ public class ClientTests
             again.HydrateAsync().GetAwaiter().GetResult();
             return stored = again.ForSection("HandAndFootUserSettings").Get("LogShippingEnabled", false);
         }, 20);
-        return $"{matches} {Control<ListView>(debug, "listView_output").VirtualListSize} {stored}";
+        seen[3] += " " + stored;
+        return string.Join(", ", seen) + (host.IsVisible ? "" : ", hidden");
     });
 
     [Fact]

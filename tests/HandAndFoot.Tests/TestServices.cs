@@ -47,6 +47,8 @@ public static class TestServices
                 services.AddTransient<fUserPasswordReset>();
                 services.AddTransient<fUserEdit>();
                 services.AddTransient<fui>();
+                services.AddTransient<fDebugOutput>();
+                services.AddSingleton<DebugWindowHost>();
                 services.AddSingleton<LogBuffer>();
                 services.AddSingleton<GameStateManager>();
                 services.AddSingleton<RenderingManager>();
