@@ -633,7 +633,13 @@ public class ClientTests
                     mixer.MixerInputEnded += (_, _) => played++;
                     Control<TrackBar>(game, "trackBar_volume").Value = 50;
                     render.QueueSound(hfLogic.snd.clap);
-                    gsp.ConnectionStateChanged += (_, e) => { lock (states) states.Add($"{e.State} {render.connection_GO.alpha}"); };
+                    // The hub's Closed and the restart's Connected come on two threads; the game's
+                    // handler and the record of what it showed run as one step for each.
+                    var shown = (EventHandler<SignalRConnectionStateEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<SignalRConnectionStateEventArgs>),
+                        game, typeof(fui).GetMethod("Gsp_ConnectionStateChangedHandler", flags));
+                    var step = new object();
+                    gsp.ConnectionStateChanged -= shown;
+                    gsp.ConnectionStateChanged += (s, e) => { lock (step) { shown(s, e); lock (states) states.Add($"{e.State} {render.connection_GO.alpha}"); } };
                     _ = gsp.ForceReconnectAsync();
                     // Alt+1 starts the dancer; Alt+0 the sleeper, which puts the dancer away.
                     var key = typeof(fui).GetMethod("ProcessCmdKey", flags);
@@ -660,6 +666,6 @@ public class ClientTests
             return false;
         }));
         lock (states)
-            return $"played {played} at {((Sound_manager)audio).MasterVolume}, {string.Join(" ", states.Take(2))}, heartbeat {heartbeat}, {animations}";
+            return $"played {played} at {((Sound_manager)audio).MasterVolume}, {string.Join(" ", states.Take(2).OrderByDescending(state => state, StringComparer.Ordinal))}, heartbeat {heartbeat}, {animations}";
     });
 }
