@@ -309,13 +309,8 @@ public class ClientTests
         if (stage < 3) return $"stage {stage}: " + string.Join(", ", seen);
         // The box's flush runs on unawaited; another provider reads the store until it lands.
         var again = new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance);
-        again.JwtSet(gsp.JWT);
         bool stored = false;
-        ServerFixture.WaitFor(() =>
-        {
-            again.HydrateAsync().GetAwaiter().GetResult();
-            return stored = again.ForSection("HandAndFootUserSettings").Get("LogShippingEnabled", false);
-        }, 20);
+        ServerFixture.WaitFor(() => stored = Hydrated(again, gsp).ForSection("HandAndFootUserSettings").Get("LogShippingEnabled", false), 20);
         seen[3] += " " + stored;
         return string.Join(", ", seen) + (host.IsVisible ? "" : ", hidden");
     });
