@@ -32,21 +32,21 @@ namespace Hand_and_foot
             // 
             this.textBox_email.Location = new System.Drawing.Point(130, 12);
             this.textBox_email.Name = "textBox_email";
-            this.textBox_email.Size = new System.Drawing.Size(192, 23);
+            this.textBox_email.Size = new System.Drawing.Size(239, 23);
             this.textBox_email.TabIndex = 0;
             // 
             // button_send
             // 
             this.button_send.Location = new System.Drawing.Point(130, 44);
             this.button_send.Name = "button_send";
-            this.button_send.Size = new System.Drawing.Size(93, 28);
+            this.button_send.Size = new System.Drawing.Size(140, 28);
             this.button_send.TabIndex = 1;
             this.button_send.Text = "Send new password";
             this.button_send.Click += new System.EventHandler(this.button_send_Click);
             // 
             // button_cancel
             // 
-            this.button_cancel.Location = new System.Drawing.Point(229, 44);
+            this.button_cancel.Location = new System.Drawing.Point(276, 44);
             this.button_cancel.Name = "button_cancel";
             this.button_cancel.Size = new System.Drawing.Size(93, 28);
             this.button_cancel.TabIndex = 2;
@@ -57,12 +57,12 @@ namespace Hand_and_foot
             // 
             this.label_status.Location = new System.Drawing.Point(12, 80);
             this.label_status.Name = "label_status";
-            this.label_status.Size = new System.Drawing.Size(310, 36);
+            this.label_status.Size = new System.Drawing.Size(357, 36);
             // 
             // fUserPasswordReset
             // 
             this.AcceptButton = this.button_send;
-            this.ClientSize = new System.Drawing.Size(334, 120);
+            this.ClientSize = new System.Drawing.Size(381, 120);
             this.Controls.Add(this.label_email);
             this.Controls.Add(this.textBox_email);
             this.Controls.Add(this.button_send);

@@ -1,8 +1,8 @@
 namespace Core;
 
 /// <summary>
-/// Loop state handed to the body of NonParallel.ForEach: the body asks the loop to stop or break
-/// after the current item.
+/// Loop state handed to the body of NonParallel.ForEach: the body asks the loop to stop after the
+/// current item.
 /// </summary>
 public class CqNonParallelLoopState
 {
@@ -14,8 +14,6 @@ public class CqNonParallelLoopState
     public bool ShouldExitCurrentIteration { get; private set; }
 
     public void Stop() => IsStopped = true;
-
-    public void Break() => ShouldExitCurrentIteration = true;
 
     internal void Inc() => Iteration++;
 }

@@ -154,6 +154,26 @@ public class ClientTests
     });
 
     [Fact]
+    public async Task SeatDialog_ShowsEachSeatsPlayerInFull_AndTakesAFreeSeat()
+    {
+        var (gsp, email) = await _server.SignedInAsync();
+        var id = (await gsp.TableCreateAsync(new TableCreateRequest("", "", 0))).TableRef.Id;
+        await gsp.TableSitAsync(id, 1, Guid.NewGuid(), "Ola Smith");
+        Assert.Equal("Seat 2 (Team 2): Ola Smith True, seat 0", EntryDomain.Run(SeatDialog, _server.BaseUrl, email, id.ToString()));
+    }
+
+    private static void SeatDialog() => EntryDomain.Result(() =>
+    {
+        var table = SignIn().TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
+        var seats = Factory.Resolve<fTableSeat>();
+        seats.mytable = table;
+        seats.SeatAssignments = new SeatAssignments();
+        var taken = Control<Button>(seats, "button_seat1");
+        ShowDialog(seats, () => Control<Button>(seats, "button_seat0").PerformClick());
+        return $"{taken.Text} {TextRenderer.MeasureText(taken.Text, taken.Font).Width < taken.Width}, seat {seats.SeatAssignments.Seat}";
+    });
+
+    [Fact]
     public async Task Register_RefusesATakenEmail()
     {
         var (_, email) = await _server.SignedInAsync("Pia");

@@ -105,7 +105,7 @@ public sealed class LibraryTests : IDisposable
         Assert.Throws<InvalidOperationException>(() => new CTokenSigningKey("   "));
         Assert.Throws<InvalidOperationException>(() => new CTokenSigningKey(CTokenSigningKey.LegacyDefault));
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { [CTokenSigningKey.ConfigurationKey] = "äöü-äöü-äöü-äöü-äöü-x" }).Build();
-        Assert.NotNull(CTokenSigningKey.ConfigurationRead(config));
+        Assert.Equal("äöü-äöü-äöü-äöü-äöü-x", CTokenSigningKey.ConfigurationRead(config).Secret);
         Assert.Equal(2880, new CTokenConfigJWT().ExpireMinutes);
     }
 

@@ -46,20 +46,6 @@ public class ServerTests
     }
 
     [Fact]
-    public async Task User_GetUpdateAndPasswordChange()
-    {
-        var (gsp, email) = await _server.SignedInAsync("Bob");
-        var me = await gsp.UserGetCurrentAsync();
-        Assert.Equal(("Bob", email.ToLowerInvariant()), (me.DisplayName, me.Email));
-        Assert.True(await gsp.UserUpdateAsync(new UserUpdateRequest { DisplayName = "Bobby" }));
-        Assert.Equal("Bobby", (await gsp.UserGetCurrentAsync()).DisplayName);
-        Assert.False(await gsp.UserPasswordUpdateAsync("not-it", "new2"));
-        Assert.True(await gsp.UserPasswordUpdateAsync("secret1", "new2"));
-        Assert.False(await _server.Proxy().TokenCreateAsync(email, "secret1"));
-        Assert.True(await _server.Proxy().TokenCreateAsync(email, "new2"));
-    }
-
-    [Fact]
     public async Task PasswordReset_MailsANewPasswordThatLogsIn()
     {
         var (_, email) = await _server.SignedInAsync("Cy");

@@ -45,6 +45,7 @@ public static class TestServices
                 services.AddTransient<fUserLogin>();
                 services.AddTransient<fUserRegister>();
                 services.AddTransient<fUserPasswordReset>();
+                services.AddTransient<fTableSeat>();
                 services.AddTransient<fUserEdit>();
                 services.AddTransient<fui>();
                 services.AddTransient<fDebugOutput>();

@@ -9,20 +9,14 @@ using System.Windows.Forms;
 namespace unvell.D2DLib
 {
     /// <summary>A bitmap the device made; it keeps its own copy of the pixels.</summary>
-    public sealed class D2DBitmap : IDisposable
+    public sealed class D2DBitmap
     {
         internal D2DBitmap(Bitmap pixels) => Pixels = pixels;
 
-        internal Bitmap Pixels { get; private set; }
+        internal Bitmap Pixels { get; }
 
-        public int Width => Pixels?.Width ?? 0;
-        public int Height => Pixels?.Height ?? 0;
-
-        public void Dispose()
-        {
-            Pixels?.Dispose();
-            Pixels = null;
-        }
+        public int Width => Pixels.Width;
+        public int Height => Pixels.Height;
     }
 
     /// <summary>The device of one control: it makes bitmaps for that control's drawing.</summary>
@@ -52,7 +46,7 @@ namespace unvell.D2DLib
         /// <summary>Draws the bitmap stretched into dest, at the given opacity (0 to 1).</summary>
         public void DrawBitmap(D2DBitmap bitmap, RectangleF dest, float opacity = 1f)
         {
-            if (bitmap?.Pixels == null || opacity <= 0f) return;
+            if (bitmap == null || opacity <= 0f) return;
             if (opacity >= 1f)
             {
                 _g.DrawImage(bitmap.Pixels, dest);

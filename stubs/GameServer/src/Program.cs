@@ -1,6 +1,6 @@
 // STAND-IN: this program stands in for the Hand and Foot game server, which is not part of this
-// code. It serves what the client (GameServiceProxy, ConfigProvider, ClientLogShipper) calls, as
-// ../../../shared/server-spec.md describes, with real state and nothing else: users, tokens,
+// code. It serves the routes and hub messages the client (GameServiceProxy, ConfigProvider,
+// ClientLogShipper) calls, with real state and nothing else: users, tokens,
 // stats and config in EltavanStore files under a data folder; tables, shoes and seats in memory;
 // a SignalR hub that relays messages to table groups.
 using System.IdentityModel.Tokens.Jwt;

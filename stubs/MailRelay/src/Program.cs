@@ -60,7 +60,6 @@ async Task Session(TcpClient client)
         switch (verb)
         {
             case "EHLO":
-            case "HELO":
                 await writer.WriteLineAsync("250-localhost");
                 await writer.WriteLineAsync(secure ? "250 AUTH LOGIN PLAIN" : "250 STARTTLS");
                 break;
@@ -109,10 +108,6 @@ async Task Session(TcpClient client)
             case "QUIT":
                 await writer.WriteLineAsync("221 bye");
                 return;
-            case "RSET":
-            case "NOOP":
-                await writer.WriteLineAsync("250 ok");
-                break;
             default:
                 await writer.WriteLineAsync("502 not implemented");
                 break;
