@@ -32,12 +32,13 @@ public class ClientTests
         finally { limit.Dispose(); }
     }
 
-    /// <summary>In the child: the services for Args[0], signed in as Args[1] (password "secret1").</summary>
+    /// <summary>In the child: the services for Args[0], signed in as Args[1] (password "secret1"), the user's id in DemiGod as the login sets it.</summary>
     private static GameServiceProxy SignIn()
     {
         TestServices.Ensure(EntryDomain.Args[0]);
         var gsp = Factory.Resolve<GameServiceProxy>();
         Assert.True(gsp.TokenCreateAsync(EntryDomain.Args[1], "secret1").GetAwaiter().GetResult());
+        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
         return gsp;
     }
 
@@ -242,10 +243,9 @@ public class ClientTests
 
     private static void ProfileEdit() => EntryDomain.Result(() =>
     {
-        var gsp = SignIn();
-        var me = gsp.UserGetCurrentAsync().GetAwaiter().GetResult();
+        SignIn();
         var god = Factory.Resolve<DemiGod>();
-        (god.UserId, god.EMail, god.DisplayName) = (me.Id, EntryDomain.Args[1], "Sam");
+        (god.EMail, god.DisplayName) = (EntryDomain.Args[1], "Sam");
         var lobby = Factory.Resolve<fLobby>();
         ShowDialog(lobby, () =>
         {
@@ -278,7 +278,6 @@ public class ClientTests
     private static void DebugWindow() => EntryDomain.Result(() =>
     {
         var gsp = SignIn();
-        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
         Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
         var buffer = Factory.Resolve<LogBuffer>();
         foreach (var line in new[] { "dealt 26", "the needle", "turn over" }) buffer.AddDirect(line);
@@ -406,7 +405,6 @@ public class ClientTests
     private static (GameLogicV2 logic, GameStateManager state) SeatZeroLoaded()
     {
         var gsp = SignIn();
-        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
         var state = Factory.Resolve<GameStateManager>();
         state.mytable = gsp.TableGetAsync(Guid.Parse(EntryDomain.Args[2])).GetAwaiter().GetResult();
         var logic = Factory.Resolve<GameLogicV2>();
@@ -590,7 +588,7 @@ public class ClientTests
     {
         var gsp = SignIn();
         var god = Factory.Resolve<DemiGod>();
-        (god.UserId, god.DisplayName, god.DiagnosticMode) = (gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id, "Ada", true);
+        (god.DisplayName, god.DiagnosticMode) = ("Ada", true);
         var config = Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
         var game = GameWindowAtSeatZero(gsp);
         string read = null, title = null;
@@ -626,7 +624,6 @@ public class ClientTests
     private static void GameWindowLive() => EntryDomain.Result(() =>
     {
         var gsp = SignIn();
-        Factory.Resolve<DemiGod>().UserId = gsp.UserGetCurrentAsync().GetAwaiter().GetResult().Id;
         Hydrated(Factory.Resolve<ConfigProvider>(), gsp);
         var game = GameWindowAtSeatZero(gsp);
         var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
