@@ -189,7 +189,9 @@ public class fDebugOutput : Form
         listView_output.BeginUpdate();
         ViewRebuild();
         listView_output.EndUpdate();
-        // Runs after EndUpdate so the scroll applies to the new list size.
+        // Runs after EndUpdate so the scroll applies to the new list size. Mono keeps the old offset
+        // when the list shrinks below the view, so the first row is brought in before the last.
+        if (listView_output.VirtualListSize > 0) listView_output.EnsureVisible(0);
         ScrollToBottom();
     }
 

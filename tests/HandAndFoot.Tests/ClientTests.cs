@@ -269,7 +269,7 @@ public class ClientTests
     public async Task DebugWindow_TheHotkeyShowsAndHidesItBesideTheGameWindow_FindClearAutoScroll_AndTheAutoSendBox()
     {
         var (_, email, id) = await FourSeatsAsync();
-        Assert.Equal("shown, 1 / 3, scrolled, 0 True, debug info shown, hidden", EntryDomain.Run(DebugWindow, _server.BaseUrl, email, id.ToString()));
+        Assert.Equal("shown, 1 / 3, scrolled, first match shown, 0 True, debug info shown, hidden", EntryDomain.Run(DebugWindow, _server.BaseUrl, email, id.ToString()));
     }
 
     /// <summary>Ctrl+Shift+L as a player presses it, through X to the form, focused first.</summary>
@@ -311,6 +311,10 @@ public class ClientTests
                     var list = Control<ListView>(debug, "listView_output");
                     if (list.VirtualListSize < 203) return false;
                     seen.Add(list.TopItem?.Index > 0 ? "scrolled" : "at the top");
+                    // With the list at its end, a Find with fewer matches (11) than the view holds shows them from the first.
+                    Control<TextBox>(debug, "textBox_find").Text = "line 19";
+                    seen.Add(list.ClientRectangle.Contains(list.GetItemRect(0)) ? "first match shown" : "first match out of view");
+                    Control<TextBox>(debug, "textBox_find").Text = "";
                     Control<Button>(debug, "button_clear").PerformClick();
                     Control<CheckBox>(debug, "checkBox_ship_log").Checked = true;
                     seen.Add(list.VirtualListSize.ToString());
@@ -330,7 +334,7 @@ public class ClientTests
         var again = new ConfigProvider(Factory.Resolve<IConfigurationRoot>(), NullLogger<ConfigProvider>.Instance);
         bool stored = false;
         ServerFixture.WaitFor(() => stored = Hydrated(again, gsp).ForSection("HandAndFootUserSettings").Get("LogShippingEnabled", false), 20);
-        seen[3] += " " + stored;
+        seen[4] += " " + stored;
         return string.Join(", ", seen) + (host.IsVisible ? "" : ", hidden");
     });
 
