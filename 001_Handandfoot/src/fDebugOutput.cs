@@ -118,6 +118,8 @@ public class fDebugOutput : Form
     {
         // A queued BeginInvoke can run after the form has been disposed.
         if (IsDisposed) return;
+        // The buffer hands out copies, so the new messages are read in with a fresh one.
+        if (_buffer != null) _entries = _buffer.GetEntries();
         listView_output.BeginUpdate();
         if (_view == null)
         {
@@ -393,9 +395,10 @@ public class fDebugOutput : Form
 
     private void button_clear_Click(object? sender, EventArgs e)
     {
-        // ViewRebuild sizes the list from _entries, so it shows an empty log only if the buffer's
-        // Clear empties that same list.
+        // ViewRebuild sizes the list from _entries, so the emptied buffer's entries are read in
+        // first.
         _buffer?.Clear();
+        if (_buffer != null) _entries = _buffer.GetEntries();
         ViewRebuild();
     }
 

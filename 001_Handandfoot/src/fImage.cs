@@ -59,9 +59,16 @@ namespace Hand_and_foot
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            // The timer starts on first load only; a form that was hidden and shown again is not
-            // rescheduled by this.
+            // The timer starts on first load; a form that was hidden and shown again is
+            // rescheduled in OnVisibleChanged.
             this.TimerClose.Start();
+        }
+
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (this.Visible && !this.TimerClose.Enabled)
+                this.TimerClose.Start();
         }
 
         /// <summary>
@@ -77,10 +84,11 @@ namespace Hand_and_foot
         /// </summary>
         private void TimerCloseHandler(object? sender, EventArgs e)
         {
-            // A hidden form can be shown again; a closed one is disposed. The timer keeps running
-            // after Hide, so it raises Hide again every interval.
+            // A hidden form can be shown again; a closed one is disposed. The timer stops at Hide,
+            // so a form shown again gets the full interval.
             if(this.HideOnClose)
             {
+                this.TimerClose.Stop();
                 this.Hide();
             }
             else

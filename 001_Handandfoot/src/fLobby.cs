@@ -170,7 +170,7 @@ namespace Hand_and_foot
         private string PlayersNameFormat(string[] names)
         {
             var sb = new StringBuilder();
-            foreach (var name in names)
+            foreach (var name in names ?? System.Array.Empty<string>())
             {
                 if (!name.IsNotNullOrEmpty()) continue;
                 if (sb.Length > 0) sb.Append(',');
@@ -269,7 +269,10 @@ namespace Hand_and_foot
                     }
                 });
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                this.ErrorDisplay(ex);
+            }
         }
 
 
@@ -390,6 +393,7 @@ namespace Hand_and_foot
 
         async Task get_table(Guid tableref)
         {
+            Exception failure = null;
             try
             {
                 // The counters are touched with Interlocked because get_table can run from join,
@@ -398,15 +402,19 @@ namespace Hand_and_foot
                 mytable = await gsp.TableGetAsync(tableref);
                 retries = 0;
             }
-            catch
+            catch (Exception ex)
             {
                 Interlocked.Increment(ref retries);
                 Interlocked.Increment(ref failed_reads);
                 // A failed read retries itself recursively. Because a success resets retries to 0,
                 // the third consecutive failure stops the chain: that makes one first try plus two
-                // retries, after which the message is shown and mytable keeps its previous value.
+                // retries, after which the message is shown and the failure goes to the caller.
                 if (Interlocked.Read(ref retries) < 3) await get_table(tableref);
-                else MessageBox.Show(this, "3 retries failed back to back on tableget");
+                else
+                {
+                    MessageBox.Show(this, "3 retries failed back to back on tableget");
+                    failure = ex;
+                }
             }
             // Runs after every attempt, including each nested retry, so the counters show
             // intermediate values as well as final ones. base.Invoke marshals the update to the UI
@@ -419,6 +427,12 @@ namespace Hand_and_foot
                 lblRetriesValue.Text = Interlocked.Read(ref retries).ToString();
 
             });
+            if (failure != null)
+            {
+                // The chain is over, so the next read gets its retries again.
+                Interlocked.Exchange(ref retries, 0);
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
+            }
         }
 
         private void btnChangePasswordHandler(object sender, EventArgs e)
@@ -439,12 +453,19 @@ namespace Hand_and_foot
                 return ftc.ShowDialog(this);
             }) == DialogResult.OK)
             {
-                // create on server -> get TableRef
-                var meta = await gsp.TableCreateAsync(new TableCreateRequest(ftc.TableName, Factory.Resolve<DemiGod>().DisplayName, ftc.Options, GameKind.HandAndFoot, 0));
+                try
+                {
+                    // create on server -> get TableRef
+                    var meta = await gsp.TableCreateAsync(new TableCreateRequest(ftc.TableName, Factory.Resolve<DemiGod>().DisplayName, ftc.Options, GameKind.HandAndFoot, 0));
 
-                await get_table(meta.TableRef.Id);
-                await gsp.NotifyClients(EnumCallbackMessage.LOBBYCHANGED, null);
-                await TableOpen(); // Modal!
+                    await get_table(meta.TableRef.Id);
+                    await gsp.NotifyClients(EnumCallbackMessage.LOBBYCHANGED, null);
+                    await TableOpen(); // Modal!
+                }
+                catch (Exception ex)
+                {
+                    this.ErrorDisplay(ex);
+                }
             }
         }
 

@@ -507,6 +507,8 @@ namespace Hand_and_foot
             tmp.hbmColor = ptr;              
             tmp.hbmMask= ptr;
             var icon = Win32.User32.CreateIconIndirect(ref tmp);
+            // The icon holds its own copy of the bitmap, so the HBITMAP is deleted here.
+            Win32.Gdi32.DeleteObject(ptr);
             // A zero handle from CreateIconIndirect is turned into a Win32Exception carrying the
             // last OS error.
             if (icon == IntPtr.Zero) throw new Win32Exception();
@@ -800,6 +802,7 @@ namespace Hand_and_foot
                         // existing slots are replaced, never appended.
                         if (index < canvas.d2dbitmap_list.Count)
                         {
+                            canvas.d2dbitmap_list[index]?.Dispose();
                             canvas.d2dbitmap_list[index] = d2dbmp;
                         }
                     }
@@ -824,9 +827,8 @@ namespace Hand_and_foot
         // Build ALL d2d_bmps
         private void build_d2d_bmps()
         {
-            // Appends in bitmap_list order, so d2dbitmap_list[i] matches bitmap_list[i] only while
-            // every conversion succeeds. A failed entry is not added, and every later entry then
-            // sits one index lower.
+            // Appends in bitmap_list order, so d2dbitmap_list[i] matches bitmap_list[i]. A failed
+            // entry is added as null, which the canvas skips, so every later entry keeps its index.
             for (int i = 0; i < glogic.bitmap_list.Count; i++)
             {
                 try
@@ -840,6 +842,7 @@ namespace Hand_and_foot
                 }
                 catch (Exception ex)
                 {
+                    canvas.d2dbitmap_list.Add(null);
                     MessageBox.Show("Error building d2dbitmap " + i.ToString() + "  count" + glogic.bitmap_list.Count.ToString() + "   " + ex.ToStringFull());
                 }
             }
@@ -884,8 +887,8 @@ namespace Hand_and_foot
 
 
 
-            // Set the master volume for all sounds (0.0 to 1.0)
-            audio.MasterVolume = UserSettings.Get<float>("SoundVolume", 1.0f);
+            // Set the master volume for all sounds (0.0 to 1.0); the setting holds the trackbar's 0-100
+            audio.MasterVolume = UserSettings.Get<int>("SoundVolume", 100) / 100.0f;
 
             // Play sounds by ID
             audio.Play(12);
@@ -1031,7 +1034,7 @@ namespace Hand_and_foot
                   
 
                     // Create normalized 32ppp premultiplied ARGB bitmap
-                    Bitmap normalized = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
+                    using Bitmap normalized = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
                     using (Graphics g = Graphics.FromImage(normalized))
                     {
                         g.Clear(Color.Transparent);
@@ -1658,7 +1661,7 @@ namespace Hand_and_foot
                 CallbackDispGameReady?.Dispose(); CallbackDispGameReady = null;
                 CallbackDispVoteRound?.Dispose(); CallbackDispVoteRound = null;
                 CallbackDispPlayerLeft?.Dispose(); CallbackDispPlayerLeft = null;
-                CallbackDispGameReady?.Dispose(); CallbackDispGameReady = null;
+                CallbackDispPlayerRejoin?.Dispose(); CallbackDispPlayerRejoin = null;
                 Factory.Resolve<GameLoggerProvider>().MessageLogged -= LogProvider_MessageLoggedHandler;
                 Shown -= fUI_ShownHandler;
                 glogic.Message -= Glogic_MessageHandler;

@@ -107,7 +107,15 @@ namespace Hand_and_foot
 
             // The stats are read again only after the update finishes, so the labels show the
             // reset values.
-            await this.gsp.StatsUpdateAsync(put_stats);
+            try
+            {
+                await this.gsp.StatsUpdateAsync(put_stats);
+            }
+            catch
+            {
+                MessageBox.Show("Stats could not be reset, try again later");
+                return;
+            }
             this.read_stats();
         }
 

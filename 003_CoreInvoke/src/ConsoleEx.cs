@@ -34,6 +34,12 @@ public sealed class ConsoleEx : IDisposable
 
     private nint _screenBuffer = nint.Zero;
 
+    /// <summary>
+    /// The standard output and error handles from before the screen buffer took their place.
+    /// </summary>
+    private nint _savedStdOut = nint.Zero;
+    private nint _savedStdErr = nint.Zero;
+
     private bool _ownsConsole;
     /// <summary>
     /// Set only by Open and cleared only by Close; it tells whether an open was attempted, not
@@ -148,6 +154,11 @@ public sealed class ConsoleEx : IDisposable
             // belongs to that console.
             if (_screenBuffer != nint.Zero)
             {
+                // Standard output and error go back to their earlier handles before the buffer
+                // they point at is closed, and the managed writers are rebuilt on them.
+                Kernel32.SetStdHandle(-11, new SafeFileHandle(_savedStdOut, false));
+                Kernel32.SetStdHandle(-12, new SafeFileHandle(_savedStdErr, false));
+                RouteStdIoToStdHandles();
                 Kernel32.CloseHandle(_screenBuffer);
                 // Zero here makes Size and Cursor return false after Close.
                 _screenBuffer = 0;
@@ -233,6 +244,9 @@ public sealed class ConsoleEx : IDisposable
             // The SafeFileHandle does not own the buffer, so the buffer handle is closed only by
             // Close.
             SafeFileHandle h = new(_screenBuffer, false);
+
+            _savedStdOut = Kernel32.GetStdHandle(-11);
+            _savedStdErr = Kernel32.GetStdHandle(-12);
 
             // -11 and -12 select standard output and standard error; standard input is not
             // redirected.

@@ -32,6 +32,9 @@ public static class Kernel32
     [return: MarshalAs(UnmanagedType.Bool)]
     public static extern bool SetStdHandle(int nStdHandle, SafeFileHandle hHandle);
 
+    [DllImport("kernel32.dll", SetLastError = true)]
+    public static extern nint GetStdHandle(int nStdHandle);
+
     [DllImport("kernel32.dll")]
     public static extern int GetConsoleCP();
 
@@ -118,6 +121,16 @@ public static class User32
 {
     [DllImport("user32.dll", SetLastError = true)]
     public static extern IntPtr CreateIconIndirect(ref ICONINFO icon);
+}
+
+/// <summary>
+/// gdi32.dll calls (Windows only).
+/// </summary>
+public static class Gdi32
+{
+    [DllImport("gdi32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    public static extern bool DeleteObject(IntPtr hObject);
 }
 
 /// <summary>

@@ -19,11 +19,20 @@ public class Factory
         if (func is null)
             throw new ArgumentNullException(nameof(func));
 
-        // Only the first call gets past this. The flag is claimed before func runs.
+        // Only the first call gets past this. The flag is claimed before func runs, and given back
+        // if func throws, so a later call can try again.
         if (System.Threading.Interlocked.CompareExchange(ref _IsInitalized, 1, 0) != 0)
             throw new InvalidOperationException("Factory is already initialized.");
 
-        Provider = func();
+        try
+        {
+            Provider = func();
+        }
+        catch
+        {
+            IsInitalized = false;
+            throw;
+        }
     }
 
     public static T Resolve<T>()

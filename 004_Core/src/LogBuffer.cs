@@ -41,10 +41,13 @@ public class LogBuffer
         FlushBatch(null);
     }
 
+    /// <summary>
+    /// A copy taken under the lock, so the caller can read it while other threads log.
+    /// </summary>
     public List<LogMessageEventArgs> GetEntries()
     {
         lock (_lock)
-            return _entries;
+            return new List<LogMessageEventArgs>(_entries);
     }
 
     public void Clear()

@@ -15,8 +15,9 @@ public class NonParallel
 
     public static void For(int begin, int end, Func<int, Task> func)
     {
+        // Each body's task is waited for before the next starts, and its exception is thrown here.
         for (int i = begin; i < end; i++)
-            func(i);
+            func(i).GetAwaiter().GetResult();
     }
 
     public static void ForEach<T>(IEnumerable<T> list, Action<T> func)
@@ -28,7 +29,7 @@ public class NonParallel
     public static void ForEach<T>(IEnumerable<T> list, Func<T, Task> func)
     {
         foreach (var item in list)
-            func(item);
+            func(item).GetAwaiter().GetResult();
     }
 
     /// <summary>

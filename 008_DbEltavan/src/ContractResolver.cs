@@ -22,10 +22,14 @@ public static class ContractResolver
 
 		// Auto-discover derived types only if caller didn’t pass scanAssemblies
 		var assembliesForScan = scanAssemblies?.ToArray() ?? AppDomain.CurrentDomain.GetAssemblies();
-		// GetTypes can throw ReflectionTypeLoadException for assemblies with unloadable types; the
-		// default scan covers every loaded assembly.
+		// GetTypes throws ReflectionTypeLoadException for an assembly with unloadable types; the
+		// types that did load are still scanned.
 		var derived = assembliesForScan
-			.SelectMany(a => a.GetTypes())
+			.SelectMany(a =>
+			{
+				try { return a.GetTypes(); }
+				catch (ReflectionTypeLoadException ex) { return ex.Types.OfType<Type>().ToArray(); }
+			})
 			.Where(t => !t.IsAbstract && typeof(ContractBase).IsAssignableFrom(t))
 			.Select(t => (Type: t, Disc: t.GetCustomAttribute<DiscriminatorAttribute>()?.Value ?? t.Name))
 			.ToArray();

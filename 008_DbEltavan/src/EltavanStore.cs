@@ -43,7 +43,7 @@ public sealed class EltavanStore : IEltavanStore {
         if (tenantId == null) {tenantId = DefaultTenant;}
 
         var list2 = new List<Guid>();
-        var path1 = Path.Combine(BasePath, tenantId!);
+        var path1 = Path.Combine(BasePath, SanitizeTenantId(tenantId!));
 
         if (Directory.Exists(path1)) {
             var di = new DirectoryInfo(path1);
@@ -308,6 +308,8 @@ public sealed class EltavanStore : IEltavanStore {
         // separators cannot leave the base directory; different tenants can map to the same
         // folder, e.g. "a b" and "a_b".
         var safe = Regex.Replace(t, @"[^a-z0-9_\-\.]", "_");
+        // A name made only of dots ("." or "..") would name the base folder or its parent.
+        if (safe.Trim('.').Length == 0) {safe = safe.Replace('.', '_');}
         // Names are capped at 64 characters, so tenants sharing a 64-character prefix also share a
         // folder.
         return safe.Length <= 64 ? safe : safe[..64];
@@ -364,8 +366,8 @@ public sealed class EltavanStore : IEltavanStore {
 
     public async Task<UserContract> RegisterOrGetUserAsync(string tenantId, string login, string displayName, CancellationToken ct = default) {
         var norm = NormalizeLogin(login);
-        // The user id is derived from tenant and normalized login, so the same login always maps
-        // to the same id and a repeat registration finds the existing user.
+        // The user id is derived from tenant and normalized login, so the same login maps to the
+        // same id and a repeat registration finds the existing user.
         var userId = CryptoHash.GuidV5(UserNamespace, tenantId + "|" + norm);
         // The lock is per process and per tenant plus normalized login; it serializes register,
         // delete and rename for one login but does not guard against other processes.
@@ -379,6 +381,9 @@ public sealed class EltavanStore : IEltavanStore {
             if (existing != null) {return existing;}
         }
 
+        // A user who registered this login and then renamed it keeps the derived id, so a new
+        // registration of the freed login gets an id of its own instead of overwriting that user.
+        if (await GetAsync<UserContract>(userId, tenantId, ct) is { } taken && taken.NormalizedLogin != norm) {userId = Guid.NewGuid();}
         var user = new UserContract(userId) { TenantId = tenantId, NormalizedLogin = norm, DisplayName = displayName };
         // The user record is written before the login index, so an index entry never points at a
         // user that was not saved yet.

@@ -33,14 +33,14 @@ public class Brevo : IEmailService
         // Port 587 is the default when the setting is absent; SSL is always requested on the
         // connection.
         var smtpPort = config.GetValue("Email:smtpPort", 587);
-        var message = new MailMessage(emailFrom!, emailTo, subject, bodyHtml)
+        using var message = new MailMessage(emailFrom!, emailTo, subject, bodyHtml)
         {
             IsBodyHtml = true
         };
         // The reply-to is added only when given, so the header is left out otherwise.
         if (!String.IsNullOrWhiteSpace(replyTo))
             message.ReplyToList.Add(replyTo);
-        var smtpClient = new SmtpClient(smtpServer, smtpPort)
+        using var smtpClient = new SmtpClient(smtpServer, smtpPort)
         {
             EnableSsl = true,
             UseDefaultCredentials = false,

@@ -258,8 +258,6 @@ public sealed class ClientLogShipper : IDisposable
             // bytes never block the file.
             if (entries.Count == 0)
             {
-                // If EntriesParse stopped at MaxBatch, the lines after the cap in this chunk are
-                // still passed over with the chunk.
                 offset += chunk.ByteCount;
                 OffsetWrite(path, offset);
                 continue;
@@ -287,7 +285,7 @@ public sealed class ClientLogShipper : IDisposable
     }
 
     /// <summary>
-    /// Reads from <paramref name="path"/> at <paramref name="offset"/> up to the last newline within <see cref="ChunkBytes"/>, decoded as UTF-8 with no BOM,
+    /// Reads from <paramref name="path"/> at <paramref name="offset"/> up to the last newline within <see cref="ChunkBytes"/> and <see cref="MaxBatch"/> lines, decoded as UTF-8 with no BOM,
     /// matching the spool's writer.
     /// </summary>
     /// <returns>
@@ -318,6 +316,10 @@ public sealed class ClientLogShipper : IDisposable
             // file stays at this offset.
             if (lastLineEnd < 0)
                 return null;
+            // The chunk ends at the MaxBatch-th line at the latest, so every line of it fits in
+            // one batch and the mark never passes a line that was not posted.
+            for (int i = 0, seen = 0; i < lastLineEnd; i++)
+                if (buffer[i] == (byte)'\n' && ++seen == MaxBatch) { lastLineEnd = i; break; }
             int bytes = lastLineEnd + 1;
             // The cut is right after a newline byte, so no UTF-8 sequence is split.
             string text = FileEncoding.GetString(buffer, 0, bytes);

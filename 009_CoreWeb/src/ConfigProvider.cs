@@ -117,6 +117,7 @@ namespace Core.Web
             {
                // The whole section is posted, tombstoned rows excluded, so the server copy becomes
                // exactly this list.
+               int version = section.UserVersion;
                List<ConfigVariable> overrides = section.OverridesGet();
 
                // A failure in one section is logged and the loop goes on; cancellation is caught
@@ -130,7 +131,7 @@ namespace Core.Web
                   // stays dirty and is posted again on the next flush.
                   if (response.IsSuccessStatusCode)
                   {
-                     section.MarkUserClean();
+                     section.MarkUserClean(version);
                      _logger.Info($"ConfigProvider flushed section '{kv.Key}' ({overrides.Count} overrides)");
                   }
                   else
@@ -147,6 +148,7 @@ namespace Core.Web
             // Phase 2: push System values (independent flag)
             if (section.SystemIsDirty)
             {
+               int version = section.SystemVersion;
                List<ConfigVariable> values = section.SystemValuesGet();
 
                try
@@ -156,7 +158,7 @@ namespace Core.Web
 
                   if (response.IsSuccessStatusCode)
                   {
-                     section.MarkSystemClean();
+                     section.MarkSystemClean(version);
                      _logger.Info($"ConfigProvider flushed System section '{kv.Key}' ({values.Count} vars)");
                   }
                   else
@@ -242,8 +244,9 @@ namespace Core.Web
             HttpResponseMessage response = await _http.DeleteAsync("Config/" + Uri.EscapeDataString(sectionName), ct);
             if (response.IsSuccessStatusCode)
             {
-               // The local copy is dropped only after the server confirms the delete.
-               _sections.TryRemove(sectionName, out _);
+               // The local User overrides are dropped only after the server confirms the delete;
+               // the section's System values stay.
+               if (_sections.TryGetValue(sectionName, out SectionSettings? section)) section.LoadUser(new List<ConfigVariable>());
                _logger.Info("ConfigProvider deleted section '" + sectionName + "'");
             }
             else
@@ -267,7 +270,8 @@ namespace Core.Web
             HttpResponseMessage response = await _http.DeleteAsync("Config/System/" + Uri.EscapeDataString(sectionName), ct);
             if (response.IsSuccessStatusCode)
             {
-               _sections.TryRemove(sectionName, out _);
+               // Only the System values go; the section's User overrides stay.
+               if (_sections.TryGetValue(sectionName, out SectionSettings? section)) section.LoadSystem(new List<ConfigVariable>());
                _logger.Info("ConfigProvider deleted System section '" + sectionName + "'");
             }
             else
@@ -295,6 +299,13 @@ namespace Core.Web
    internal sealed class SectionSettings : ISettingsProvider, ISettingsProviderReadOnly
    {
       private bool _userDirty;
+
+      // Count the edits of each bucket, so a flush marks clean only a bucket that no edit reached
+      // while its post was in flight.
+      private int _userVersion;
+      private int _systemVersion;
+      public int UserVersion => _userVersion;
+      public int SystemVersion => _systemVersion;
 
       public string Name { get; }
 
@@ -325,6 +336,7 @@ namespace Core.Web
          }
          // Set even when the key has no row, so the section is still posted on the next flush.
          _userDirty = true;
+         Interlocked.Increment(ref _userVersion);
       }
 
       /// <summary>
@@ -339,6 +351,7 @@ namespace Core.Web
             v.IsDeleted = true;
             v.IsDirty = true;
          }
+         Interlocked.Increment(ref _systemVersion);
       }
       public bool SystemIsDirty => _system.Values.Any(v => v.IsDirty);
 
@@ -408,8 +421,10 @@ namespace Core.Web
       /// Called by the provider after a successful User flush — clear dirty flags
       /// and finalize deletes.
       /// </summary>
-      public void MarkUserClean()
+      public void MarkUserClean(int version)
       {
+         // An edit made while the post was in flight keeps the section dirty for the next flush.
+         if (version != _userVersion) return;
          // Tombstones are removed only now, after the server has accepted the section without
          // them.
          PurgeDeleted(_user);
@@ -417,8 +432,9 @@ namespace Core.Web
          _userDirty = false;
       }
 
-      public void MarkSystemClean()
+      public void MarkSystemClean(int version)
       {
+         if (version != _systemVersion) return;
          PurgeDeleted(_system);
          foreach (ConfigVariable v in _system.Values) v.IsDirty = false;
       }
@@ -452,6 +468,7 @@ namespace Core.Web
       public ISettingsProvider Set<T>(string key, T val)
       {
          Write(_user, key, val.From(string.Empty), isOverride: true);
+         Interlocked.Increment(ref _userVersion);
          return this;
       }
 
@@ -467,6 +484,7 @@ namespace Core.Web
       public void SystemSet<T>(string key, T val)
       {
          Write(_system, key, val.From(string.Empty), isOverride: false);
+         Interlocked.Increment(ref _systemVersion);
       }
 
       private static void Write(ConcurrentDictionary<string, ConfigVariable> target, string key, string value, bool isOverride)
@@ -480,6 +498,8 @@ namespace Core.Web
                existing.Value = value;
                existing.IsOverride = isOverride;
                existing.IsDirty = true;
+               // A key set again after it was cleared is live again.
+               existing.IsDeleted = false;
                return existing;
             });
       }

@@ -200,7 +200,7 @@ namespace Core.Web
                 // The hub URL is rebuilt from configuration with the same precedence as the
                 // constructor, not taken from _httpGame.BaseAddress.
                 string gameBaseUrl;
-                if (baseUrlAll.IsNullOrWhiteSpace())
+                if (baseUrlAll.IsNullOrWhiteSpace() || _configuration.GetValue<string>("GameServiceProxy:AuthBaseUrl", "").IsNullOrWhiteSpace())
                 {
                     // derive from the single BaseUrl
                     string single = _configuration.GetValue<string>("GameServiceProxy:BaseUrl", "");

@@ -134,6 +134,57 @@ public class ClientTests
     });
 
     [Fact]
+    public void Lobby_WithNoServer_SaysWhyTheListTheNewTableAndTheJoinFailed()
+    {
+        Assert.Equal("Error | Error | 3 retries failed back to back on tableget | error2", EntryDomain.Run(LobbyNoServer));
+    }
+
+    private static void LobbyNoServer() => EntryDomain.Result(() =>
+    {
+        TestServices.Ensure();
+        // The hub as the login leaves it: made, though it cannot connect here.
+        var hub = typeof(GameServiceProxy).GetMethod("HubConnectionCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        try { ((Task)hub.Invoke(Factory.Resolve<GameServiceProxy>(), null)).GetAwaiter().GetResult(); } catch (System.Net.Http.HttpRequestException) { }
+        var lobby = Factory.Resolve<fLobby>();
+        var tools = Control<ToolStrip>(lobby, "toolStrip1");
+        var shown = new List<string>();
+        int clicked = 0;
+        ShowDialog(lobby, () => Poll(lobby, () =>
+        {
+            // A message box: its caption, or its text when it has none.
+            if (Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm") is { } box)
+            {
+                shown.Add(box.Text.Length > 0 ? box.Text : (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
+                box.Close();
+            }
+            else if (Application.OpenForms.OfType<fTableCreate>().FirstOrDefault() is { } create)
+            {
+                Control<TextBox>(create, "textBox_name").Text = "Friday";
+                Control<Button>(create, "button_create").PerformClick();
+            }
+            else if (Application.OpenForms.OfType<fTableSeat>().FirstOrDefault() is { } seats)
+            {
+                shown.Add("seat dialog");
+                seats.Close();
+            }
+            // After the list: New Game. After the new table: Join, on a row whose table cannot be read.
+            else if (shown.Count == 1 && clicked == 0)
+            {
+                clicked++;
+                lobby.BeginInvoke(new Action(() => tools.Items["tsbCreate"].PerformClick()));
+            }
+            else if (shown.Count == 2 && clicked == 1)
+            {
+                clicked++;
+                Control<ListView>(lobby, "listView1").Items.Add(new ListViewItem("Gone") { Tag = Guid.NewGuid() }).Selected = true;
+                lobby.BeginInvoke(new Action(() => tools.Items["tsbJoin"].PerformClick()));
+            }
+            return shown.Count >= 4;
+        }));
+        return string.Join(" | ", shown);
+    });
+
+    [Fact]
     public void TableCreate_NeedsANameAndKeepsTheOptions()
     {
         Assert.Equal("Give the table a name. OK Discard_pile_pickup", EntryDomain.Run(TableCreate));
@@ -584,8 +635,9 @@ public class ClientTests
         await config.HydrateAsync();
         config.ForSection("HandAndFootUserSettings").Set("FPSVisible", true);
         config.ForSection("HandAndFootUserSettings").Set("BackgroundStyle", "Cloth Blue");
+        config.ForSection("HandAndFootUserSettings").Set("SoundVolume", 30);
         await config.FlushAsync();
-        Assert.Equal("fps True Cloth Blue, readout, MathHelper False", EntryDomain.Run(GameWindow, _server.BaseUrl, email, id.ToString()));
+        Assert.Equal("fps True Cloth Blue volume 0.3, readout, MathHelper False", EntryDomain.Run(GameWindow, _server.BaseUrl, email, id.ToString()));
     }
 
     private static void GameWindow() => EntryDomain.Result(() =>
@@ -600,7 +652,8 @@ public class ClientTests
         {
             var canvas = game.Controls.OfType<MyCanvas>().FirstOrDefault();
             if (canvas == null || !Control<CheckBox>(game, "checkBox_fps").Checked) return false;
-            read = $"fps True {Control<ComboBox>(game, "comboBox_background").Text}";
+            var audio = (Sound_manager)typeof(fui).GetField("audio", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game);
+            read = $"fps True {Control<ComboBox>(game, "comboBox_background").Text} volume {audio.MasterVolume}";
             // -diagnostic: the mouse position over the table shows in the title.
             typeof(fui).GetMethod("canvas_MouseMove", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(game, new object[] { canvas, new MouseEventArgs(MouseButtons.None, 0, 100, 50, 0) });

@@ -40,6 +40,9 @@ public sealed class LibraryTests : IDisposable
         Assert.Equal(("Ann", "ann@x", "User"), (back.DisplayName, back.Email, back.Type));
         Assert.IsType<UserContract>(await store.GetAsync(user.Id, "t1"));
         Assert.Null(await store.GetAsync<UserContract>(user.Id, "t2"));
+        // A tenant of dots stays inside the store's folder.
+        await store.UpsertAsync(new UserContract(user.Id) { TenantId = ".." });
+        Assert.Equal(2, Directory.GetFiles(_dir, user.Id.ToString("N") + ".json", SearchOption.AllDirectories).Length);
     }
 
     [Fact]
@@ -58,7 +61,13 @@ public sealed class LibraryTests : IDisposable
         Assert.Equal("anna@x.org", (await store.GetUserForLoginAsync("t1", "anna@x.org")).NormalizedLogin);
         Assert.Equal("Ann", (await new Reference<UserContract>(user).GetValue(store)).DisplayName);
         Assert.NotNull(store.LastWriteUtcFor(user.Id));
+        // The freed login registers a new user; the renamed one keeps its record.
+        var again = await store.RegisterOrGetUserAsync("t1", "ann@x.org", "Another Ann");
+        Assert.NotEqual(user.Id, again.Id);
+        Assert.Equal("anna@x.org", (await store.GetAsync<UserContract>(user.Id)).NormalizedLogin);
+        Assert.Equal(2, store.GetAllRecordsIdsFor("T1").Count);
 
+        await store.DeleteUserAsync("t1", again.Id);
         await store.DeleteUserAsync("t1", user.Id);
         Assert.Null(await store.ResolveUserIdByLoginAsync("anna@x.org"));
         Assert.Empty(store.GetAllRecordsIdsFor("t1"));
@@ -74,6 +83,10 @@ public sealed class LibraryTests : IDisposable
         Assert.True(new Untagged().DiscriminatorEquals<Untagged>());
         var copy = new UserContract(new UserContract(Guid.NewGuid()) { DisplayName = "Bo", IsAdmin = true });
         Assert.Equal(("Bo", true, "User"), (copy.DisplayName, copy.IsAdmin, copy.Type));
+        // A loaded assembly with a type that cannot load does not stop the scan for tags.
+        var unfinished = AppDomain.CurrentDomain.DefineDynamicAssembly(new System.Reflection.AssemblyName("Unfinished"), System.Reflection.Emit.AssemblyBuilderAccess.Run);
+        unfinished.DefineDynamicModule("Unfinished").DefineType("Unfinished.Half");
+        Assert.Contains("\"type\":\"Tagged\"", System.Text.Json.JsonSerializer.Serialize<ContractBase>(new TaggedContract(), ContractResolver.CreateOptions()));
     }
 
     [Fact]
@@ -120,13 +133,13 @@ public sealed class LibraryTests : IDisposable
     }
 
     [Fact]
-    public async Task WebAOP_SyncRethrows_AsyncSwallows()
+    public async Task WebAOP_SyncAndAsyncRethrow()
     {
         Assert.Equal(4, WebAOP.Run(() => 4));
         Assert.Throws<InvalidOperationException>(() => WebAOP.Run(new Action(() => throw new InvalidOperationException())));
         Assert.Equal(5, await WebAOP.Run<int?>(() => Task.FromResult<int?>(5)));
-        Assert.Null(await WebAOP.Run(new Func<Task<string>>(() => throw new InvalidOperationException())));
-        await WebAOP.Run(() => Task.FromException(new InvalidOperationException()));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => WebAOP.Run(new Func<Task<string>>(() => throw new InvalidOperationException())));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => WebAOP.Run(() => Task.FromException(new InvalidOperationException())));
     }
 
     [Fact]
@@ -199,6 +212,8 @@ public sealed class LibraryTests : IDisposable
         Assert.True(notified.Wait(5000));
         ServerFixture.WaitFor(() => buffer.GetSnapshot().Entries.Count == 2, 5);
         Assert.Equal(new[] { "one", "two" }, buffer.GetSnapshot().Entries.Select(e => e.Message).OrderBy(m => m));
+        // The entries can be read while more are logged.
+        foreach (var entry in buffer.GetEntries()) buffer.AddDirect("three");
         buffer.Clear();
         Assert.Empty(buffer.GetEntries());
         buffer.Disconnect();
@@ -213,6 +228,11 @@ public sealed class LibraryTests : IDisposable
         seen.Clear();
         NonParallel.For(3, 6, i => seen.Add(i));
         Assert.Equal(new[] { 3, 4, 5 }, seen);
+        // Async bodies run one after another and are done when the loop returns.
+        seen.Clear();
+        NonParallel.For(0, 2, async i => { await Task.Delay(20); seen.Add(i); });
+        NonParallel.ForEach(new[] { 2, 3 }, async i => { await Task.Delay(20); seen.Add(i); });
+        Assert.Equal(new[] { 0, 1, 2, 3 }, seen);
     }
 
     [Fact]
@@ -257,7 +277,8 @@ public sealed class LibraryTests : IDisposable
         Assert.Null(Core.IO.FileEx.ReadTextFile(file + ".missing"));
         string fresh = Path.Combine(_dir, "new");
         Assert.Equal(fresh, Core.IO.NewPathEx.Verify(fresh));
-        Assert.Throws<IOException>(() => Core.IO.NewPathEx.Verify(fresh));
+        Assert.Equal(fresh, Core.IO.NewPathEx.Verify(fresh));
+        Assert.Throws<IOException>(() => Core.IO.NewPathEx.Verify(file));
 
         Assert.Equal(typeof(Factory).Assembly.GetName().Version, AssemblyInfoReader.For(typeof(Factory).Assembly).AssemblyVersion);
 

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Core.Web;
 using Domain;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using Models;
 using Models.DTO;
@@ -138,6 +139,14 @@ public class ServerTests
         var (a, id) = await TableAsync();
         var (b, _) = await _server.SignedInAsync("Flo");
         var (c, _) = await _server.SignedInAsync("Gus");
+        // Its hub follows BaseUrl as its HTTP calls do, whatever GameBaseUrl says without an AuthBaseUrl.
+        var other = new GameServiceProxy(new ConfigurationBuilder().AddConfiguration(_server.Configuration())
+            .AddInMemoryCollection(new Dictionary<string, string> { ["GameServiceProxy:GameBaseUrl"] = "http://127.0.0.1:1/game/" }).Build(), NullLogger<GameServiceProxy>.Instance);
+        string email = "ida" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test.local";
+        Assert.True(await other.UserRegisterAsync(email, "Ida", "secret1") && await other.TokenCreateAsync(email, "secret1"));
+        await other.NotifyGroupsAdd(id);
+        var elsewhere = new TaskCompletionSource<string>();
+        other.NotifyCallbackAdd<Guid, string>(EnumCallbackMessage.CHAT, (_, text) => { elsewhere.TrySetResult(text); return Task.CompletedTask; });
         await b.NotifyGroupsAdd(id);
         var chat = new TaskCompletionSource<string>();
         var stray = new TaskCompletionSource<string>();
@@ -146,6 +155,7 @@ public class ServerTests
 
         await a.NotifyClients(EnumCallbackMessage.CHAT, id, id, "hello table");
         Assert.Equal("hello table", await Within(chat.Task));
+        Assert.Equal("hello table", await Within(elsewhere.Task));
         Assert.False(stray.Task.IsCompleted);
     }
 
@@ -204,13 +214,37 @@ public class ServerTests
     }
 
     [Fact]
+    public async Task Config_AClearedKeySetAgainIsRead_ASectionDeleteKeepsTheOtherBucket()
+    {
+        var (gsp, _) = await _server.SignedInAsync("Kai");
+        var config = new ConfigProvider(_server.Configuration(), NullLogger<ConfigProvider>.Instance);
+        config.JwtSet(gsp.JWT);
+        await config.HydrateAsync();
+        string name = "Section" + Guid.NewGuid().ToString("N");
+        config.ForSection(name).Set("Mode", "a");
+        config.OverrideClear(name, "Mode");
+        config.ForSection(name).Set("Mode", "b");
+        config.ForSectionSystem(name).Set("Speed", 3);
+        await config.FlushAsync();
+        Assert.Equal("b", config.ForSection(name).Get("Mode", ""));
+
+        await config.SectionRemove(name);
+        Assert.Equal((3, ""), (config.ForSection(name).Get("Speed", 0), config.ForSection(name).Get("Mode", "")));
+        config.ForSection(name).Set("Mode", "c");
+        await config.SystemSectionRemove(name);
+        Assert.Equal((0, "c"), (config.ForSection(name).Get("Speed", 0), config.ForSection(name).Get("Mode", "")));
+    }
+
+    [Fact]
     public async Task ClientLog_BatchIsShippedAndKept()
     {
         var (gsp, _) = await _server.SignedInAsync("Jo");
         string spool = Path.Combine(_server.DataDir, "spool-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(spool);
         var entry = new ClientLogEntry(DateTimeOffset.UtcNow, "Information", "Test", "shipped line " + Guid.NewGuid());
-        File.WriteAllText(Path.Combine(spool, $"20260101-{ClientLogSpool.ProcessId}.clog"), JsonSerializer.Serialize(entry) + "\n");
+        // More short lines than one batch holds, all in one read of the file: the last one ships too.
+        var filler = JsonSerializer.Serialize(new ClientLogEntry(DateTimeOffset.UtcNow, "I", "T", "f")) + "\n";
+        File.WriteAllText(Path.Combine(spool, $"20260101-{ClientLogSpool.ProcessId}.clog"), string.Concat(Enumerable.Repeat(filler, 2000)) + JsonSerializer.Serialize(entry) + "\n");
 
         var shipper = new ClientLogShipper(gsp.GameBaseAddress.ToString(), () => gsp.JWT, () => false, spool);
         var report = await shipper.ShipNowAsync();

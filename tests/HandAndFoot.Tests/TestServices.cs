@@ -46,6 +46,7 @@ public static class TestServices
                 services.AddTransient<fUserRegister>();
                 services.AddTransient<fUserPasswordReset>();
                 services.AddTransient<fTableSeat>();
+                services.AddTransient<fTableCreate>();
                 services.AddTransient<fUserEdit>();
                 services.AddTransient<fui>();
                 services.AddTransient<fDebugOutput>();

@@ -5,7 +5,7 @@ using System.Text.Json.Serialization;
 
 namespace Models.DTO
 {
-    [DebuggerDisplay("UserGetResult: Name={Name}, DisplayName={DisplayName}, Email={Email}, IsAdmin={IsAdmin}")]
+    [DebuggerDisplay("UserGetResult: Id={Id}, DisplayName={DisplayName}, Email={Email}, IsAdmin={IsAdmin}")]
     public class UserGetResult
     {
         public Guid Id { get; set; }

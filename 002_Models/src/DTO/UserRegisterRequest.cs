@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Models.DTO
 {
-    [DebuggerDisplay("UserRegisterRequest: Name={Name}, DisplayName={DisplayName}, Email={Email}, IsAdmin={IsAdmin}")]
+    [DebuggerDisplay("UserRegisterRequest: DisplayName={DisplayName}, Email={Email}, IsAdmin={IsAdmin}")]
     public class UserRegisterRequest
     {
         public string DisplayName { get; set; } = "";

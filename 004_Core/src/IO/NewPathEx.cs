@@ -7,8 +7,8 @@ public class NewPathEx
 	// Creates new path is path is missing
 	public static string Verify( string path )
 	{
-		// Returns the path only when it had to be created; a path that already exists throws in
-		// both branches.
+		// Returns the path when it had to be created or is already a directory; a path that
+		// exists as a file throws.
 		if( !Directory.Exists( path ) )
 		{
 			Directory.CreateDirectory( path ); // by default it returns a DirectoryInfo
@@ -20,7 +20,7 @@ public class NewPathEx
 			if( !attr.HasFlag( FileAttributes.Directory ) )
 				throw new IOException( "Path exists but is not a directory: " + path );
 			else
-				throw new IOException( "Unknown problem with path : " + path );
+				return ( path );
 		}
 	}
 }

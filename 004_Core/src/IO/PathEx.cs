@@ -58,12 +58,8 @@ public class PathEx
 
 		var path = sb.ToString();
 
-		// Creates the dir on first use only. Don't do this too often for speed.
-		if( !__tempPathChecked )
-		{
-			ValidateAndCreate( path );
-			__tempPathChecked = true;
-		}
+		// The subdirectory can differ from call to call, so it is checked each time.
+		ValidateAndCreate( path );
 		return path;
 	}
 

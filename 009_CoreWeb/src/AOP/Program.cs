@@ -36,8 +36,8 @@ public class WebAOP
     }
 
     /// <summary>
-    /// The async overloads catch every exception and do not rethrow it. A failing func still
-    /// completes normally here.
+    /// The async overloads rethrow as the sync ones do, so a failing func fails the returned task
+    /// with the same exception.
     /// </summary>
     public static async Task Run(Func<Task> func)
     {
@@ -48,6 +48,7 @@ public class WebAOP
         catch (Exception ex)
         {
             await WaitForStuff();
+            throw;
         }
         finally
         {
@@ -56,8 +57,8 @@ public class WebAOP
     }
 
     /// <summary>
-    /// On any exception the result is default(T), so null for reference types, and the caller
-    /// cannot tell that from a real null result.
+    /// An exception from func is rethrown, so the caller can tell a failure from a real null
+    /// result.
     /// </summary>
     public static async Task<T?> Run<T>(Func<Task<T?>> func)
     {
@@ -70,6 +71,7 @@ public class WebAOP
         catch (Exception ex)
         {
             await WaitForStuff();
+            throw;
         }
         finally
         {

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 namespace unvell.D2DLib
 {
     /// <summary>A bitmap the device made; it keeps its own copy of the pixels.</summary>
-    public sealed class D2DBitmap
+    public sealed class D2DBitmap : IDisposable
     {
         internal D2DBitmap(Bitmap pixels) => Pixels = pixels;
 
@@ -17,6 +17,8 @@ namespace unvell.D2DLib
 
         public int Width => Pixels.Width;
         public int Height => Pixels.Height;
+
+        public void Dispose() => Pixels.Dispose();
     }
 
     /// <summary>The device of one control: it makes bitmaps for that control's drawing.</summary>

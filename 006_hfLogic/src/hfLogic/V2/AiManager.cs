@@ -171,7 +171,7 @@ public class AiManager
                 {
                     break;
                 }
-                if (_state.CanAddWildToMeld(_state.melds_go[i], _state.my_hand_go[w].card.Rank))
+                if (_state.CanAddWildToMeld(_state.melds_go[i], _state.my_hand_go[0].card.Rank))
                 {
                     // The front card is always the one selected, because each play shifts the next
                     // wild into position 0.

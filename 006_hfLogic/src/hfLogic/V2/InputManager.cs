@@ -366,6 +366,7 @@ namespace hfLogic.V2
                 _state.math_value -= _state.CardPointValue(c);
                 math_changed?.Invoke(this, EventArgs.Empty);
                 _state.total_all_points();
+                return;
             }
             _render.QueueSound(snd.illegal);
         }
@@ -1899,7 +1900,8 @@ namespace hfLogic.V2
                     // A seat whose foot has been picked up has its foot pile hidden.
                     float foot_alpha = (seat.foot_cards != null && seat.foot_cards.Count > 0)
                         ? 1f : 0f;
-                    _render.foot_GOs[i].alpha = foot_alpha;
+                    // Foot icons are held in relative seat order, as update_player_card_counts reads them.
+                    _render.foot_GOs[(i - _state.player_num + 4) % 4].alpha = foot_alpha;
                 }
                 _state.StampPlayerCounts();
                 _state.total_all_points();

@@ -863,15 +863,18 @@ namespace hfLogic.V2
 
         /// <summary>
         /// Copies a rectangle of art into a new 96-DPI bitmap the caller then owns. With no art
-        /// given, clip_art.png next to the entry assembly is loaded on every call.
+        /// given, clip_art.png next to the entry assembly is loaded on every call and disposed
+        /// after the copy.
         /// </summary>
         public System.Drawing.Bitmap clip_bitmap(int xpos, int ypos, int xsize, int ysize, System.Drawing.Bitmap art = null)
         {
+            System.Drawing.Bitmap loaded = null;
             if (art is null)
             {
                 var bppath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
                 var filename = Path.Combine(Path.Combine(bppath, "Art"), @"clip_art.png");
-                art = (System.Drawing.Bitmap)System.Drawing.Image.FromFile(filename).Clone();
+                using (var file = System.Drawing.Image.FromFile(filename))
+                    art = loaded = new System.Drawing.Bitmap(file);
             }
 
             var srcRect = new System.Drawing.Rectangle(xpos, ypos, xsize, ysize);
@@ -882,6 +885,7 @@ namespace hfLogic.V2
             {
                 g.DrawImage(art, new System.Drawing.Rectangle(0, 0, cropped.Width, cropped.Height), srcRect, System.Drawing.GraphicsUnit.Pixel);
             }
+            loaded?.Dispose();
             return cropped;
         }
 
@@ -994,7 +998,8 @@ namespace hfLogic.V2
                             gr_o.DrawPath(pen, gp);
                             // The fill comes after the outline so it covers the inner half of the
                             // stroke, leaving the outline visible only outside the letters.
-                            gr_o.FillPath(new System.Drawing.SolidBrush(textColor), gp);
+                            using (var brush = new System.Drawing.SolidBrush(textColor))
+                                gr_o.FillPath(brush, gp);
 
                             return img_o;
                         }
@@ -1014,7 +1019,8 @@ namespace hfLogic.V2
                             {
                                 gr1.Clear(backColor);
                                 gr1.TextRenderingHint = TextRenderingHint.AntiAlias;
-                                gr1.DrawString(text, font, new System.Drawing.SolidBrush(textColor), 0, 0);
+                                using (var brush = new System.Drawing.SolidBrush(textColor))
+                                    gr1.DrawString(text, font, brush, 0, 0);
                                 return img;
                             }
                         }
@@ -1032,11 +1038,16 @@ namespace hfLogic.V2
         /// </summary>
         public void update_score_bmp(System.Drawing.Bitmap overlay)
         {
-            Bitmap oldBmp = bitmap_list[76];
-            var cc = MergeBitmaps(oldBmp, overlay, 70, 24);
-            bitmap_list[76].Dispose();
-            bitmap_list[76] = cc;
-            lock (_lock_bitmaps) { replacement_bitmaps.Add(76); }
+            // The old image is read, disposed and replaced under the lock the Direct2D copy is
+            // made under.
+            lock (_lock_bitmaps)
+            {
+                Bitmap oldBmp = bitmap_list[76];
+                var cc = MergeBitmaps(oldBmp, overlay, 70, 24);
+                bitmap_list[76].Dispose();
+                bitmap_list[76] = cc;
+                replacement_bitmaps.Add(76);
+            }
             reload_graphics = true;
         }
 
@@ -1106,8 +1117,12 @@ namespace hfLogic.V2
                 }
 
             }
-            bitmap_list[89] = crp_main;
-            lock (_lock_bitmaps) { replacement_bitmaps.Add(89); }
+            lock (_lock_bitmaps)
+            {
+                bitmap_list[89]?.Dispose();
+                bitmap_list[89] = crp_main;
+                replacement_bitmaps.Add(89);
+            }
             reload_graphics = true;
             S_font.Dispose();
             X_font.Dispose();
@@ -1912,38 +1927,43 @@ namespace hfLogic.V2
             Bitmap p1 = null;
             if (frontstyle == 0) p1 = Properties.Resources.cards1;
             if (frontstyle == 1) p1 = Properties.Resources.cards2;
-            if (frontstyle == 2) p1 = (Bitmap)Image.FromFile(Path.Combine(bppath, "cards4.png")).Clone();
+            if (frontstyle == 2) using (var sheet = Image.FromFile(Path.Combine(bppath, "cards4.png"))) p1 = new Bitmap(sheet);
             if (p1 is null) return;
             active_cfront = frontstyle;
 
             Bitmap crp;
             var xc = 0;
-            for (var y = 0; y < 4; y++)
+            // The fronts are disposed and replaced under the lock the Direct2D copies are made under.
+            lock (_lock_bitmaps)
             {
-                for (var x = 0; x < 13; x++)
+                for (var y = 0; y < 4; y++)
                 {
-                    var xpos = x * 79;
-                    var ypos = y * 123;
-                    crp = clip_bitmap(xpos, ypos, 79, 123, p1);
-                    bitmap_list[xc]?.Dispose();
-                    bitmap_list[xc] = crp;
+                    for (var x = 0; x < 13; x++)
+                    {
+                        var xpos = x * 79;
+                        var ypos = y * 123;
+                        crp = clip_bitmap(xpos, ypos, 79, 123, p1);
+                        bitmap_list[xc]?.Dispose();
+                        bitmap_list[xc] = crp;
+                        xc++;
+                    }
+                }
+                //jokers and backs
+                for (var y = 0; y < 8; y++)
+                {
+                    var xpos = y * 79;
+                    var ypos = 4 * 123;
+                    if (xc != 55)
+                    {
+                        crp = clip_bitmap(xpos, ypos, 79, 123, p1);
+                        bitmap_list[xc]?.Dispose();
+                        bitmap_list[xc] = crp;
+                    }
                     xc++;
                 }
+                for (int i = 0; i < xc; i++) { replacement_bitmaps.Add(i); }
             }
-            //jokers and backs
-            for (var y = 0; y < 8; y++)
-            {
-                var xpos = y * 79;
-                var ypos = 4 * 123;
-                if (xc != 55)
-                {
-                    crp = clip_bitmap(xpos, ypos, 79, 123, p1);
-                    bitmap_list[xc]?.Dispose();
-                    bitmap_list[xc] = crp;
-                }
-                xc++;
-            }
-            lock (_lock_bitmaps) { for (int i = 0; i < xc; i++) { replacement_bitmaps.Add(i); } }
+            p1.Dispose();
             reload_graphics = true;
         }
         /// <summary>
