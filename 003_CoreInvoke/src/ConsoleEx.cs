@@ -45,7 +45,7 @@ public sealed class ConsoleEx : IDisposable
     /// Set only by Open and cleared only by Close; it tells whether an open was attempted, not
     /// whether it succeeded.
     /// </summary>
-    private bool _isOpen = false!;
+    private bool _isOpen;
     private bool _disposed;
 
     /// <summary>
