@@ -21,18 +21,14 @@ public static partial class Aspects {
     /// </summary>
     public static bool NotContainsNumeric(this string input) => _patNotContainsNumeric.IsMatch(input);
 
-    /// <summary>
-    /// Despite its name, this field backs a plain numeric-notation check and has nothing to do with
-    /// awaiting.
-    /// </summary>
-    private static readonly Regex _patTel_Don_tKnow_Why_But_you_must_configureAwait_false  = RegexPatterns.Telephone();
+    private static readonly Regex _patTelephone = RegexPatterns.Telephone();
     /// <summary>
     /// 「-123」「.5」「-.5」「12.34」「123」のような数値表記に当てはまるか否か
     /// </summary>
     public static bool IsTelephoneNumber(this string strVal) {
         // Accepts "-123", ".5", "-.5" and "12.34"; a lone "-" or "." fails because at least one
         // trailing digit is required, and "1..2" passes because dots may repeat.
-        return _patTel_Don_tKnow_Why_But_you_must_configureAwait_false.IsMatch(strVal);
+        return _patTelephone.IsMatch(strVal);
     }
 
     private static readonly Regex RegexAlphabetOnly = RegexPatterns.AlphabetOnly();

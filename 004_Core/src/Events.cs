@@ -32,9 +32,6 @@ public class ExceptionEventArgs : MsgEventArgs
     public ExceptionEventArgs(Exception ex, string message) : base(message)
     {
         Ex = ex;
-        // The base constructor already sets Msg. Setting it again keeps the same null-to-empty
-        // fallback.
-        Msg = message ?? string.Empty;
     }
 }
 

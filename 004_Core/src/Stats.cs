@@ -55,12 +55,12 @@ public static class StatsDeltaApplier
 		// One such statement per [StatField] property that has a matching public int getter
 		// on the delta; properties without a delta partner are skipped.
 
-		var ptressionTarget = Expression.Parameter( typeof( object ), "target" );
+		var targetParameter = Expression.Parameter( typeof( object ), "target" );
 		// Both parameters are typed object so one delegate shape fits every type pair; the casts
 		// below restore the concrete types.
-		var pressionDeltas  = Expression.Parameter( typeof( object ), "deltas" );
-		var castTarget      = Expression.Convert( ptressionTarget, targetType );
-		var castDelta       = Expression.Convert( pressionDeltas, deltaType );
+		var deltasParameter = Expression.Parameter( typeof( object ), "deltas" );
+		var castTarget      = Expression.Convert( targetParameter, targetType );
+		var castDelta       = Expression.Convert( deltasParameter, deltaType );
 
 		var assignments = new List<Expression>( );
 		foreach( var p in targetType.GetProperties( ).Where( p =>
@@ -91,7 +91,7 @@ public static class StatsDeltaApplier
 			return ( _, _ ) => { };   // nothing to do for this pair
 
 		var body   = Expression.Block( assignments );
-		var lambda = Expression.Lambda<Action<object, object>>( body, ptressionTarget, pressionDeltas );
+		var lambda = Expression.Lambda<Action<object, object>>( body, targetParameter, deltasParameter );
 		return lambda.Compile( );
 	}
 }

@@ -10,7 +10,7 @@ public class FileEx
 	{
 		var fas = File.GetAttributes( fileName );
 		// OR keeps the existing attributes and adds the requested ones.
-		fas |= (FileAttributes)fa;   // include any existing attributes that are already set
+		fas |= fa;   // include any existing attributes that are already set
 		File.SetAttributes( fileName, fas );
 	}
 

@@ -66,12 +66,12 @@ public class PathEx
 	/// <summary>
 	/// Unlike GetTempFileName, this neither adds a unique name nor creates the directory.
 	/// </summary>
-	public static string MakeTempFileName( string relateiveFileName )
+	public static string MakeTempFileName( string relativeFileName )
 	{
 		return
 			string.Format( "{0}RenraNex\\{1}",
 						   Path.GetTempPath(),
-						   relateiveFileName );
+						   relativeFileName );
 	}
 
 	public static bool IsExtensionIn( string path, string[] extensions )

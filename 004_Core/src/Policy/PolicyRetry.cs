@@ -54,10 +54,6 @@ public sealed partial class PolicyRetry
 
 				throw;
 			}
-			catch( Exception ex )
-			{
-				throw;
-			}
 		}
 	}
 
