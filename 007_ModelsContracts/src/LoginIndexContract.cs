@@ -12,30 +12,21 @@ namespace Models.Contracts
     public sealed class LoginIndexContract : ContractBase
     {
 
-        /// <summary>
-        /// The base already assigns a random id; this sets another one.
-        /// </summary>
         public LoginIndexContract()
         {
-            Id = Guid.NewGuid();
             NormalizedLogin = string.Empty;
         }
 
 
 
-        /// <summary>
-        /// The base already sets the id; the repeat assignment changes nothing.
-        /// </summary>
         public LoginIndexContract(Guid id) : base(id)
         {
-            Id = id;
             NormalizedLogin = string.Empty;
         }
 
         public LoginIndexContract(Guid id, string normalizedLogin)
         : base(id)
         {
-            Id = id;
             // A null login is stored as an empty string so the property is never null.
             NormalizedLogin = normalizedLogin ?? string.Empty;
         }

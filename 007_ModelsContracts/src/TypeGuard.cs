@@ -10,15 +10,15 @@ namespace Models.Contracts
         /// True only when the instance is a T and its runtime type tag equals T's declared
         /// tag, which excludes subclasses that carry a different tag.
         /// </summary>
-        public static bool DiscriminatorEquals<T>(this ContractBase restCombiInternalContract)
+        public static bool DiscriminatorEquals<T>(this ContractBase contract)
         where T : ContractBase, IDiscriminated<T>
         {
             // falls auch wirklich von diesem Typ geerbt ist
-            if (restCombiInternalContract is not T)
+            if (contract is not T)
                 return false;
 
              // Uses the shared cache, so the tag matches the one the constructors wrote.
-             return  ContractBase._cache.GetOrAdd(restCombiInternalContract.GetType(), t  =>  
+             return  ContractBase._cache.GetOrAdd(contract.GetType(), t  =>  
              System.Reflection.CustomAttributeExtensions.GetCustomAttribute<DiscriminatorAttribute>(t)?.Value
              ?? t.Name) == ContractBase.RegisterTypeForDatabase<T>();    
 

@@ -38,59 +38,51 @@ namespace Models.Contracts
         [JsonPropertyName("password")]
         public string? PasswordHashed { get; set; }
 
-                /// <summary>
-                /// Marks the user as an administrator with elevated privileges.
-                /// </summary>
-
+        /// <summary>
+        /// Marks the user as an administrator with elevated privileges.
+        /// </summary>
         [JsonPropertyName("isadmin")]
         public bool IsAdmin { get; init; }
-                
-                /// <summary>
-                /// Tracks failed login attempts.
-                /// </summary>
 
+        /// <summary>
+        /// Tracks failed login attempts.
+        /// </summary>
         [JsonPropertyName("failedLoginCount")]
         public int FailedLoginCount { get; set; }
-                
-                /// <summary>
-                /// Timestamp of the first failed attempt within the current window.
-                /// </summary>
 
+        /// <summary>
+        /// Timestamp of the first failed attempt within the current window.
+        /// </summary>
         [JsonPropertyName("failedLoginWindowUtc")]
         public DateTime? FailedLoginWindowUtc { get; set; }
-                
-                /// <summary>
-                /// Time until which logins are blocked; null means no active block.
-                /// </summary>
 
+        /// <summary>
+        /// Time until which logins are blocked; null means no active block.
+        /// </summary>
         [JsonPropertyName("loginBlockedUntilUtc")]
         public DateTime? LoginBlockedUntilUtc { get; set; }
-                
-                /// <summary>
-                /// Tracks when the last password reset email was sent for throttling.
-                /// </summary>
 
+        /// <summary>
+        /// Tracks when the last password reset email was sent for throttling.
+        /// </summary>
         [JsonPropertyName("passwordResetLastSentUtc")]
         public DateTime? PasswordResetLastSentUtc { get; set; }
-                
-                /// <summary>
-                /// Stores the pending password during reset flows.
-                /// </summary>
 
+        /// <summary>
+        /// Stores the pending password during reset flows.
+        /// </summary>
         [JsonPropertyName("passwordResetPending")]
         public string? PasswordResetPendingHashed { get; set; }
-                
-                /// <summary>
-                /// Stores when the pending password reset expires.
-                /// </summary>
 
+        /// <summary>
+        /// Stores when the pending password reset expires.
+        /// </summary>
         [JsonPropertyName("passwordResetPendingExpiresUtc")]
         public DateTime? PasswordResetPendingExpiresUtc { get; set; }
-                
-                /// <summary>
-                /// Marks the time when the user was soft-deleted.
-                /// </summary>
 
+        /// <summary>
+        /// Marks the time when the user was soft-deleted.
+        /// </summary>
         public DateTime? DeletedUtc { get; init; }
 
         /// <summary>
