@@ -5,7 +5,7 @@ namespace DbEltavan;
 
 public sealed class ConfigStore
 {
-	private const string SystemTenantId = "System";
+	private const string SystemTenantId = ConfigConstants.SystemTenant;
 
 	private readonly IEltavanStore _store;
 

@@ -42,20 +42,20 @@ public sealed class EltavanStore : IEltavanStore {
     public List<Guid> GetAllRecordsIdsFor(string? tenantId = null) {
         if (tenantId == null) {tenantId = DefaultTenant;}
 
-        var list2 = new List<Guid>();
-        var path1 = Path.Combine(BasePath, SanitizeTenantId(tenantId!));
+        var ids = new List<Guid>();
+        var tenantPath = Path.Combine(BasePath, SanitizeTenantId(tenantId!));
 
-        if (Directory.Exists(path1)) {
-            var di = new DirectoryInfo(path1);
+        if (Directory.Exists(tenantPath)) {
+            var di = new DirectoryInfo(tenantPath);
             // Searches all subfolders, so login index files under "indexes" are scanned too; their
             // names are not Guids and are skipped by TryParse.
             foreach (var fi in di.EnumerateFiles("*.json", SearchOption.AllDirectories)) {
                 // имя файла: {guid}.json
                 var name = Path.GetFileNameWithoutExtension(fi.Name);
-                if (Guid.TryParse(name, out var id)) {list2.Add(id);}
+                if (Guid.TryParse(name, out var id)) {ids.Add(id);}
             }
         }
-        return list2;
+        return ids;
     }
 
     public Task<T?> GetAsync<T>(Guid id, string? tenantId = null, CancellationToken ct = default) where T : ContractBase {
@@ -221,8 +221,7 @@ public sealed class EltavanStore : IEltavanStore {
         var path = ResolveExplicitPath(explicitId, tenantId!);
         if (!File.Exists(path)) {return null;}
         var bytes = await File.ReadAllBytesAsync(path, ct);
-        var obj = JsonSerializer.Deserialize<ContractBase>(bytes, JsonOpts);
-        return obj;
+        return JsonSerializer.Deserialize<ContractBase>(bytes, JsonOpts);
     }
 
     // ===== Atomic write =====
@@ -330,12 +329,12 @@ public sealed class EltavanStore : IEltavanStore {
             if (existing != null) {throw new InvalidOperationException("Login already in use.");}
         }
 
-        var doc2 = new LoginIndexContract(Guid.NewGuid(), normalized) {
+        var loginDoc = new LoginIndexContract(Guid.NewGuid(), normalized) {
             TenantId = tenantId,
             UserId = userId
         };
 
-        var bytes = JsonSerializer.SerializeToUtf8Bytes<ContractBase>(doc2, JsonOpts);
+        var bytes = JsonSerializer.SerializeToUtf8Bytes<ContractBase>(loginDoc, JsonOpts);
 
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         var tmp = Path.Combine(Path.GetDirectoryName(path)!, $"{loginDocId}.{Guid.NewGuid():N}.tmp");
@@ -422,7 +421,6 @@ public sealed class EltavanStore : IEltavanStore {
         var userId = await ResolveUserIdByLoginAsync(login, tenantId, ct);
         if (userId == null) {return;}
 
-        var user = await GetAsync<UserContract>(userId.Value, tenantId, ct);
         await RemoveUserLoginAsync(login, tenantId, ct);
         await DeleteAsync(userId.Value, tenantId, ct);
     }
