@@ -122,8 +122,4 @@ public class TableHandAndFoot : TableBase
 
     /// <summary>The deck (room for 270 cards).</summary>
     public List<int> the_deck { get; set; } = new List<int>(270);
-    /// <summary>
-    /// Not serialised, since it is a private field; each load gets a new Random.
-    /// </summary>
-    Random rng = new Random();
 }

@@ -8,16 +8,15 @@ namespace Models;
 [DebuggerDisplay("Player: {Player1.DisplayName} and Player: {Player2.DisplayName}")]
 public class Team
 {
-  public Player Player1 { get; set; } = new Player();
-  public Player Player2 { get; set; } = new Player();
-  /// <summary>
-  /// Four round score slots.
-  /// </summary>
-  public int[] round_score { get; set; } = new int[4];
-  public List<int>[] Team_melds { get; set; } = new List<int>[12];
+    public Player Player1 { get; set; } = new Player();
+    public Player Player2 { get; set; } = new Player();
+    /// <summary>
+    /// Four round score slots.
+    /// </summary>
+    public int[] round_score { get; set; } = new int[4];
+    public List<int>[] Team_melds { get; set; } = new List<int>[12];
 
-
-public Team()
+    public Team()
     {
         // Fills all 12 meld slots with empty lists so no slot is null.
         for (int i = 0; i < Team_melds.Length; i++)

@@ -26,7 +26,7 @@ public class TableChangeRequest : TableRequest
 /// <summary>
 /// Represents a request to change the readiness of the table
 /// </summary>
-[DebuggerDisplay("TableChangeRequest: {Id}")]
+[DebuggerDisplay("TableReadyRequest: {Id}")]
 public class TableReadyRequest : TableRequest
 {
 }
@@ -69,10 +69,10 @@ public class TableSitRequest : TableRequest
 /// to leave the table permanently 
 /// </summary>
 // *----------------------------------------------------------------
-    [DebuggerDisplay("PlayerLeaveRequest: {Id} - P{PlayerNum}")]
+[DebuggerDisplay("PlayerLeaveRequest: {Id} - P{PlayerNum}")]
 public class PlayerLeaveRequest : TableRequest
 {
-        // *----------------------------------------------------------------
+    // *----------------------------------------------------------------
     /// <summary>
     /// Gets or sets the number of the player seat at the table 
     /// </summary>
