@@ -22,17 +22,16 @@ public class Brevo : IEmailService
     /// </summary>
     public bool Send(string emailTo, string subject, string bodyHtml, string replyTo = "", string emailFrom = "")
     {
-        IConfiguration config = Config;
         // A blank sender falls back to the configured address; if that is blank too, MailMessage
         // throws.
         if (String.IsNullOrWhiteSpace(emailFrom))
-            emailFrom = config.GetValue("Email:from", String.Empty)!;
-        var smtpLogin = config.GetValue("Email:smtpCred", String.Empty);
-        var smtpKey = config.GetValue("Email:smtpApiKey", String.Empty);
-        var smtpServer = config.GetValue("Email:smtpAddress", String.Empty);
+            emailFrom = Config.GetValue("Email:from", String.Empty)!;
+        var smtpLogin = Config.GetValue("Email:smtpCred", String.Empty);
+        var smtpKey = Config.GetValue("Email:smtpApiKey", String.Empty);
+        var smtpServer = Config.GetValue("Email:smtpAddress", String.Empty);
         // Port 587 is the default when the setting is absent; SSL is always requested on the
         // connection.
-        var smtpPort = config.GetValue("Email:smtpPort", 587);
+        var smtpPort = Config.GetValue("Email:smtpPort", 587);
         using var message = new MailMessage(emailFrom!, emailTo, subject, bodyHtml)
         {
             IsBodyHtml = true

@@ -34,8 +34,8 @@ namespace Core.Web
         /// These flags are volatile because hub event handlers read them on other threads while
         /// disposal sets them.
         /// </summary>
-        private volatile bool _ShuttingDown;
-        private volatile bool _IsDisposed;
+        private volatile bool _shuttingDown;
+        private volatile bool _isDisposed;
         private bool _hubEventsWired;
         // Static retry policy shared by all calls; eligible callers opt in with `retryTransient: true`.
         public static PolicyRetry Retry = new(null);
@@ -61,11 +61,10 @@ namespace Core.Web
 
         // Track desired group memberships to rejoin after reconnects:
         
-        private readonly ConcurrentDictionary<Guid, byte> _GroupMembership = new();
+        private readonly ConcurrentDictionary<Guid, byte> _groupMembership = new();
         public GameServiceProxy(IConfigurationRoot config, ILogger<GameServiceProxy> logger)
         {
-            // The IConfigurationRoot is kept only through its IConfiguration interface.
-            _configuration = config as IConfiguration;
+            _configuration = config;
             _logger = logger;
 
             // Retry tuning is optional config: GameServiceProxy:Retry = { "MaxRetries": N, "DelayMilliseconds": N }.
@@ -76,7 +75,7 @@ namespace Core.Web
             // The switch defaults to 0, which turns the simulated delay off.
             _simulateSlowConnectMs = CommandLineArgs.FromEnvironment().Get<int>("slowConnectMs", 0);
 
-            string base_url = _configuration.GetValue<string>("GameServiceProxy:BaseUrl", "");
+            string baseUrl = _configuration.GetValue<string>("GameServiceProxy:BaseUrl", "");
             string authBaseUrl = _configuration.GetValue<string>("GameServiceProxy:AuthBaseUrl", "") ?? "";
             string gameBaseUrl = _configuration.GetValue<string>("GameServiceProxy:GameBaseUrl", "") ?? "";
 
@@ -98,11 +97,11 @@ namespace Core.Web
                 authBaseUrl = authBaseUrl.EnsureEnding('/');
                 gameBaseUrl = gameBaseUrl.EnsureEnding('/');
             }
-            else if (!base_url.IsNullOrWhiteSpace())
+            else if (!baseUrl.IsNullOrWhiteSpace())
             {
-                base_url = base_url.EnsureEnding('/');
-                authBaseUrl = base_url + "auth/";
-                gameBaseUrl = base_url + "game/";
+                baseUrl = baseUrl.EnsureEnding('/');
+                authBaseUrl = baseUrl + "auth/";
+                gameBaseUrl = baseUrl + "game/";
             }
 
             // If neither form is configured the URL is still empty here, and the Uri constructor
@@ -142,8 +141,8 @@ namespace Core.Web
         {
             // Both flags are set before StopAsync so that the Closed and Reconnected handlers,
             // which run during the stop, see shutdown and do not reconnect.
-            _IsDisposed = true;
-            _ShuttingDown = true;
+            _isDisposed = true;
+            _shuttingDown = true;
 
             try
             {
@@ -192,15 +191,14 @@ namespace Core.Web
             {
                 // After disposal or shutdown this becomes a no-op, so late callbacks cannot
                 // resurrect a stopped connection.
-                if (_IsDisposed || _ShuttingDown) return;
+                if (_isDisposed || _shuttingDown) return;
 
                 // Resolve the Game hub base URL (from Configuration)
-              
-              string baseUrlAll = _configuration.GetValue<string>("GameServiceProxy:GameBaseUrl", "");
+                string configuredGameBaseUrl = _configuration.GetValue<string>("GameServiceProxy:GameBaseUrl", "");
                 // The hub URL is rebuilt from configuration with the same precedence as the
                 // constructor, not taken from _httpGame.BaseAddress.
                 string gameBaseUrl;
-                if (baseUrlAll.IsNullOrWhiteSpace() || _configuration.GetValue<string>("GameServiceProxy:AuthBaseUrl", "").IsNullOrWhiteSpace())
+                if (configuredGameBaseUrl.IsNullOrWhiteSpace() || _configuration.GetValue<string>("GameServiceProxy:AuthBaseUrl", "").IsNullOrWhiteSpace())
                 {
                     // derive from the single BaseUrl
                     string single = _configuration.GetValue<string>("GameServiceProxy:BaseUrl", "");
@@ -212,7 +210,7 @@ namespace Core.Web
                 }
                 else
                 {
-                    gameBaseUrl = baseUrlAll.EnsureEnding('/');
+                    gameBaseUrl = configuredGameBaseUrl.EnsureEnding('/');
                 }
 
                 // Create (or re-create) the connection object if needed
@@ -264,7 +262,7 @@ namespace Core.Web
                         OnConnectionStateChanged(HubConnectionState.Connected, null);
                         // Disposal can begin while a reconnect is in flight, so the rejoin sweep
                         // is skipped once shutdown has started.
-                        if (_IsDisposed || _ShuttingDown) return;
+                        if (_isDisposed || _shuttingDown) return;
                         await RejoinAllGroupsAsync().ConfigureAwait(false);
                     };
 
@@ -275,7 +273,7 @@ namespace Core.Web
 
                         // Closed also fires when DisposeAsync stops the connection. The flags set
                         // there stop this handler from starting the connection again.
-                        if (_IsDisposed || _ShuttingDown) return;
+                        if (_isDisposed || _shuttingDown) return;
 
                         // Limited persistent retries after abrupt close
                         var delays = new[] { 2, 5, 10, 30, 60 };
@@ -283,7 +281,7 @@ namespace Core.Web
                         {
                             // The flags are checked again before each wait because disposal can
                             // happen during the long delays.
-                            if (_IsDisposed || _ShuttingDown) return;
+                            if (_isDisposed || _shuttingDown) return;
                             int seconds = delays[i];
                             _logger.Info($"SignalR: reconnect attempt {i + 1}/{delays.Length} in {seconds}s...");
                             await Task.Delay(TimeSpan.FromSeconds(seconds)).ConfigureAwait(false);
@@ -354,7 +352,7 @@ namespace Core.Web
             {
                 // A snapshot of the keys is taken so that joins and leaves recorded while the
                 // sweep runs do not disturb the iteration.
-                var ids = _GroupMembership.Keys.ToArray();
+                var ids = _groupMembership.Keys.ToArray();
                 _logger.Info($"SignalR: Rejoining {ids.Length} groups...");
 
                 foreach (var id in ids)
@@ -406,7 +404,7 @@ namespace Core.Web
             try
             {
                 if (_connection is null) return;
-                if (_ShuttingDown) return;
+                if (_shuttingDown) return;
                 // A connection that is already starting or reconnecting is left alone, because
                 // StartAsync would reject it in those states.
                 if (_connection.State is HubConnectionState.Connected or HubConnectionState.Connecting or HubConnectionState.Reconnecting) return;                
@@ -427,7 +425,7 @@ namespace Core.Web
         // is itself gated/idempotent, so a concurrent EnsureConnectedAsync cannot double-start it.
         public async Task WarmUpConnectionAsync()
         {
-            if (_IsDisposed || _ShuttingDown) return;
+            if (_isDisposed || _shuttingDown) return;
             try
             {
                 // Warm-up only creates or starts the connection when it is missing or
@@ -470,7 +468,7 @@ namespace Core.Web
         /// </summary>
         public async Task ForceReconnectAsync()
         {
-            if (_IsDisposed || _ShuttingDown) return;
+            if (_isDisposed || _shuttingDown) return;
             _logger.Info("SignalR: Force reconnect requested");
 
             await _connectGate.WaitAsync();
@@ -655,7 +653,7 @@ namespace Core.Web
             // Membership is recorded before any join attempt and is not removed when this method
             // throws or returns on cancellation. A later reconnect therefore still rejoins the
             // group through RejoinAllGroupsAsync.
-            _GroupMembership.TryAdd(groupId, 0);
+            _groupMembership.TryAdd(groupId, 0);
 
             // Retry the WHOLE join sequence (start/await → wait-Connected → invoke) with
             // short backoff. A transient reconnect race or a just-flipped state can fail any
@@ -747,7 +745,7 @@ namespace Core.Web
             // The group is dropped from the desired set first, so a reconnect that races this call
             // will not rejoin it. When there is no live connection there is nothing to leave on
             // the server, and the method returns.
-            _GroupMembership.TryRemove(groupId, out _);
+            _groupMembership.TryRemove(groupId, out _);
 
             if (_connection is null || ConnectionState != HubConnectionState.Connected || string.IsNullOrWhiteSpace(ConnectionId))
                 return;
@@ -809,20 +807,19 @@ namespace Core.Web
                 if (resp.IsSuccessStatusCode)
                 {
                     var result = await resp.Content.ReadFromJsonAsync<TokenResult>(ct).ConfigureAwait(false);
-                    // This local shadows the JWT property. The property is assigned further down,
-                    // only after a non-blank token arrives.
-                    var JWT = result?.Token;
+                    // The JWT property is assigned further down, only after a non-blank token arrives.
+                    var token = result?.Token;
 
-                    if (JWT is not null && JWT.IsNotNullOrWhiteSpace())
+                    if (token is not null && token.IsNotNullOrWhiteSpace())
                     {
                         retval = true;
   
                         // Set for non-HttpClientFactory paths
 
-                        _httpGame.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JWT);
+                        _httpGame.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-                        _httpAuth.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JWT);
-                        this.JWT = JWT;
+                        _httpAuth.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                        JWT = token;
                         // The hub is started only after JWT is set, so its token provider supplies
                         // the new token. A hub start failure propagates out of the login even
                         // though the headers are already set.
