@@ -184,11 +184,6 @@ namespace hfLogic
 
         public void AnimationClear()
         {
-            
-        }
-
-        public class Main
-        {
         }
     }
 }

@@ -2,8 +2,6 @@ namespace hfLogic;
 
 using HandAndFoot.GameCore;
 
-// GameRules is canonically defined in HandAndFoot/GameCore/GameRules.cs.
-
 /// <summary>Game-wide constants for art, layout, rules and scoring.</summary>
 public static class GameConstants
 {
@@ -108,10 +106,7 @@ public static class GameConstants
         public const int RoundsPerGame = GameRules.RoundsPerGame;
         public const int SortOrderJoker = 1;          // sort value assigned to every joker
         public const int SortOrderMin = 8;          // sort value of the lowest rank (Three)
-        /// <summary>
-        /// The expression evaluates to 59.
-        /// </summary>
-        public const int SortOrderMax = 100 - 41;   // sort value of the highest rank (Ace)
+        public const int SortOrderMax = 59;         // sort value of the highest rank (Ace)
     }
 
     /// <summary>

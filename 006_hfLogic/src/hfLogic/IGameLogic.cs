@@ -217,7 +217,7 @@ public interface IGameLogic : IDisposable
 
     string background_style { get; set; }
     bool ai_mode { get; set; }
-    bool dianostic_mode { get; set; }
+    bool diagnostic_mode { get; set; }
     bool pecking { get; set; }
     bool pecking2 { get; set; }
     string mydisplay_name { get; set; }

@@ -18,7 +18,7 @@ public class AnimResolverRandom : IAnimationResolver, IEnumerable<IAnimationReso
 
     private readonly Random _rnd = new();
 
-    private IAnimationResolver[]    _Items    = new IAnimationResolver[0];
+    private IAnimationResolver[] _items = new IAnimationResolver[0];
 
     /// <summary>
     /// Creates a group from the animation resolvers to pick between.
@@ -26,13 +26,13 @@ public class AnimResolverRandom : IAnimationResolver, IEnumerable<IAnimationReso
     public AnimResolverRandom(params IAnimationResolver[] itemsPickedFrom)
     {
         // The caller's array is kept, not copied, and AnimationClear writes nulls into it.
-        _Items = itemsPickedFrom;
+        _items = itemsPickedFrom;
     }
 
     /// <summary>Enumerates the resolvers held by every resolver of the group.</summary>
     public IEnumerator<IAnimationResolver> GetEnumerator()
     {
-        foreach (IAnimationResolver item in _Items)
+        foreach (IAnimationResolver item in _items)
         {
             // Flattens one level: each member is enumerated for its own resolvers rather than
             // being returned itself.
@@ -50,17 +50,17 @@ public class AnimResolverRandom : IAnimationResolver, IEnumerable<IAnimationReso
     /// </summary>
     public void AnimationClear()
     {
-        if (_Items != null)
+        if (_items != null)
         {
-            for (int i = 0; i < _Items.Length; i++)
+            for (int i = 0; i < _items.Length; i++)
             {
-                _Items[i].AnimationClear();
+                _items[i].AnimationClear();
                 // Nulls each entry after clearing it, before the array is replaced with an empty
                 // one.
-                _Items[i] = null!;
+                _items[i] = null!;
             }
             // The bag is not reset here, so it keeps its old size for any later group.
-            _Items = new IAnimationResolver[0];
+            _items = new IAnimationResolver[0];
         }
     }
 
@@ -71,7 +71,7 @@ public class AnimResolverRandom : IAnimationResolver, IEnumerable<IAnimationReso
     {
         get
         {
-            int length = _Items.Length;
+            int length = _items.Length;
             if(length == 0)
             {
                 // An empty group yields null rather than throwing.
@@ -84,10 +84,10 @@ public class AnimResolverRandom : IAnimationResolver, IEnumerable<IAnimationReso
                 _idleBag = new ShuffleBag(length, true, _rnd);
             }
 
-            // The index is used directly on _Items, so it must be below the group size the bag was
+            // The index is used directly on _items, so it must be below the group size the bag was
             // made with.
-            int fileSection = _idleBag.Next();
-            return _Items[fileSection].AnimationResolved;
+            int index = _idleBag.Next();
+            return _items[index].AnimationResolved;
         }
     }
 }

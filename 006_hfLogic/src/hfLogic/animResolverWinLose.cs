@@ -60,9 +60,9 @@ public class AnimResolverWinLose : IAnimationResolver, IEnumerable<IAnimationRes
         get
         {
             // With no test set, the winning resolver is used.
-            bool end =  IsWinning?.Invoke() ?? true;
+            bool winning = IsWinning?.Invoke() ?? true;
 
-            if (end)
+            if (winning)
             {
                 return _winning.AnimationResolved;
             }

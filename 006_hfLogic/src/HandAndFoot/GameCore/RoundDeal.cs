@@ -21,7 +21,7 @@ public sealed class RoundDeal
     /// <summary>
     /// Whether both piles are a full thirteen cards.
     /// </summary>
-    public bool IsComplete => FootCards.Count == 13 && HandCards.Count == 13;
+    public bool IsComplete => FootCards.Count == GameRules.FootSize && HandCards.Count == GameRules.HandSize;
 
     /// <summary>
     /// Splits the wire values dealt to a player into the two piles.
@@ -36,7 +36,7 @@ public sealed class RoundDeal
         if (dealtWireValues == null) throw new ArgumentNullException(nameof(dealtWireValues));
 
         // With fewer than 13 values the foot takes them all and the hand is empty.
-        int footCount = Math.Min(13, dealtWireValues.Count);
+        int footCount = Math.Min(GameRules.FootSize, dealtWireValues.Count);
         var footCards = new List<Card>(footCount);
         for (int i = 0; i < footCount; i++)
             footCards.Add(Card.CardForWireValue(dealtWireValues[i]));
@@ -49,7 +49,7 @@ public sealed class RoundDeal
         remaining.Sort();
 
         // Values after the twenty-sixth are sorted but never used.
-        int handCount = Math.Min(13, remaining.Count);
+        int handCount = Math.Min(GameRules.HandSize, remaining.Count);
         var handCards = new List<Card>(handCount);
         // An invalid wire value throws here or in the foot loop, so no partial deal is returned.
         for (int i = 0; i < handCount; i++) handCards.Add(Card.CardForWireValue(remaining[i]));

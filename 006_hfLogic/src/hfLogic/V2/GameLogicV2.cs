@@ -41,8 +41,6 @@ namespace hfLogic.V2
 
         public GameLogicV2(GameStateManager state, RenderingManager render, ServerSyncManager server, InputManager input, AiManager ai, ILoggerFactory loggerFactory)
         {
-            var SP = Factory.Resolve<GameServiceProxy>();
-
             _state = state;
             _render = render;
             _server = server;
@@ -153,7 +151,7 @@ namespace hfLogic.V2
         }
 
       
-        public bool dianostic_mode { get; set; }
+        public bool diagnostic_mode { get; set; }
 
         public bool pecking
         {

@@ -26,7 +26,7 @@ namespace hfLogic.V2
         public bool ai_mode { get; set; }
         public int votes_for_next_round { get; set; }
         public int minimumMeldPoints { get; set; } = 50;
-        public int _lastPlayedHandNumber { get; set; } = -1;
+        public int lastPlayedHandNumber { get; set; } = -1;
         public bool lastTurnWasMine { get; set; }
 
         // ---- Score values ----
@@ -454,7 +454,7 @@ namespace hfLogic.V2
             isInFoot = false;
             ai_mode = false;
             votes_for_next_round = 0;
-            _lastPlayedHandNumber = -1;
+            lastPlayedHandNumber = -1;
             lastTurnWasMine = false;
             my_hand_value = 0;
             my_foot_value = 0;
@@ -513,7 +513,7 @@ namespace hfLogic.V2
             lastTurnWasMine = false;
             // -1 means no seat's turn until the deal sets one.
             currentTurnPlayer = -1;
-            _lastPlayedHandNumber = -1;
+            lastPlayedHandNumber = -1;
             isInFoot = false;
             votes_for_next_round = 0;
 

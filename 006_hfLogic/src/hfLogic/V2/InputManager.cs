@@ -815,9 +815,9 @@ namespace hfLogic.V2
         {
             // A turn number at or below the last played one is a finished turn echoing back
             // or a replay of one already processed.
-            if (Current_turn <= _state._lastPlayedHandNumber)
+            if (Current_turn <= _state.lastPlayedHandNumber)
             {
-                _logger.Debug($"turn_change DROP: Current_turn={Current_turn} <= lastPlayed={_state._lastPlayedHandNumber}");
+                _logger.Debug($"turn_change DROP: Current_turn={Current_turn} <= lastPlayed={_state.lastPlayedHandNumber}");
                 _state.lastTurnWasMine = false;
                 return;
             }
@@ -828,7 +828,7 @@ namespace hfLogic.V2
             {
                 // Re-check under the gate: the notification this one raced may be exactly
                 // the turn already processed.
-                if (Current_turn <= _state._lastPlayedHandNumber)
+                if (Current_turn <= _state.lastPlayedHandNumber)
                 {
                     _logger.Debug($"turn_change STALE after gate");
                     return;
@@ -837,7 +837,7 @@ namespace hfLogic.V2
                 await TurnChangeProcessAsync();
                 // The last played turn is taken from the downsynced table, not from Current_turn,
                 // so it follows the server's HandNumber.
-                _state._lastPlayedHandNumber = _state.mytable.HandNumber;
+                _state.lastPlayedHandNumber = _state.mytable.HandNumber;
             }
             finally
             {
@@ -1054,13 +1054,13 @@ namespace hfLogic.V2
             _render.update_deck_count();
             _render.update_player_card_counts();
             TableHandAndFoot table = _state.mytable;
-            _logger.Info($"DOWNSYNC CHECK: whos_turn={_state.currentTurnPlayer} player_num={_state.player_num} HandNumber={table.HandNumber} lastPlayed={_state._lastPlayedHandNumber}");
-            // Draw only for table.HandNumber > _lastPlayedHandNumber. A downsync carrying the turn
+            _logger.Info($"DOWNSYNC CHECK: whos_turn={_state.currentTurnPlayer} player_num={_state.player_num} HandNumber={table.HandNumber} lastPlayed={_state.lastPlayedHandNumber}");
+            // Draw only for table.HandNumber > lastPlayedHandNumber. A downsync carrying the turn
             // back just after an END_TURN must NOT re-trigger the draw on the previous player.
             if (_state.currentTurnPlayer == _state.player_num
                 && table.state != GameStateHandAndFoot.RoundOver
                 && _state.my_hand_go.Count != 0
-                && table.HandNumber > _state._lastPlayedHandNumber)
+                && table.HandNumber > _state.lastPlayedHandNumber)
                 await TurnDrawStart();
             try
             {
@@ -1709,9 +1709,7 @@ namespace hfLogic.V2
             bmp = _render.MergeBitmaps(bmp, white, x_center, 20);
             white = _render.create_string_bmp("Has Left the table", font, Color.FloralWhite, Color.Transparent, false, Color.Black);
             bmp = _render.MergeBitmaps(bmp, white, 30, 50);
-            // Bitmap slot of the speech bubble.
-            int bmpIndex = 107;
-            _render.bitmap_list[bmpIndex] = bmp;
+            _render.bitmap_list[(int)art_index.elvis_left] = bmp;
             _render.elvis_GO.alpha = 1f;
             _render.elvis_GO.scale = 2f;
             _render.elvis_GO.timer = 175;
@@ -1739,12 +1737,12 @@ namespace hfLogic.V2
                     // The name bitmaps sit in bitmap_list slots 71 to 74, one for each relative
                     // seat. The write happens under _lock_bitmaps so the renderer never reads a
                     // half-replaced slot.
-                    _render.bitmap_list[relative + 71] = aiMarked;
-                    _render.replacement_bitmaps.Add(relative + 71);
+                    _render.bitmap_list[(int)art_index.player1_name + relative] = aiMarked;
+                    _render.replacement_bitmaps.Add((int)art_index.player1_name + relative);
                 }
                 fontSam.Dispose();
             }
-            _render.replacement_bitmaps.Add(107);
+            _render.replacement_bitmaps.Add((int)art_index.elvis_left);
             _render.reload_graphics = true;
             font.Dispose();
         }
@@ -1754,7 +1752,7 @@ namespace hfLogic.V2
             // Every round and turn tracker is set back to -1 so the deal guard and turn_change
             // accept round 0 and the first turn of a new game.
             _lastDealtRoundNumber = -1;
-            _state._lastPlayedHandNumber = -1;
+            _state.lastPlayedHandNumber = -1;
             _state.round_num = -1;
             // Seat 0 is the dealer: only it runs the round setup.
             if (_state.player_num == 0)
@@ -1780,7 +1778,7 @@ namespace hfLogic.V2
                 _state.round_num = table.RoundNumber;
                 _state.currentTurnPlayer = table.Turn;
                 // HandNumber points to the turn awaiting play, so HandNumber-1 is the last played turn.
-                _state._lastPlayedHandNumber = table.HandNumber - 1;
+                _state.lastPlayedHandNumber = table.HandNumber - 1;
                 _state.UpdateRoundMinValue();
                 // Rebuild this client's hand/foot display from the downsynced table.
                 Player me = _state.player_num_to_player_table(_state.player_num);

@@ -1042,11 +1042,11 @@ namespace hfLogic.V2
             // made under.
             lock (_lock_bitmaps)
             {
-                Bitmap oldBmp = bitmap_list[76];
+                Bitmap oldBmp = bitmap_list[(int)art_index.scoreboard];
                 var cc = MergeBitmaps(oldBmp, overlay, 70, 24);
-                bitmap_list[76].Dispose();
-                bitmap_list[76] = cc;
-                replacement_bitmaps.Add(76);
+                bitmap_list[(int)art_index.scoreboard].Dispose();
+                bitmap_list[(int)art_index.scoreboard] = cc;
+                replacement_bitmaps.Add((int)art_index.scoreboard);
             }
             reload_graphics = true;
         }
@@ -1079,8 +1079,8 @@ namespace hfLogic.V2
             TableHandAndFoot mytable = _state.mytable;
             var crp_main = clip_bitmap(0, 1196, 220, 106);
             crp_main = ScaleBitmap(crp_main, 5.5f, false);
-            if (_state.round_num == 3) crp_main = MergeBitmaps(crp_main, ScaleBitmap(bitmap_list[91], 1.5f, false), 350, 35);
-            else crp_main = MergeBitmaps(crp_main, ScaleBitmap(bitmap_list[90], 1.5f, false), 320, 35);
+            if (_state.round_num == 3) crp_main = MergeBitmaps(crp_main, ScaleBitmap(bitmap_list[(int)art_index.game_over_text], 1.5f, false), 350, 35);
+            else crp_main = MergeBitmaps(crp_main, ScaleBitmap(bitmap_list[(int)art_index.round_over_text], 1.5f, false), 320, 35);
             System.Drawing.Font S_font = new System.Drawing.Font("Consolas", 26, FontStyle.Bold);
             System.Drawing.Font X_font = new System.Drawing.Font("Consolas", 24, FontStyle.Bold);
             var players = new Models.Player[] { mytable.Team1.Player1, mytable.Team2.Player1, mytable.Team1.Player2, mytable.Team2.Player2 };
@@ -1119,9 +1119,9 @@ namespace hfLogic.V2
             }
             lock (_lock_bitmaps)
             {
-                bitmap_list[89]?.Dispose();
-                bitmap_list[89] = crp_main;
-                replacement_bitmaps.Add(89);
+                bitmap_list[(int)art_index.round_over_box]?.Dispose();
+                bitmap_list[(int)art_index.round_over_box] = crp_main;
+                replacement_bitmaps.Add((int)art_index.round_over_box);
             }
             reload_graphics = true;
             S_font.Dispose();
@@ -1924,11 +1924,11 @@ namespace hfLogic.V2
                 return;
             string bppath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             bppath = Path.Combine(bppath, "Art");
-            Bitmap p1 = null;
-            if (frontstyle == 0) p1 = Properties.Resources.cards1;
-            if (frontstyle == 1) p1 = Properties.Resources.cards2;
-            if (frontstyle == 2) using (var sheet = Image.FromFile(Path.Combine(bppath, "cards4.png"))) p1 = new Bitmap(sheet);
-            if (p1 is null) return;
+            Bitmap frontSheet = null;
+            if (frontstyle == 0) frontSheet = Properties.Resources.cards1;
+            if (frontstyle == 1) frontSheet = Properties.Resources.cards2;
+            if (frontstyle == 2) using (var sheet = Image.FromFile(Path.Combine(bppath, "cards4.png"))) frontSheet = new Bitmap(sheet);
+            if (frontSheet is null) return;
             active_cfront = frontstyle;
 
             Bitmap crp;
@@ -1942,7 +1942,7 @@ namespace hfLogic.V2
                     {
                         var xpos = x * 79;
                         var ypos = y * 123;
-                        crp = clip_bitmap(xpos, ypos, 79, 123, p1);
+                        crp = clip_bitmap(xpos, ypos, 79, 123, frontSheet);
                         bitmap_list[xc]?.Dispose();
                         bitmap_list[xc] = crp;
                         xc++;
@@ -1955,7 +1955,7 @@ namespace hfLogic.V2
                     var ypos = 4 * 123;
                     if (xc != 55)
                     {
-                        crp = clip_bitmap(xpos, ypos, 79, 123, p1);
+                        crp = clip_bitmap(xpos, ypos, 79, 123, frontSheet);
                         bitmap_list[xc]?.Dispose();
                         bitmap_list[xc] = crp;
                     }
@@ -1963,7 +1963,7 @@ namespace hfLogic.V2
                 }
                 for (int i = 0; i < xc; i++) { replacement_bitmaps.Add(i); }
             }
-            p1.Dispose();
+            frontSheet.Dispose();
             reload_graphics = true;
         }
         /// <summary>
@@ -1991,9 +1991,9 @@ namespace hfLogic.V2
             var crp = clip_bitmap(xpos, ypos, 79, 123, Properties.Resources.BackJokers);
             lock (_lock_bitmaps) 
             { 
-                bitmap_list[55]?.Dispose();
-                bitmap_list[55] = crp;
-                replacement_bitmaps.Add(55);
+                bitmap_list[(int)art_index.card_back]?.Dispose();
+                bitmap_list[(int)art_index.card_back] = crp;
+                replacement_bitmaps.Add((int)art_index.card_back);
                 reload_graphics = true;
             }
         }
@@ -2035,50 +2035,43 @@ namespace hfLogic.V2
             switch (style)
             {
                 case "Smooth Green":
-                    bitmap_list[63] = Properties.Resources.Table_top1;
+                    bitmap_list[(int)art_index.table_top] = Properties.Resources.Table_top1;
                     break;
                 case "Textured Green":
-                    var mybmp2 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top2.jpg")).Clone();
-                    bitmap_list[63] = mybmp2;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top2.jpg")).Clone();
                     break;
 
                 case "Cloth Cream":
-                    var mybmp3 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top3.jpg")).Clone();
-                    bitmap_list[63] = mybmp3;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top3.jpg")).Clone();
                     break;
 
 
                 case "Cloth Blue":
-                    var mybmp4 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top4.jpg")).Clone();
-                    bitmap_list[63] = mybmp4;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top4.jpg")).Clone();
                     break;
 
                 case "Textured Cream":
-                    var mybmp5 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top5.jpg")).Clone();
-                    bitmap_list[63] = mybmp5;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top5.jpg")).Clone();
                     break;
 
                 case "Textured Deep Green":
-                    var mybmp6 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top6.jpg")).Clone();
-                    bitmap_list[63] = mybmp6;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top6.jpg")).Clone();
                     break;
 
                 case "Textured Wood":
-                    var mybmp7 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top7.jpg")).Clone();
-                    bitmap_list[63] = mybmp7;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top7.jpg")).Clone();
                     break;
 
                 case "White Marble":
-                    var mybmp8 = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top8.jpg")).Clone();
-                    bitmap_list[63] = mybmp8;
+                    bitmap_list[(int)art_index.table_top] = (Bitmap)Image.FromFile(Path.Combine(bppath, "Table_top8.jpg")).Clone();
                     break;
 
                 default:
-                    bitmap_list[63] = Properties.Resources.Table_top1;
+                    bitmap_list[(int)art_index.table_top] = Properties.Resources.Table_top1;
                     break;
 
             }
-            lock (_lock_bitmaps) { replacement_bitmaps.Add(63); }
+            lock (_lock_bitmaps) { replacement_bitmaps.Add((int)art_index.table_top); }
             reload_graphics = true;
 
 

@@ -96,10 +96,10 @@ public class ServerSyncManager
             var sw = Stopwatch.StartNew();
             await _gsp.TurnCompleteAsync(request).ConfigureAwait(false);
             _logger.Info($"TurnComplete completed: {sw.ElapsedMilliseconds}ms");
-            // Together with _lastPlayedHandNumber, this records that the most recent server update
+            // Together with lastPlayedHandNumber, this records that the most recent server update
             // came from this client for this hand number.
             _state.lastTurnWasMine = true;
-            _state._lastPlayedHandNumber = table.HandNumber;
+            _state.lastPlayedHandNumber = table.HandNumber;
         }
         catch (Exception ex)
         {
@@ -156,7 +156,7 @@ public class ServerSyncManager
             // Set only on success, as in UpsyncEndTurnAsync; the markers then refer to the hand
             // that ended the round.
             _state.lastTurnWasMine = true;
-            _state._lastPlayedHandNumber = table.HandNumber;
+            _state.lastPlayedHandNumber = table.HandNumber;
         }
         catch (Exception ex)
         {
