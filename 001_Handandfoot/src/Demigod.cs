@@ -17,15 +17,6 @@ namespace Hand_and_foot
         public string DisplayName { get; set; } = string.Empty;
         public Guid UserId { get; set; } = Guid.Empty;
 
-        /// <summary>
-        /// Repeats the initializers above; both set empty strings, never null.
-        /// </summary>
-        public DemiGod() 
-        {
-            EMail = string.Empty;
-            DisplayName = string.Empty;
-        }
-        
 
         /// <summary>
         /// Both flags start off until something sets them after sign-in.

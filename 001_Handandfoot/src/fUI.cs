@@ -269,7 +269,7 @@ namespace Hand_and_foot
                     // Called directly for the same reason, because setting Text to the current
                     // value raises no event.
                     comboBox_background_SelectedIndexChanged(this, EventArgs.Empty);
-                    glogic.dianostic_mode = settings.Get<bool>("DiagnosticMode", false);
+                    glogic.diagnostic_mode = settings.Get<bool>("DiagnosticMode", false);
                     // The rule checkboxes have AutoCheck off; they only mirror the table options
                     // and cannot be changed by the user.
                     if (mytable.Options.HasFlag(HandAndFootGameOptions.Seven_red_3s)) { checkBox_red_3.Checked = true; }
@@ -727,16 +727,8 @@ namespace Hand_and_foot
         /// </summary>
         public Bitmap CapturePanelScaled(Panel panel, int w1, int h1)
         {
-            // Scale factor from form DPI to 96 DPI
-            int deviceDpi = this.DeviceDpi;
-            float scaleX = 96.0f / deviceDpi;
-            float scaleY = 96.0f / deviceDpi;
-
-
-            Bitmap bmp_ = new Bitmap(panel.Width, panel.Height);
-            panel.DrawToBitmap(bmp_, new System.Drawing.Rectangle(0, 0, bmp_.Width, bmp_.Height));
-            int ww1 = (int)Math.Round(panel.Width * scaleX);
-            int hh1 = (int)Math.Round(panel.Height * scaleY);
+            Bitmap capture = new Bitmap(panel.Width, panel.Height);
+            panel.DrawToBitmap(capture, new System.Drawing.Rectangle(0, 0, capture.Width, capture.Height));
 
             Bitmap bmp = new Bitmap(w1, h1, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 
@@ -748,11 +740,11 @@ namespace Hand_and_foot
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                g.DrawImage(bmp_, new Rectangle(0, 0, w1, h1), new Rectangle(0, 0, bmp_.Width, bmp_.Height), GraphicsUnit.Pixel);
+                g.DrawImage(capture, new Rectangle(0, 0, w1, h1), new Rectangle(0, 0, capture.Width, capture.Height), GraphicsUnit.Pixel);
             }
             // The intermediate full-size capture is released here; the caller owns the returned
             // bitmap.
-            bmp_.Dispose();
+            capture.Dispose();
             return bmp;
         }
         /// <summary>
@@ -1614,23 +1606,21 @@ namespace Hand_and_foot
                 _fStats = null;
             }
 
-            var t1p1 = mytable.Team1.Player1;
             // Only one stats window is kept open; a second click focuses the existing one.
             lock (_fStatsLock)
             {
                 if (_fStats == null)
                 {
-                    var f2 = new Stats
+                    var stats = new Stats
                     {
                         pid = glogic.pid,
                         gsp = gsp
-                    }
-                    ;
+                    };
 
-                    f2.FormClosed += closed;
-                    f2.disp_name = glogic.mydisplay_name;
-                    f2.Show(this);
-                    _fStats = f2;
+                    stats.FormClosed += closed;
+                    stats.disp_name = glogic.mydisplay_name;
+                    stats.Show(this);
+                    _fStats = stats;
                 }
                 else
                 {
