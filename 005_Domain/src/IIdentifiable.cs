@@ -22,14 +22,14 @@ public interface IIdentifiable : ITypeIdable {
     // of the record in CosmosDb
 
     [JsonPropertyName("_etag")]
-    public new string ETag { get; }
+    public string ETag { get; }
 
     /// <summary>
     /// Together with _etag, this maps the database system fields onto the interface so records keep
     /// them through a round trip.
     /// </summary>
     [JsonPropertyName("_self")]
-    public new string Self { get; }
+    public string Self { get; }
 
     /// <summary>
     /// This is used to store the date the record was created
@@ -43,6 +43,6 @@ public interface IIdentifiable : ITypeIdable {
     /// stored in the PartitionKey field in the document so that a query can simultaneously
     /// specify the physical and logical partition to increase cost efficiency.
     /// </summary>
-    public new long PartitionKey { get; }
+    public long PartitionKey { get; }
 
 }
