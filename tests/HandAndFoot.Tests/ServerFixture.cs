@@ -36,7 +36,7 @@ public sealed class ServerFixture : IDisposable
     public IConfigurationRoot Configuration() => ConfigurationFor(BaseUrl);
 
     public static IConfigurationRoot ConfigurationFor(string baseUrl) => new ConfigurationBuilder()
-        .AddJsonFile(Path.Combine(Root, "001_Handandfoot", "appsettings.json"), optional: false)
+        .AddJsonFile(Path.Combine(Root, "Handandfoot", "appsettings.json"), optional: false)
         .AddInMemoryCollection(new Dictionary<string, string> { ["GameServiceProxy:BaseUrl"] = baseUrl })
         .Build();
 
