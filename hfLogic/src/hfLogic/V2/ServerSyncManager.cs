@@ -66,8 +66,7 @@ public class ServerSyncManager
         int last_card_played = 0;
         if (_state.discard_go.Count > 0)
         {
-            var _ld = _state.discard_go;
-            last_card_played = _ld[_ld.Count - 1].card.Sort_order;
+            last_card_played = _state.discard_go[_state.discard_go.Count - 1].card.Sort_order;
         }
 
         // The book bonuses are sent as points rather than counts: 2 clean and 1 dirty book become
