@@ -61,8 +61,8 @@ namespace Hand_and_foot
             {
                 // A missing key reads as false, so auto-send stays off until someone turns it on.
                 return Factory.Resolve<IConfigProvider>()
-                    .ForSection("HandAndFootUserSettings")
-                    .Get<bool>("LogShippingEnabled", false);
+                    .ForSection(SettingsKeys.SectionUserSettings)
+                    .Get<bool>(SettingsKeys.LogShippingEnabled, false);
             }
             catch
             {
@@ -76,7 +76,7 @@ namespace Hand_and_foot
             try
             {
                 ConfigProvider cfg = Factory.Resolve<ConfigProvider>();
-                cfg.ForSection("HandAndFootUserSettings").Set("LogShippingEnabled", enabled);
+                cfg.ForSection(SettingsKeys.SectionUserSettings).Set(SettingsKeys.LogShippingEnabled, enabled);
                 // Not awaited: the write runs on without the caller, and a failure after the first
                 // await never reaches the catch below.
                 cfg.FlushAsync();

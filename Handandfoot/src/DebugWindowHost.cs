@@ -380,8 +380,8 @@ namespace Hand_and_foot
         {
             try
             {
-                _config.ForSection("HandAndFootUserSettings")
-                      .Set("DebugWindowVisible", visible);
+                _config.ForSection(SettingsKeys.SectionUserSettings)
+                      .Set(SettingsKeys.DebugWindowVisible, visible);
             }
             catch (Exception e)
             {

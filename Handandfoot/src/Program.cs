@@ -143,8 +143,8 @@ namespace Hand_and_foot
                     sp.GetRequiredService<GameServiceProxy>().GameBaseAddress.ToString(),
                     () => sp.GetRequiredService<GameServiceProxy>().JWT,
                     () => sp.GetRequiredService<IConfigProvider>()
-                        .ForSection("HandAndFootUserSettings")
-                        .Get("LogShippingEnabled", false),
+                        .ForSection(SettingsKeys.SectionUserSettings)
+                        .Get(SettingsKeys.LogShippingEnabled, false),
                     ClientLogSpool.DirectoryPath));
 
                 _ = services.AddLogging(builder =>
@@ -269,8 +269,8 @@ namespace Hand_and_foot
                     // mode comes from --diagnostic, falling back to the user setting.
                     demiGod.UseV2 = config.GetValue<bool>("GameLogic:UseV2", cmdLine.Get("v2", false));
                     demiGod.DiagnosticMode = cmdLine.Get("diagnostic",
-                        Factory.Resolve<IConfigProvider>().ForSection("HandAndFootUserSettings")
-                            .Get("DiagnosticMode", false));
+                        Factory.Resolve<IConfigProvider>().ForSection(SettingsKeys.SectionUserSettings)
+                            .Get(SettingsKeys.DiagnosticMode, false));
                     try
                     {
                         var configProvider = Factory.Resolve<ConfigProvider>();
@@ -307,8 +307,8 @@ namespace Hand_and_foot
                     // Hotkey filter that toggles the debug window.
                     Application.AddMessageFilter(new DebugWindowHotkeyFilter(debugForm));
                     // Open the debug window at startup when configured.
-                    if (Factory.Resolve<IConfigProvider>().ForSection("HandAndFootUserSettings")
-                        .Get("DebugWindowVisible", config.GetValue<bool>("Logger:Enabled", false)))
+                    if (Factory.Resolve<IConfigProvider>().ForSection(SettingsKeys.SectionUserSettings)
+                        .Get(SettingsKeys.DebugWindowVisible, config.GetValue<bool>("Logger:Enabled", false)))
                         debugForm.Show();
                     Application.Run(frm_lobby);
                     debugForm.Close();

@@ -80,7 +80,7 @@ namespace Hand_and_foot
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         private CommandLineArgs _CmdLine = CommandLineArgs.FromEnvironment();
 
-        public ISettingsProvider UserSettings => Config.ForSection("HandAndFootUserSettings");
+        public ISettingsProvider UserSettings => Config.ForSection(SettingsKeys.SectionUserSettings);
         // Round whose hand the recovery backstop has already rebuilt.
         private int _lastDealtHandNumber = -1;
         private ManualResetEvent CallbacksReady = new ManualResetEvent(false);
@@ -250,26 +250,26 @@ namespace Hand_and_foot
                 try
                 {
                     var settings = UserSettings;
-                    comboBox_cardback.SelectedIndex = settings.Get<int>("CardBackStyleIndex", 0);
-                    comboBox_cardstyle.SelectedIndex = settings.Get<int>("CardStyleIndex", 0);
+                    comboBox_cardback.SelectedIndex = settings.Get<int>(SettingsKeys.CardBackStyleIndex, 0);
+                    comboBox_cardstyle.SelectedIndex = settings.Get<int>(SettingsKeys.CardStyleIndex, 0);
                     checkbox_sounds.Checked = true;
                     // The checkbox and glogic both get the stored value in one statement, so they
                     // start in agreement.
-                    checkBox_pecking1.Checked = glogic.pecking = settings.Get<bool>("Pecking1", true);
-                    checkBox_pecking2.Checked = glogic.pecking2 = settings.Get<bool>("Pecking2", true);
-                    trackBar_volume.Value = settings.Get<int>("SoundVolume", 50);
-                    checkBox_fps.Checked = settings.Get<bool>("FPSVisible", false);
+                    checkBox_pecking1.Checked = glogic.pecking = settings.Get<bool>(SettingsKeys.Pecking1, true);
+                    checkBox_pecking2.Checked = glogic.pecking2 = settings.Get<bool>(SettingsKeys.Pecking2, true);
+                    trackBar_volume.Value = settings.Get<int>(SettingsKeys.SoundVolume, 50);
+                    checkBox_fps.Checked = settings.Get<bool>(SettingsKeys.FPSVisible, false);
                     // CheckedChanged fires only when the value changes, so the handler is called
                     // directly to apply a stored value that equals the designer default.
                     checkBox_fps_CheckedChanged(this, EventArgs.Empty);
-                    checkBox_math_helper.Checked = settings.Get<bool>("MathHelper", true);
+                    checkBox_math_helper.Checked = settings.Get<bool>(SettingsKeys.MathHelper, true);
                     checkBox_math_helper_CheckedChanged(this, EventArgs.Empty);
-                    comboBox_cursor.Text = settings.Get<string>("CursorSize", "Small Black");
-                    comboBox_background.Text = settings.Get<string>("BackgroundStyle", "Smooth Green");
+                    comboBox_cursor.Text = settings.Get<string>(SettingsKeys.CursorSize, "Small Black");
+                    comboBox_background.Text = settings.Get<string>(SettingsKeys.BackgroundStyle, "Smooth Green");
                     // Called directly for the same reason, because setting Text to the current
                     // value raises no event.
                     comboBox_background_SelectedIndexChanged(this, EventArgs.Empty);
-                    glogic.diagnostic_mode = settings.Get<bool>("DiagnosticMode", false);
+                    glogic.diagnostic_mode = settings.Get<bool>(SettingsKeys.DiagnosticMode, false);
                     // The rule checkboxes have AutoCheck off; they only mirror the table options
                     // and cannot be changed by the user.
                     if (mytable.Options.HasFlag(HandAndFootGameOptions.Seven_red_3s)) { checkBox_red_3.Checked = true; }
@@ -417,7 +417,7 @@ namespace Hand_and_foot
             }
             {
                 glogic.mytable = mytable;
-                glogic.background_style = UserSettings.Get("BackgroundStyle", "Smooth Green");
+                glogic.background_style = UserSettings.Get(SettingsKeys.BackgroundStyle, "Smooth Green");
 
                 glogic.dpi = (float)DeviceDpi;
 
@@ -880,7 +880,7 @@ namespace Hand_and_foot
 
 
             // Set the master volume for all sounds (0.0 to 1.0); the setting holds the trackbar's 0-100
-            audio.MasterVolume = UserSettings.Get<int>("SoundVolume", 100) / 100.0f;
+            audio.MasterVolume = UserSettings.Get<int>(SettingsKeys.SoundVolume, 100) / 100.0f;
 
             // Play sounds by ID
             audio.Play(12);
@@ -1325,13 +1325,13 @@ namespace Hand_and_foot
             panel_settings.Visible = !panel_settings.Visible;
             if (!panel_settings.Visible)
             {
-                var store = Config.ForSection("HandAndFootUserSettings");
-                store.Set("CardBackStyleIndex", comboBox_cardback.SelectedIndex);
-                store.Set("CardStyleIndex", comboBox_cardstyle.SelectedIndex);
-                store.Set("CursorSize", comboBox_cursor.Text);
-                store.Set("BackgroundStyle", comboBox_background.Text);
-                store.Set("SoundEnabled", checkbox_sounds.Checked);
-                store.Set("SoundVolume", trackBar_volume.Value);
+                var store = Config.ForSection(SettingsKeys.SectionUserSettings);
+                store.Set(SettingsKeys.CardBackStyleIndex, comboBox_cardback.SelectedIndex);
+                store.Set(SettingsKeys.CardStyleIndex, comboBox_cardstyle.SelectedIndex);
+                store.Set(SettingsKeys.CursorSize, comboBox_cursor.Text);
+                store.Set(SettingsKeys.BackgroundStyle, comboBox_background.Text);
+                store.Set(SettingsKeys.SoundEnabled, checkbox_sounds.Checked);
+                store.Set(SettingsKeys.SoundVolume, trackBar_volume.Value);
             }
         }
 
@@ -1350,18 +1350,18 @@ namespace Hand_and_foot
         private void checkBox_pecking_CheckStateChanged(object sender, EventArgs e)
         {
             // The assignment sets glogic.pecking and its result is the value that gets saved.
-            UserSettings.Set("Pecking1", glogic.pecking = checkBox_pecking1.Checked);
+            UserSettings.Set(SettingsKeys.Pecking1, glogic.pecking = checkBox_pecking1.Checked);
         }
 
         private void checkBox_pecking2_CheckedChanged(object sender, EventArgs e)
         {
-            UserSettings.Set("Pecking2", glogic.pecking2 = checkBox_pecking2.Checked);
+            UserSettings.Set(SettingsKeys.Pecking2, glogic.pecking2 = checkBox_pecking2.Checked);
         }
 
         private void checkBox_fps_CheckedChanged(object sender, EventArgs e)
         {
             bool cb = checkBox_fps.Checked;
-             UserSettings.Set("FPSVisible", cb);
+             UserSettings.Set(SettingsKeys.FPSVisible, cb);
             if (cb)
                 label_FPS.Visible = true;
             else
@@ -1370,7 +1370,7 @@ namespace Hand_and_foot
         }
         private void checkBox_math_helper_CheckedChanged(object sender, EventArgs e)
         {
-            UserSettings.Set("MathHelper", checkBox_math_helper.Checked);
+            UserSettings.Set(SettingsKeys.MathHelper, checkBox_math_helper.Checked);
             label_math_helper.Visible = checkBox_math_helper.Checked;
 
         }
@@ -1475,7 +1475,7 @@ namespace Hand_and_foot
             {
                 this.Cursor = ConvertToCursorFromPng(hfLogic.Properties.Resources.Jumbo_Black, 8, 8);
             }
-            UserSettings.Set("CursorSize", mcs);
+            UserSettings.Set(SettingsKeys.CursorSize, mcs);
         }
 
         private void button_heckle_Click(object sender, EventArgs e)
