@@ -241,7 +241,7 @@ namespace Hand_and_foot
 
                             var li = new ListViewItem(item.Name);
                             li.SubItems.Add(PlayersNameFormat(item.PlayerNames));
-                            li.SubItems.Add((item.PlayerNames?.Count(ITEM => ITEM.IsNotNullOrEmpty() && ITEM != "Empty") ?? 0).ToString());
+                            li.SubItems.Add((item.PlayerNames?.Count(name => name.IsNotNullOrEmpty() && name != "Empty") ?? 0).ToString());
                             var seats = SeatsFormat(item, myDisplayName);
                             // The availability is stored on the Seats subitem rather than on the
                             // row. The row's Tag holds the table id, which join and delete rely
