@@ -1325,7 +1325,7 @@ namespace Hand_and_foot
             panel_settings.Visible = !panel_settings.Visible;
             if (!panel_settings.Visible)
             {
-                var store = Config.ForSection(SettingsKeys.SectionUserSettings);
+                var store = UserSettings;
                 store.Set(SettingsKeys.CardBackStyleIndex, comboBox_cardback.SelectedIndex);
                 store.Set(SettingsKeys.CardStyleIndex, comboBox_cardstyle.SelectedIndex);
                 store.Set(SettingsKeys.CursorSize, comboBox_cursor.Text);
